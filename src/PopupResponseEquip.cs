@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class PopupResponseEquip : UIPopup {		
+	void Start()
+	{
+		
+	}
+}
