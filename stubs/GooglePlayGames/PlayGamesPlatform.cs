@@ -1,0 +1,109 @@
+// Stands in for the Google Play Games plug-in (GooglePlayGames): a local player who signs in at
+// once, and achievements kept in memory from what the game reports. It does not reach any
+// service, show any UI, know the achievements' definitions (an unknown id reads as a new, locked,
+// non-incremental achievement) or keep anything across Host.Reset.
+using System;
+using System.Collections.Generic;
+using GooglePlayGames.BasicApi;
+using UnityEngine;
+using UnityEngine.SocialPlatforms;
+
+namespace GooglePlayGames
+{
+    public class PlayGamesPlatform
+    {
+        static PlayGamesPlatform sInstance;
+        readonly Dictionary<string, Achievement> achievements = new Dictionary<string, Achievement>();
+
+        static PlayGamesPlatform()
+        {
+            Host.OnReset += () => sInstance = null;
+        }
+
+        public static PlayGamesPlatform Instance
+        {
+            get { return sInstance ?? (sInstance = new PlayGamesPlatform()); }
+        }
+
+        public ILocalUser localUser { get; } = new PlayGamesLocalUser();
+
+        public static void InitializeInstance(PlayGamesClientConfiguration configuration)
+        {
+            sInstance = sInstance ?? new PlayGamesPlatform();
+        }
+
+        public static PlayGamesPlatform Activate()
+        {
+            return Instance;
+        }
+
+        public bool IsAuthenticated()
+        {
+            return localUser.authenticated;
+        }
+
+        public string GetUserId()
+        {
+            return localUser.id;
+        }
+
+        public string GetServerAuthCode()
+        {
+            return IsAuthenticated() ? "local-auth-code" : null;
+        }
+
+        public Achievement GetAchievement(string achievementId)
+        {
+            Achievement a;
+            if (!achievements.TryGetValue(achievementId, out a))
+            {
+                a = new Achievement { Id = achievementId };
+                achievements[achievementId] = a;
+            }
+            return a;
+        }
+
+        public void IncrementAchievement(string achievementID, int steps, Action<bool> callback)
+        {
+            Achievement a = GetAchievement(achievementID);
+            a.CurrentSteps += steps;
+            a.LastModifiedTime = DateTime.Now;
+            if (callback != null)
+            {
+                callback(true);
+            }
+        }
+
+        public void ReportProgress(string achievementID, double progress, Action<bool> callback)
+        {
+            Achievement a = GetAchievement(achievementID);
+            a.IsUnlocked |= progress >= 100.0;
+            a.LastModifiedTime = DateTime.Now;
+            if (callback != null)
+            {
+                callback(true);
+            }
+        }
+    }
+
+    class PlayGamesLocalUser : ILocalUser
+    {
+        public bool authenticated { get; private set; }
+
+        public string id
+        {
+            get { return authenticated ? "local-player" : string.Empty; }
+        }
+
+        public string userName
+        {
+            get { return authenticated ? "Player" : string.Empty; }
+        }
+
+        public void Authenticate(Action<bool> callback)
+        {
+            authenticated = true;
+            callback(true);
+        }
+    }
+}

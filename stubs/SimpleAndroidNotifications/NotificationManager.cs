@@ -1,0 +1,41 @@
+// Stands in for the Simple Android Notifications plug-in: a scheduled notification is kept in
+// NotificationManager.scheduled (with its id) until CancelAll; Host.Reset clears it. Nothing is
+// ever posted to a device, and nothing fires when a delay passes.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Assets.SimpleAndroidNotifications
+{
+    public class NotificationParams
+    {
+        public int Id;
+        public TimeSpan Delay;
+        public string Title;
+        public string Message;
+        public Color SmallIconColor;
+        public NotificationIcon SmallIcon;
+    }
+
+    public static class NotificationManager
+    {
+        public static readonly List<NotificationParams> scheduled = new List<NotificationParams>();
+        static int lastId;
+
+        static NotificationManager()
+        {
+            Host.OnReset += scheduled.Clear;
+        }
+
+        public static int SendWithAppIcon(TimeSpan delay, string title, string message, Color smallIconColor, NotificationIcon smallIcon = NotificationIcon.Bell)
+        {
+            scheduled.Add(new NotificationParams { Id = ++lastId, Delay = delay, Title = title, Message = message, SmallIconColor = smallIconColor, SmallIcon = smallIcon });
+            return lastId;
+        }
+
+        public static void CancelAll()
+        {
+            scheduled.Clear();
+        }
+    }
+}

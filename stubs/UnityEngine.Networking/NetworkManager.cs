@@ -1,0 +1,208 @@
+// Stand-in for UNET's NetworkManager, NetworkClient, ClientScene, NetworkConnection and ConnectionConfig.
+// In process, no transport: StartHost runs the server and a local client here; StartServer binds its port in a
+// table of this process (the same port twice fails); StartClient never reaches a server (client error 6, then
+// disconnect, on a later frame). Does not: matchmaking, remote clients, messages, scene sync to clients.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine.Networking
+{
+    public class ConnectionConfig
+    {
+        public byte MaxConnectionAttempt = 10;
+    }
+
+    public class NetworkClient
+    {
+        public static bool active { get { return Net.client; } }
+    }
+
+    public class NetworkConnection
+    {
+        internal GameObject player;
+        internal NetworkConnection(string address, int connectionId) { this.address = address; this.connectionId = connectionId; }
+        public string address { get; private set; }
+        public int connectionId { get; private set; }
+        public bool isConnected { get; internal set; }
+        // The only connection that can connect is the host's local one, which is never silent.
+        public float lastMessageTime { get { return isConnected ? Time.time : 0f; } }
+        public HashSet<NetworkInstanceId> clientOwnedObjects { get; } = new HashSet<NetworkInstanceId>();
+
+        public void Disconnect()
+        {
+            if (!isConnected) return;
+            isConnected = false;
+            Net.conns.Remove(this);
+            if (NetworkServer.active && NetworkManager.singleton) NetworkManager.singleton.OnServerDisconnect(this);
+        }
+    }
+
+    public class ClientScene
+    {
+        public static bool Ready(NetworkConnection conn)
+        {
+            if (Net.ready != null || conn == null) return false;
+            Net.ready = conn;
+            return true;
+        }
+
+        // On the host the request reaches the server at once.
+        public static bool AddPlayer(short playerControllerId)
+        {
+            var conn = Net.ready;
+            if (conn == null || !NetworkServer.active || !Net.conns.Contains(conn)) return false;
+            NetworkManager.singleton.OnServerAddPlayer(conn, playerControllerId);
+            return true;
+        }
+
+        public static void RegisterSpawnHandler(NetworkHash128 assetId, SpawnDelegate spawnHandler, UnSpawnDelegate unspawnHandler)
+        {
+            Net.unspawners[assetId] = unspawnHandler;
+        }
+    }
+
+    public class NetworkManager : MonoBehaviour
+    {
+        public static NetworkManager singleton;
+        public string offlineScene = "";
+        public string onlineScene = "";
+        public GameObject playerPrefab;
+        public string networkAddress = "localhost";
+        public int networkPort = 7777;
+        public ConnectionConfig connectionConfig = new ConnectionConfig();
+        NetworkConnection m_Client, m_Pending;
+
+        public int numPlayers { get { return Net.conns.Count(c => c.player != null); } }
+
+        // Like UNET's (dontDestroyOnLoad on): the first manager survives scene loads, later ones are destroyed.
+        void Awake()
+        {
+            if (singleton == this) return;
+            if (singleton) { Destroy(gameObject); return; }
+            singleton = this;
+            DontDestroyOnLoad(gameObject);
+            SceneManager.sceneLoaded -= SceneLoaded;
+            SceneManager.sceneLoaded += SceneLoaded;
+        }
+
+        static void SceneLoaded(Scene scene)
+        {
+            if (singleton && scene.name == singleton.onlineScene) singleton.OnlineSceneLoaded();
+        }
+
+        void OnlineSceneLoaded()
+        {
+            if (NetworkServer.active) NetworkServer.SpawnObjects();
+            var conn = m_Pending;
+            m_Pending = null;
+            if (conn != null)
+                Host.Schedule(0, () =>
+                {
+                    if (m_Client != conn) return;
+                    OnClientConnect(conn);
+                    OnClientSceneChanged(conn);
+                });
+        }
+
+        static bool Load(string scene)
+        {
+            if (string.IsNullOrEmpty(scene) || scene == SceneManager.GetActiveScene().name) return false;
+            SceneManager.LoadScene(scene);
+            return true;
+        }
+
+        bool Listen()
+        {
+            if (!Net.ports.Add(networkPort))
+            {
+                Debug.LogError("StartServer listen failed.");
+                return false;
+            }
+            Net.server = true;
+            Net.port = networkPort;
+            return true;
+        }
+
+        public bool StartServer()
+        {
+            if (!Listen()) return false;
+            if (!Load(onlineScene)) OnlineSceneLoaded();
+            return true;
+        }
+
+        public NetworkClient StartHost()
+        {
+            if (!Listen()) return null;
+            Net.client = true;
+            m_Client = m_Pending = new NetworkConnection("localConnection", 0) { isConnected = true };
+            Net.conns.Add(m_Client);
+            OnServerConnect(m_Client);
+            if (!Load(onlineScene)) OnlineSceneLoaded();
+            return new NetworkClient();
+        }
+
+        // No server of this process listens for clients, so every attempt fails as an unreachable server does.
+        public NetworkClient StartClient()
+        {
+            Net.client = true;
+            var conn = m_Client = new NetworkConnection(networkAddress, 0);
+            Host.Schedule(0, () =>
+            {
+                if (m_Client != conn) return;
+                OnClientError(conn, 6);
+                OnClientDisconnect(conn);
+            });
+            return new NetworkClient();
+        }
+
+        public void StopServer()
+        {
+            if (!NetworkServer.active) return;
+            NetworkServer.Shutdown();
+            Load(offlineScene);
+        }
+
+        public void StopClient()
+        {
+            Net.client = false;
+            Net.ready = null;
+            if (m_Client != null) m_Client.isConnected = false;
+            m_Client = m_Pending = null;
+            Load(offlineScene);
+        }
+
+        public virtual void OnServerConnect(NetworkConnection conn) { }
+
+        // UNET's base destroys the connection's objects.
+        public virtual void OnServerDisconnect(NetworkConnection conn)
+        {
+            foreach (var id in conn.clientOwnedObjects.ToArray())
+            {
+                var obj = NetworkServer.FindLocalObject(id);
+                if (obj) { NetworkServer.UnSpawn(obj); Destroy(obj); }
+            }
+        }
+
+        public virtual void OnServerError(NetworkConnection conn, int errorCode) { }
+
+        public virtual void OnServerAddPlayer(NetworkConnection conn, short playerControllerId)
+        {
+            if (playerPrefab) NetworkServer.AddPlayerForConnection(conn, Instantiate(playerPrefab), playerControllerId);
+        }
+
+        // T1NetworkManager readies and adds its player itself before calling this.
+        public virtual void OnClientConnect(NetworkConnection conn)
+        {
+            if (Net.ready != null) return;
+            ClientScene.Ready(conn);
+            ClientScene.AddPlayer(0);
+        }
+
+        public virtual void OnClientDisconnect(NetworkConnection conn) { StopClient(); }
+
+        public virtual void OnClientError(NetworkConnection conn, int errorCode) { }
+
+        public virtual void OnClientSceneChanged(NetworkConnection conn) { }
+    }
+}
