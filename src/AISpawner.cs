@@ -109,7 +109,7 @@ public class AISpawner : NetworkBehaviour
             setup.teamId = 1;
 
         //id 할당
-        setup.Networkm_PlayerNumber = T1NetworkManager.newPlayerId;
+        setup.m_PlayerNumber = T1NetworkManager.newPlayerId;
 
         //AI 이름 할당
         string name = setup.desc.isNPC ? string.Empty : RandomName();

@@ -7,6 +7,7 @@ using UnityEngine;
 
 class AchievementManager
 {
+    public const string COLLECT = "achievement_collector__";
     public static Achievement GetAchievementByName(string name)
     {
         // Returns null when not signed in. Callers then update only local progress.

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using UnityEngine;
-using UnityEngine.Analytics;
 using UnityEngine.Networking;
-using UnityEngine.Networking.NetworkSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -115,7 +113,7 @@ public class GameManager : NetworkBehaviour
     {
         yield return new WaitForSeconds(0.1f);
         // Once the tanks have been created and the camera is using them as targets, start the game.
-        CallRpcRoundPlaying();
+        RpcRoundPlaying();
     }
 
     public static void DisconnectZombies()
@@ -517,7 +515,7 @@ public class GameManager : NetworkBehaviour
             }
 
             string reconnectKey = GetReconnectedKey(m, false, false);
-            m.m_Setup.CallTargetReconnect(identity.connectionToClient, reconnectKey);
+            m.m_Setup.TargetReconnect(identity.connectionToClient, reconnectKey);
         }
     }
 

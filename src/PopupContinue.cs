@@ -95,7 +95,7 @@ public class PopupContinue : UIPopup
 		if (myObject)
 		{
 			TankHealth health = myObject.GetComponent<TankHealth>();
-			health.CallCmdRequestContinue(false);
+			health.CmdRequestContinue(false);
 			// The cooldown starts when the request is sent, whether or not the server accepts it.
 			lastContinueTime = Time.time;
 		}
@@ -107,7 +107,7 @@ public class PopupContinue : UIPopup
 		if (myObject)
 		{
 			TankHealth health = myObject.GetComponent<TankHealth>();
-			health.CallCmdRequestContinue(true);
+			health.CmdRequestContinue(true);
 			lastStart4Time = Time.time;
 		}
 	}

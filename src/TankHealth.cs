@@ -197,36 +197,36 @@ public class TankHealth : NetworkBehaviour
         if(!m_Setup.desc.isNPC)
         {
             if(ownerConnection != null)
-                owner.GetComponent<TankExp>().CallTargetGainKill(ownerConnection);
+                owner.GetComponent<TankExp>().TargetGainKill(ownerConnection);
 
             if ( ownerConnection != null && owner.GetComponent<TankSetup>().desc.on_kill.Length > 0)
             {
-                owner.GetComponent<TankHealth>().CallTargetOnAchievement(ownerConnection, owner.GetComponent<TankSetup>().desc.on_kill);
+                owner.GetComponent<TankHealth>().TargetOnAchievement(ownerConnection, owner.GetComponent<TankSetup>().desc.on_kill);
             }
             
             // online only
             if (ownerConnection != null && owner.GetComponent<TankSetup>().desc.on_online_kill.Length > 0 && !isClient)
             {
-                owner.GetComponent<TankHealth>().CallTargetOnAchievement(ownerConnection, owner.GetComponent<TankSetup>().desc.on_online_kill);
+                owner.GetComponent<TankHealth>().TargetOnAchievement(ownerConnection, owner.GetComponent<TankSetup>().desc.on_online_kill);
             }
             
             // country kill
             string countryName = AchievementNameByCountry(m_Setup.desc.country);
             if (ownerConnection != null && countryName.Length > 0)
             {
-                owner.GetComponent<TankHealth>().CallTargetOnAchievement(ownerConnection, countryName);
+                owner.GetComponent<TankHealth>().TargetOnAchievement(ownerConnection, countryName);
             }
         }
 
         state = STATE.dead;
         this.GetComponent<TankBuf>().Clear();
 
-        CallRpcOnZeroHealth(owner);
+        RpcOnZeroHealth(owner);
 
 		InternalOnZeroHealth();
 		SpawnItems();
 
-		GameManager.s_Instance.CallRpcUpdateLeaderBoardUI();
+		GameManager.s_Instance.RpcUpdateLeaderBoardUI();
     }
 
     [TargetRpc]
@@ -321,7 +321,7 @@ public class TankHealth : NetworkBehaviour
 
         bool showAlert = false;
         NetworkIdentity ni = GetComponent<NetworkIdentity>();
-        m_Setup.CallTargetContinue(ni.connectionToClient, reconnectedKey, showAlert);
+        m_Setup.TargetContinue(ni.connectionToClient, reconnectedKey, showAlert);
     }
 
 	#endregion Spawn
@@ -449,7 +449,7 @@ public class TankHealth : NetworkBehaviour
 	{
 		float before_ratio = m_CurrentHealth / MaxHP;
 
-		CallRpcOnUpgrade(unitId, equips, enchant, research);
+		RpcOnUpgrade(unitId, equips, enchant, research);
 
 		float hp_ratio = Mathf.Min(1, before_ratio + 0.3f);
 		m_CurrentHealth = MaxHP * hp_ratio;
@@ -586,7 +586,7 @@ public class TankHealth : NetworkBehaviour
 
                 if(backAttack && !targetDesc.isNPC && UnityEngine.Random.Range(0, 100) < 15)
                 {
-                    targetHealth.CallRpcHitEffect(targetHealth.transform.position, FIRE_DAMAGE_COUNT, FIRE_DAMAGE_INTERVAL, "ef_flameDamage");
+                    targetHealth.RpcHitEffect(targetHealth.transform.position, FIRE_DAMAGE_COUNT, FIRE_DAMAGE_INTERVAL, "ef_flameDamage");
                     TankHealth ownerHealth = owner.GetComponent<TankHealth>();
                     ownerHealth.StartCoroutine(ownerHealth.ApplyFireDamageCoroutine(targetHealth));
                 }
@@ -594,13 +594,13 @@ public class TankHealth : NetworkBehaviour
                 damage = UnityEngine.Random.Range(desc.damage_min, desc.damage_max);
                 if (penetrated)
 				{
-					GameManager.s_Instance.CallRpcEffect(effect.name, target.transform.position + diff);
+					GameManager.s_Instance.RpcEffect(effect.name, target.transform.position + diff);
 				}
 				else
 				{
 					damage = 0;
 
-					GameManager.s_Instance.CallRpcEffect("ef_NonPenetration", position);
+					GameManager.s_Instance.RpcEffect("ef_NonPenetration", position);
                 }
             }
 

@@ -46,8 +46,8 @@ public class TankManager
         m_Movement.m_PlayerNumber = m_PlayerNumber;
         m_Shooting.m_PlayerNumber = m_PlayerNumber;
 
-        m_Setup.Networkm_PlayerName = m_PlayerName;
-        m_Setup.Networkm_PlayerNumber = m_PlayerNumber;
+        m_Setup.m_PlayerName = m_PlayerName;
+        m_Setup.m_PlayerNumber = m_PlayerNumber;
 
         // MaxValue marks the tank as never disabled; DisableControl sets it to zero.
         disabled_time = float.MaxValue;
@@ -119,16 +119,16 @@ public class TankManager
     /// </summary>
     public void Respawn(int unitId, int[] equips, int enchant, int research, Vector3 spawnPoint, Quaternion spawnRotation, bool showEffect, string playerName, float hp)
     {
-        m_Setup.Networkm_PlayerName = playerName;
+        m_Setup.m_PlayerName = playerName;
         m_Setup.ResetUnit(unitId, equips, enchant, research);
         m_SpawnPosition = spawnPoint;
         m_SpawnRotation = spawnRotation;
 
         m_Health.SetSpawnTime();
 
-        m_Health.CallRpcOnRespawn(unitId, equips, enchant, research, spawnPoint, spawnRotation, showEffect, playerName, hp);
+        m_Health.RpcOnRespawn(unitId, equips, enchant, research, spawnPoint, spawnRotation, showEffect, playerName, hp);
         Reset();
-        m_Health.Networkm_CurrentHealth = hp;
+        m_Health.m_CurrentHealth = hp;
     }
 
     /// <summary>

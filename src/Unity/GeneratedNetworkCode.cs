@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using UnityEngine.Networking;
-using UnityEngine.Networking.NetworkSystem;
 using Object = UnityEngine.Object;
 
 namespace Unity
