@@ -214,13 +214,13 @@ namespace Gateway
 
         // ---- endpoints ----
 
-        /// <summary>ReqGacha's property names are not known, so type, unit-or-equipment and count are read from the values.</summary>
+        /// <summary>type FREE|GOLD|GEM, count 1..10; kind "unit" (ReqGacha) draws unit cards, otherwise equipment.</summary>
         static JObject Gacha(Dictionary<string, string> f)
         {
-            var values = f.Values.ToList();
-            string type = values.FirstOrDefault(v => v == "FREE" || v == "GOLD" || v == "GEM") ?? "GOLD";
-            bool unit = values.Contains("unit");
-            int count = Math.Clamp(values.Select(v => int.TryParse(v, out int n) ? n : 0).Max(), 1, 10);
+            string type = f["type"];
+            bool unit = f.GetValueOrDefault("kind") == "unit";
+            int count = Math.Clamp(I(f, "count"), 1, 10);
+            if (type != "FREE" && type != "GOLD" && type != "GEM") return Err(1300, "bad type");
 
             if (type == "FREE")
             {
@@ -438,11 +438,10 @@ namespace Gateway
             return State("CARDSHOP");
         }
 
-        /// <summary>ShopUnitCard's field names are not fixed: the offer is the one whose seq is among the values.</summary>
         static JObject CardShopBuy(Dictionary<string, string> f)
         {
             var shop = (JArray)Account["CARDSHOP"];
-            var offer = shop.FirstOrDefault(o => f.Values.Contains((string)o["seq"]));
+            var offer = shop.FirstOrDefault(o => (string)o["seq"] == f["seq"]);
             if (offer == null) return Err(1200, "unknown seq");
             if (Pay((int)offer["price"], 0) is JObject e) return e;
             AddCard((int)offer["unit_id"], (int)offer["count"]);

@@ -43,9 +43,8 @@ namespace UnityEngine.Events
                 if (go == null)
                     found = Call(call.target, call.method);
                 else
-                    foreach (var c in go.GetComponentsInChildren<Component>(true))
-                        if (c.gameObject == go && Call(c, call.method))
-                            found = true;
+                    foreach (var c in go.GetComponents<Component>())
+                        found |= Call(c, call.method);
                 if (!found)
                     Debug.LogError("UnityEvent: no method " + call.method + "() on " + call.target.name);
             }
