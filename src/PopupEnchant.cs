@@ -12,7 +12,7 @@ public class PopupEnchant : UIPopup
 	public void Setup(int unitId)
 	{
 		this.unitId = unitId;
-		UnitCard unitCard = GetComponentInChildren<UnitCard>();
+		UnitCard unitCard = GetComponentInChildren<UnitCard>(true);
 		unitCard.Setup(unitId, true);
 		RESPONSE_CARDS cardInfo = UnitCard.UnitCardInfo(unitId);
 		string text = Global.desc.getStrings("ui.enchant_desc").text;

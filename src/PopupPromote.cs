@@ -13,7 +13,7 @@ public class PopupPromote : UIPopup {
     public void Setup(int unitId) {
         this.unitId = unitId;
 
-        UnitCard card = GetComponentInChildren<UnitCard>();
+        UnitCard card = GetComponentInChildren<UnitCard>(true);
         card.Setup(unitId, true);
 
         // The promotion targets level + 1; the description shows that next level as a float.

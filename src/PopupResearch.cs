@@ -79,7 +79,7 @@ public class PopupResearch : UIPopup {
 	public void Setup(int unitId)
 	{
 		this.unitId = unitId;
-		var card = GetComponentInChildren<UnitCard>();		
+		var card = GetComponentInChildren<UnitCard>(true);		
 		card.Setup(unitId, true);		
 
 		selectedCards.Clear();

@@ -179,7 +179,7 @@ public class TankAI : NetworkBehaviour {
 			if ((lastAttackable != attackable) || (lastAttackable == null)) {
 
 				TankAI targetAI = targetObject.GetComponent<TankAI>();
-				Renderer r = targetAI.m_targetCanvas.GetComponentInChildren<Renderer> ();
+				Renderer r = targetAI.m_targetCanvas.GetComponentInChildren<Renderer> (true);
 				r.material.color = attackable ? Color.green : Color.red;
 
 				lastAttackable = attackable;

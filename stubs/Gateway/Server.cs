@@ -28,6 +28,7 @@ namespace Gateway
         public static JObject Account;
 
         static string session;
+        static readonly HashSet<string> sessions = new HashSet<string>();
         static bool hooked;
         static readonly System.Random rnd = new System.Random();
         static readonly int[] ENCHANT = { 0, 2, 2, 4, 4, 6, 6, 8, 8, 10, 10, 12 };
@@ -66,7 +67,7 @@ namespace Gateway
         {
             if (!hooked)
             {
-                Host.OnReset += () => { Account = null; session = null; };
+                Host.OnReset += () => { Account = null; session = null; sessions.Clear(); };
                 hooked = true;
             }
             WebHost.Register(SERVER_LIST, c => new WebReply { Text = new JArray("t1_44_" + Address + "_7778_DEV").ToString(Formatting.None) });
@@ -84,7 +85,7 @@ namespace Gateway
             bool login = path.StartsWith("/user/login_");
             string cookie;
             JObject reply;
-            if (!login && (session == null || !c.Headers.TryGetValue("Cookie", out cookie) || !cookie.Contains(session)))
+            if (!login && (!c.Headers.TryGetValue("Cookie", out cookie) || !sessions.Any(cookie.Contains)))
                 reply = Err(1000, "login required");
             else
             {
@@ -138,6 +139,7 @@ namespace Gateway
                 };
             }
             session = "T1SESSION=" + Guid.NewGuid().ToString("N");
+            sessions.Add(session);
             return State("UID", "TOKEN", "CARDS", "INVENTORY", "RESOURCE", "CONST", "CLAIM", "MAIL", "CARDSHOP");
         }
 

@@ -1,10 +1,12 @@
 // Stand-in for UNET's NetworkServer, NetworkIdentity, NetworkBehaviour, NetworkTransform, the ids, spawn delegates
 // and attributes. Spawning keeps the identity flags as UNET sets them on a host (OnStartServer at spawn, OnStartClient
-// on the next frame). Does not: send anything (Commands and RPCs are plain calls, SyncVars plain fields whose hooks
-// never run), observers, authority transfer, NetworkTransform syncing.
+// on the next frame). A SyncVar hook runs on the host at the end of the frame in which its field changed (no weaver
+// intercepts the assignment). Does not: send anything (Commands and RPCs are plain calls), observers, authority
+// transfer, NetworkTransform syncing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine.Networking
 {
@@ -19,15 +21,38 @@ namespace UnityEngine.Networking
         internal static readonly List<NetworkConnection> conns = new List<NetworkConnection>();
         internal static readonly Dictionary<NetworkInstanceId, NetworkIdentity> objects = new Dictionary<NetworkInstanceId, NetworkIdentity>();
         internal static readonly Dictionary<NetworkHash128, UnSpawnDelegate> unspawners = new Dictionary<NetworkHash128, UnSpawnDelegate>();
+        static readonly Dictionary<(NetworkBehaviour, FieldInfo), object> synced = new Dictionary<(NetworkBehaviour, FieldInfo), object>();
 
         static Net()
         {
+            Host.LateFrame += SyncHooks;
             Host.OnReset += () =>
             {
                 server = client = false; port = 0; nextId = 0; ready = null;
-                ports.Clear(); conns.Clear(); objects.Clear(); unspawners.Clear();
+                ports.Clear(); conns.Clear(); objects.Clear(); unspawners.Clear(); synced.Clear();
                 NetworkManager.singleton = null;
             };
+        }
+
+        // UNET's generated setter calls the hook with the new value while the field still holds the old one, then
+        // stores the value; here that happens once a frame for each hooked field of a spawned object that changed.
+        static void SyncHooks()
+        {
+            if (!client) return;
+            foreach (var nb in objects.Values.Where(ni => ni).SelectMany(ni => ni.GetComponents<NetworkBehaviour>()).ToList())
+                foreach (var f in nb.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    var hook = f.GetCustomAttribute<SyncVarAttribute>()?.hook;
+                    if (hook == null) continue;
+                    object value = f.GetValue(nb), old;
+                    if (synced.TryGetValue((nb, f), out old) && !Equals(old, value))
+                    {
+                        f.SetValue(nb, old);
+                        Host.Call(nb, hook, value);
+                        f.SetValue(nb, value);
+                    }
+                    synced[(nb, f)] = value;
+                }
         }
 
         internal static bool Spawned(NetworkInstanceId id, NetworkIdentity ni)

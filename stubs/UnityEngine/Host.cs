@@ -27,6 +27,7 @@ namespace UnityEngine
         public static bool QuitRequested;
         public static readonly List<Exception> Errors = new List<Exception>();
         public static event Action OnReset;
+        internal static event Action LateFrame;
 
         public static void RegisterScene(int index, string name, Action build) { scenes[index] = (name, build); }
         internal static Scene SceneAt(int index) { return new Scene(index, scenes.TryGetValue(index, out var s) ? s.name : ""); }
@@ -65,6 +66,7 @@ namespace UnityEngine
                     if (!co.done && (co.waitingFor == null || co.waitingFor.done) && frame >= co.resumeFrame && now + 1e-6 >= co.resumeTime) Advance(co);
             }
             foreach (var b in Live()) if (b.m_Started && b.enabled) Call(b, "LateUpdate");
+            LateFrame?.Invoke();
             ProcessDestroy();
             Input.keysDown.Clear();
         }
@@ -92,7 +94,7 @@ namespace UnityEngine
             building = true;
             try { scenes[index].build(); }
             finally { building = false; }
-            foreach (var c in AllBehaviours().ToList()) if (c.gameObject.IsLive) Wake(c);
+            foreach (var c in AllBehaviours().ToList()) if (c.gameObject.IsLive && !c.m_Awoken) Wake(c);
             SceneManager.Loaded(SceneAt(index));
         }
 
