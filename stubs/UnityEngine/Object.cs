@@ -101,7 +101,7 @@ namespace UnityEngine
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     bool stub = t.Assembly == StubAssembly;
-                    if (!stub && (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || !Serializable(f.FieldType))) continue;
+                    if (!stub && (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || !Serializable(f.FieldType))) continue;
                     if (typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     f.SetValue(to, CloneValue(f.GetValue(from), map));
                 }
@@ -111,7 +111,7 @@ namespace UnityEngine
         {
             if (t.IsArray) return Serializable(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
-            return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || t.IsValueType || t.IsSerializable || t.Assembly == StubAssembly;
+            return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || t.IsValueType || t.IsDefined(typeof(SerializableAttribute), false) || t.Assembly == StubAssembly;
         }
 
         static object CloneValue(object v, Dictionary<object, object> map)
@@ -139,7 +139,7 @@ namespace UnityEngine
                 foreach (DictionaryEntry e in dict) nd[e.Key] = CloneValue(e.Value, map);
                 return nd;
             }
-            if (!type.IsSerializable && type.Assembly != StubAssembly) return v;
+            if (!type.IsDefined(typeof(SerializableAttribute), false) && type.Assembly != StubAssembly) return v;
             var copy = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
             map[v] = copy;
             for (var t = type; t != null && t != typeof(object); t = t.BaseType)
