@@ -221,6 +221,10 @@ public class TankHealth : NetworkBehaviour
         state = STATE.dead;
         this.GetComponent<TankBuf>().Clear();
 
+        NetworkConnection myConnection = GetComponent<NetworkIdentity>().connectionToClient;
+        if (myConnection != null)
+            TargetOnDestroy(myConnection, m_nScore.ToString());
+
         RpcOnZeroHealth(owner);
 
 		InternalOnZeroHealth();
