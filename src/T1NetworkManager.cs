@@ -105,6 +105,7 @@ public class T1NetworkManager : NetworkManager
         {
             yield return new WaitForSeconds(CHECK_INTERVAL);
             Debug.LogFormat("current players count = {0}, port = {1}", numPlayers, NetworkServer.listenPort);
+            GameManager.DisconnectZombies();
         }
     }
 
