@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -17,12 +19,38 @@ public abstract class GameTest : IDisposable
 {
     protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "tanks-test-" + Guid.NewGuid().ToString("N"));
 
+    readonly bool server;
+
+    // The game's static fields as at a process start (read before any game code ran).
+    static readonly Dictionary<FieldInfo, object> Statics = typeof(App).Assembly.GetTypes()
+        .Where(t => !t.ContainsGenericParameters)
+        .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+        .Where(f => !f.IsLiteral && !f.IsInitOnly)
+        .ToDictionary(f => f, f => f.GetValue(null));
+
     protected GameTest(bool server = false)
     {
+        this.server = server;
+        Launch();
+    }
+
+    /// <summary>
+    /// The app (re)started on this device: the game's statics as at a process start, the same PlayerPrefs
+    /// folder, the same gateway account.
+    /// </summary>
+    protected void Launch(Action beforeStart = null)
+    {
+        var account = Gateway.Server.Account;
         Host.Reset();
+        foreach (var pair in Statics)
+            pair.Key.SetValue(null, pair.Value is Array a ? a.Clone()
+                : pair.Value is System.Collections.IEnumerable && !(pair.Value is string) ? Activator.CreateInstance(pair.Value.GetType(), pair.Value)
+                : pair.Value);
         Application.persistentDataPath = dataPath;
         Gateway.Server.Register();
+        Gateway.Server.Account = account;
         Example.Scenes.Register(server);
+        beforeStart?.Invoke();
         SceneManager.LoadScene(0);
         Host.Step();
     }
