@@ -17,9 +17,9 @@ namespace Gateway
 {
     public static class Server
     {
-        // Copied from src: T1NetworkManager.GATEWAY_PREFIX and the list URL in UIMainMenu.QueryServer.
+        // From src: T1NetworkManager.GATEWAY_PREFIX, and the start of the host that UIMainMenu.QueryServer asks for the list.
         const string GATEWAY = "https://gateway.example";
-        const string SERVER_LIST = "https://t1.cyneria.com/servers.php";
+        const string SERVER_LIST = "https://t1.";
 
         /// <summary>The address the server list names (the start may set it).</summary>
         public static string Address = "127.0.0.1";
