@@ -137,7 +137,7 @@ namespace Example
             rank.topRank = Add<Image>(rank.gameObject, "TopRank");
             rank.topRankImages = new[] { sprites[0], sprites[0], sprites[0] };
             rank.stars = Obj("Stars", rank.gameObject);
-            rank.youObject = Obj("You", rank.gameObject);
+            rank.youObject = Off(Obj("You", rank.gameObject));
             P("RankingSeperator");
             P("Star", typeof(Image));
             P("StarEmpty", typeof(Image));
@@ -156,7 +156,9 @@ namespace Example
             var detail = Popup<PopupEquipDetail>(assets, "EquipDetail", true);
             detail.equipCard = Equip(Obj("EquipCard", detail.gameObject));
             detail.EquipButton = Btn(detail.gameObject, "Equip", detail, "OnEquip");
+            detail.equipCard.upgradableObject = Off(Obj("Upgradable", detail.equipCard.gameObject));
             detail.upgradePrice = Price(detail.upgradeButton = Btn(detail.gameObject, "Upgrade", detail, "OnUpgrade"));
+            detail.upgradeButton.gameObject.AddComponent<CanvasGroup>();
             detail.upgradeEquipPrice = Price(detail.upgradeEquipButton = Btn(detail.gameObject, "UpgradeEquip", detail, "OnUpgradeEquip"));
             detail.sellButton = Btn(detail.gameObject, "Sell", detail, "OnSell");
             foreach (var popup in new[] { "ResponseEquipPopup", "ResponseCardPopup", "PromotePopup", "EquipDetail" })
