@@ -613,7 +613,16 @@ public class GameManager : NetworkBehaviour
             return null;
         }
 
-        ReconnectInfo reconnect = JsonConvert.DeserializeObject<ReconnectInfo>(json);
+        ReconnectInfo reconnect;
+        try
+        {
+            reconnect = JsonConvert.DeserializeObject<ReconnectInfo>(json);
+        }
+        catch
+        {
+            return null;
+        }
+
         if (reconnect == null)
         {
             return null;

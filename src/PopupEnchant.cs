@@ -20,7 +20,7 @@ public class PopupEnchant : UIPopup
 		descriptionText.text = string.Format(text, (5 * (cardInfo.enchant+1)));
 		// Reads the next level's cost, so the table needs an entry one past the current enchant.
 		int gem = GameConst.ENCHANT_REQUIRED_GEM[cardInfo.enchant + 1];
-		UICommon.SetupBuyButtonLabel(enchantButton, enchantPrice, gem, Global.userData.resource.gold_balance);
+		UICommon.SetupBuyButtonLabel(enchantButton, enchantPrice, gem, Global.userData.resource.gem_balance);
 	}
 
 	public void OnEnchant()

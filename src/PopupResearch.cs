@@ -67,6 +67,7 @@ public class PopupResearch : UIPopup {
 			GameObject copy = SpawnManager.instance.GetPool("ResearchCard").GetFromPool(Vector3.zero);
 			copy.transform.SetParent(contents.transform, false);			
 			var card = copy.GetComponent<UnitCard>();
+			card.multiselectMode = UnitCard.MultiSelectMode.Add;
 			card.Setup(desc.id, true);			
 			
 			// Add throws on a duplicate key, so callers must clear selectedCards before calling

@@ -547,8 +547,8 @@ public class UIMainMenu : MonoBehaviour
 	{
 		if(!popupDetail.gameObject.activeSelf)
 		{
-			popupDetail.Setup(unitId);
 			popupDetail.Show(true);
+			popupDetail.Setup(unitId);
 		}
 	}
 

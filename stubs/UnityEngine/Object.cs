@@ -427,12 +427,18 @@ namespace UnityEngine
 
     public sealed class RectTransform : Transform
     {
-        public Vector2 anchoredPosition, anchorMin, anchorMax, sizeDelta, pivot = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMin, anchorMax, sizeDelta, pivot = new Vector2(0.5f, 0.5f);
+        // Anchors are taken to sit at the parent's pivot, where the anchored position is the local one.
+        public Vector2 anchoredPosition
+        {
+            get { return localPosition; }
+            set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
+        }
         public Rect rect { get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); } }
         internal override void CopyPose(Transform to)
         {
             base.CopyPose(to);
-            if (to is RectTransform r) { r.anchoredPosition = anchoredPosition; r.anchorMin = anchorMin; r.anchorMax = anchorMax; r.sizeDelta = sizeDelta; r.pivot = pivot; }
+            if (to is RectTransform r) { r.anchorMin = anchorMin; r.anchorMax = anchorMax; r.sizeDelta = sizeDelta; r.pivot = pivot; }
         }
     }
 }
