@@ -55,20 +55,6 @@ public class AccountTests : GameTest
         return reply;
     }
 
-    static object Ach(string method, string name = null)
-    {
-        var m = typeof(App).Assembly.GetType("AchievementManager").GetMethod(method);
-        return m.Invoke(null, m.GetParameters().Length == 0 ? null : new object[] { name });
-    }
-
-    static bool Aim(Vector3 muzzle, float speed, Vector3 target, Vector3 targetVelocity, float gravity, out Vector3 velocity)
-    {
-        var args = new object[] { muzzle, speed, target, targetVelocity, gravity, null };
-        bool hit = (bool)typeof(App).Assembly.GetType("GameUtilities").GetMethod("PredictiveAim").Invoke(null, args);
-        velocity = (Vector3)args[5];
-        return hit;
-    }
-
     static T1NetworkManager.WebResponseType Reply(int errno, int gold)
     {
         return new T1NetworkManager.WebResponseType { errno = errno, errmsg = "e", RESOURCE = new RESPONSE_RESOURCE { gold_balance = gold } };
@@ -311,7 +297,7 @@ public class AccountTests : GameTest
     {
         Vector3 muzzle = new Vector3(1, 0, 2), target = new Vector3(21, 0, 12), tv = new Vector3(3, 0, -4);
         Vector3 v;
-        Assert.True(Aim(muzzle, 20f, target, tv, 0f, out v));
+        Assert.True(GameUtilities.PredictiveAim(muzzle, 20f, target, tv, 0f, out v));
         Assert.Equal(20f, v.magnitude, 3);
         Vector3 toTarget = target - muzzle, rel = v - tv;
         Assert.Equal(0f, Vector3.Cross(rel, toTarget).magnitude, 2);
@@ -322,12 +308,12 @@ public class AccountTests : GameTest
     public void Rule_PredictiveAim_EqualSpeedNoSolutionAndGravity()
     {
         Vector3 v;
-        Assert.True(Aim(Vector3.zero, 20f, new Vector3(10, 0, 0), new Vector3(-12, 0, 16), 0f, out v));
+        Assert.True(GameUtilities.PredictiveAim(Vector3.zero, 20f, new Vector3(10, 0, 0), new Vector3(-12, 0, 16), 0f, out v));
         Assert.Equal(12f, v.x, 3);
         Assert.Equal(16f, v.z, 3);
-        Assert.False(Aim(Vector3.zero, 5f, new Vector3(10, 0, 0), new Vector3(20, 0, 0), 0f, out v));
+        Assert.False(GameUtilities.PredictiveAim(Vector3.zero, 5f, new Vector3(10, 0, 0), new Vector3(20, 0, 0), 0f, out v));
         Assert.Equal(5f, v.magnitude, 3);
-        Assert.True(Aim(Vector3.zero, 20f, new Vector3(20, 0, 0), Vector3.zero, 9.8f, out v));
+        Assert.True(GameUtilities.PredictiveAim(Vector3.zero, 20f, new Vector3(20, 0, 0), Vector3.zero, 9.8f, out v));
         Assert.Equal(20f, v.x, 3);
         Assert.Equal(4.9f, v.y, 3);
     }
@@ -389,16 +375,16 @@ public class AccountTests : GameTest
         var service = PlayGamesPlatform.Instance.GetAchievement(GPGSIds.achievement_beginner__uk);
         service.IsIncremental = true;
         for (int i = 1; i <= 4; i++)
-            Ach("DoAchievement", name);
+            AchievementManager.DoAchievement(name);
         Assert.Equal(4, Global.userData.achievements[name]);
-        Assert.False((bool)Ach("IsUnlocked", name));
+        Assert.False(AchievementManager.IsUnlocked(name));
         Assert.Null(Live<UIAchievement>());
-        Ach("DoAchievement", name);
-        Assert.True((bool)Ach("IsUnlocked", name));
+        AchievementManager.DoAchievement(name);
+        Assert.True(AchievementManager.IsUnlocked(name));
         Wait(0.1f);
         Assert.Single(UnityEngine.Object.FindObjectsOfType<UIAchievement>());
         Wait(4);
-        Ach("DoAchievement", name);
+        AchievementManager.DoAchievement(name);
         Wait(0.1f);
         Assert.Equal(5, Global.userData.achievements[name]);
         Assert.Equal(5, service.CurrentSteps);
@@ -410,12 +396,12 @@ public class AccountTests : GameTest
     public void Rule_Achievement_UnknownNameIgnored()
     {
         Wait(3);
-        Ach("DoAchievement", "achievement_nope");
-        Ach("Unlock", "achievement_nope");
+        AchievementManager.DoAchievement("achievement_nope");
+        AchievementManager.Unlock("achievement_nope");
         Assert.False(Global.userData.achievements.ContainsKey("achievement_nope"));
-        Assert.True((bool)Ach("IsUnlocked", "achievement_nope"));
-        Assert.Equal(string.Empty, Ach("GetLockDescription", "achievement_nope"));
-        Assert.Equal(0f, Ach("GetUnlockProgress", "achievement_nope"));
+        Assert.True(AchievementManager.IsUnlocked("achievement_nope"));
+        Assert.Equal(string.Empty, AchievementManager.GetLockDescription("achievement_nope"));
+        Assert.Equal(0f, AchievementManager.GetUnlockProgress("achievement_nope"));
     }
 
     [Fact]
@@ -425,17 +411,17 @@ public class AccountTests : GameTest
         var platform = PlayGamesPlatform.Instance;
         platform.GetAchievement(GPGSIds.achievement_expert__uk).IsUnlocked = true;
         platform.GetAchievement(GPGSIds.achievement_hunter__uk).CurrentSteps = 4;
-        Ach("Unlock", "achievement_master__uk");
-        Ach("Sync");
-        Assert.True((bool)Ach("IsUnlocked", "achievement_expert__uk"));
+        AchievementManager.Unlock("achievement_master__uk");
+        AchievementManager.Sync();
+        Assert.True(AchievementManager.IsUnlocked("achievement_expert__uk"));
         Assert.Equal(4, Global.userData.achievements["achievement_hunter__uk"]);
         Assert.True(platform.GetAchievement(GPGSIds.achievement_master__uk).IsUnlocked);
 
         Global.userData.lastUserId = "someone-else";
         Global.userData.achievements["achievement_nope"] = 1;
-        Ach("Sync");
+        AchievementManager.Sync();
         Assert.False(Global.userData.achievements.ContainsKey("achievement_nope"));
-        Assert.True((bool)Ach("IsUnlocked", "achievement_expert__uk"));
+        Assert.True(AchievementManager.IsUnlocked("achievement_expert__uk"));
         Assert.Equal("local-player", Global.userData.lastUserId);
     }
 }
