@@ -51,7 +51,7 @@ public class Pool
 
         // Removes entries that Unity has destroyed, which compare equal to null, so the loop below
         // never touches a destroyed object.
-        while (m_Pool.Remove(null)) { }
+        m_Pool.RemoveAll(go => go == null);
 
         // find inactive in pool
         foreach (GameObject go in m_Pool)

@@ -55,7 +55,7 @@ public class TankExp : NetworkBehaviour {
         var player = GameManager.GetMyObject();
         if (GameManager.GetMyObject() == this.gameObject)
         {
-            var exp_bar = GameObject.Find("UI/ExpCanvas/Slider");
+            var exp_bar = GameObject.Find("UI/ExpCanvas").transform.Find("Slider").gameObject;
             var currentId = player.GetComponent<TankSetup>().desc.id;
             var nextUpg = PopupUpgrade.GetNextIds(currentId);
             if (nextUpg.Length > 0 && currentId != 0)
