@@ -330,7 +330,7 @@ namespace Example
             ai.NPCSpawnIds = new[] { new AISpawner.NPC_SPAWN_SET { id = 1000, count = 3, tanks = new System.Collections.Generic.List<TankManager>() } }.ToList();
             ai.AISpawnIds = new[] { 1, 2, 3 }.Select(t => new AISpawner.AI_SPAWN_SET { tier = t, count = 4 - t, tanks = new System.Collections.Generic.List<TankManager>() }).ToList();
             var items = Obj("ItemSpawner", null, typeof(ItemSpawner)).GetComponent<ItemSpawner>();
-            items.itemId = 10000;
+            items.itemId = 10001;
             items.interval = 30;
         }
     }
