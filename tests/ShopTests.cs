@@ -50,6 +50,18 @@ public class ShopTests : GameTest
     }
 
     [Fact]
+    public void Rule_BackKey_ClosesTheTopmostPopup()
+    {
+        Click("UI/MenuPanel/Inventory");
+        Click("UI/MenuPanel/Shop");
+        Wait(1);
+        Input.SetKeyDown(KeyCode.Escape);
+        Wait(1);
+        Assert.False(Live<PopupShop>());
+        Assert.True(Live<PopupInventory>());
+    }
+
+    [Fact]
     public void Job09_Inventory_TenDrawShowsRewardsOneByOne()
     {
         Click("UI/MenuPanel/Inventory");

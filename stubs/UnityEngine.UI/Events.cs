@@ -23,7 +23,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) { m_Runtime += call; }
 
-        public void RemoveAllListeners() { m_Runtime = null; }
 
         // Stand-in: what a listener wired in the editor is: a method with no parameters, by name,
         // on the target component or (for a GameObject target) on each of its components.

@@ -67,7 +67,6 @@ namespace UnityEngine
     {
         public AudioClip clip { get; set; }
         public float pitch { get; set; } = 1f;
-        public float volume { get; set; } = 1f;
         public bool loop { get; set; }
         // Stand-in: true from Play() until Stop(); a clip never ends by itself.
         public bool isPlaying { get; private set; }

@@ -251,7 +251,6 @@ namespace UnityEngine
         public static float time { get { return (float)Host.now; } }
         public static float deltaTime { get { return Host.FrameTime; } }
         public static float realtimeSinceStartup { get { return (float)Host.now; } }
-        public static int frameCount { get { return Host.frame; } }
     }
 
     public static class Application
@@ -274,7 +273,6 @@ namespace UnityEngine
     {
         public static void Log(object message) { Console.WriteLine(message); }
         public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-        public static void LogWarning(object message) { Log("Warning: " + message); }
         public static void LogError(object message) { Log("Error: " + message); }
         public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void LogException(Exception exception) { Host.Errors.Add(exception); LogError(exception); }
@@ -301,16 +299,14 @@ namespace UnityEngine
     public static class Input
     {
         internal static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
-        static readonly HashSet<int> buttons = new HashSet<int>();
         static Touch[] m_Touches = new Touch[0];
         public static Touch[] touches { get { return m_Touches; } }
         public static int touchCount { get { return m_Touches.Length; } }
-        public static bool GetMouseButton(int button) { return buttons.Contains(button); }
+        public static bool GetMouseButton(int button) { return false; }
         public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
         public static void SetTouches(params Touch[] touches) { m_Touches = touches; }
         public static void SetKeyDown(KeyCode key) { keysDown.Add(key); }
-        public static void SetMouseButton(int button, bool down) { if (down) buttons.Add(button); else buttons.Remove(button); }
-        internal static void Reset() { keysDown.Clear(); buttons.Clear(); m_Touches = new Touch[0]; }
+        internal static void Reset() { keysDown.Clear(); m_Touches = new Touch[0]; }
     }
 
     public static class PlayerPrefs

@@ -295,7 +295,6 @@ namespace UnityEngine
                 Host.Call(this, value ? "OnEnable" : "OnDisable");
             }
         }
-        public bool isActiveAndEnabled { get { return m_Enabled && gameObject.IsLive; } }
     }
 
     public class YieldInstruction { }
@@ -331,14 +330,12 @@ namespace UnityEngine
             Host.Advance(co);
             return co;
         }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) { routine.done = true; m_Coroutines.Remove(routine); } }
         public void StopAllCoroutines() { foreach (var c in m_Coroutines) c.done = true; m_Coroutines.Clear(); }
 
         public void Invoke(string methodName, float time) { m_Invokes.Add((methodName, Time.time + time, -1)); }
         public void InvokeRepeating(string methodName, float time, float repeatRate) { m_Invokes.Add((methodName, Time.time + time, repeatRate)); }
         public void CancelInvoke() { m_Invokes.Clear(); }
         public void CancelInvoke(string methodName) { m_Invokes.RemoveAll(i => i.method == methodName); }
-        public bool IsInvoking(string methodName) { return m_Invokes.Any(i => i.method == methodName); }
     }
 
     public class Transform : Component, IEnumerable
@@ -392,8 +389,6 @@ namespace UnityEngine
 
         public Transform parent { get { return m_Parent; } set { SetParent(value, true); } }
         public Transform root { get { return m_Parent == null ? this : m_Parent.root; } }
-        public int childCount { get { return m_Children.Count; } }
-        public Transform GetChild(int index) { return m_Children[index]; }
 
         public void SetParent(Transform parent) { SetParent(parent, true); }
         public void SetParent(Transform parent, bool worldPositionStays)

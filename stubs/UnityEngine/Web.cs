@@ -187,7 +187,6 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
         public long responseCode { get { return reply == null ? -1 : reply.Status; } }
         public string error { get { return reply?.Error; } }
-        public bool isError { get { return reply != null && reply.Status == 0; } }
 
         public Dictionary<string, string> GetResponseHeaders()
         {
