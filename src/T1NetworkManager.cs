@@ -165,7 +165,7 @@ public class T1NetworkManager : NetworkManager
 
             // Gives up once the port passes MAX_PORT, allowing at most 100 ports from the default
             // start.
-            if (port > MAX_PORT)
+            if (port > MAX_PORT && !NetworkServer.active)
                 Application.Quit();
         }
     }

@@ -20,7 +20,7 @@ public class UIRankingCount : UICountLabel
 
 	void CheckRanking()
 	{
-		var lastTime = Util.DateTimeFromUnixTime(Global.userData.lastRankingCheck);
+		var lastTime = Util.DateTimeFromUnixTime(Global.userData.lastRankingCheck).ToUniversalTime();
 		// Uses the UTC day of the month. Attendance uses local time, so the two can roll over at
 		// different moments.
 		if(DateTime.UtcNow.Day != lastTime.Day)

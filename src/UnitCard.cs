@@ -73,7 +73,7 @@ public class UnitCard : MonoBehaviour
 
         // Once within 0.01 of the target, nothing more is written, so a settled card does no
         // per-frame work.
-        if (System.Math.Abs(scaleX - newScale) < 0.01f)
+        if (System.Math.Abs(scaleX - targetScale) < 0.01f)
             return;
 
         GetComponent<RectTransform>().localScale = new Vector3(newScale, newScale, 1);

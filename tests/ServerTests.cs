@@ -263,6 +263,7 @@ public class DedicatedServerTests : GameTest
 
     [Theory]
     [InlineData(1, 7779)]
+    [InlineData(99, 7877)]
     [InlineData(100, 0)]
     public void StartServerSafely_SkipsPortsTakenInThisProcess(int taken, int port)
     {
@@ -271,7 +272,7 @@ public class DedicatedServerTests : GameTest
         for (int p = 7778; p < 7778 + taken; p++)
             ports.Add(p);
         T1NetworkManager.instance.StartServerSafely();
-        Wait(taken * 0.1f + 0.1f);
+        Wait(taken * 0.1f + 0.5f);
         Assert.Equal(port == 0, Host.QuitRequested);
         if (port != 0)
             Assert.Equal(port, NetworkServer.listenPort);

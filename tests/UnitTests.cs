@@ -89,6 +89,7 @@ public class UnitTests : GameTest
         var content = Find(Carousel);
         Assert.Equal(new[] { 100, 200, 300, 400, 500 }, Units(Carousel));
         Assert.Equal(100, PopupSelect.selectedUnitId);
+        Assert.InRange(CardOf(Carousel, 100).transform.localScale.x, 2.39f, 2.41f);
 
         var renault = CardOf(Carousel, 500);
         // The user drags the carousel until the Renault card is in the middle.
