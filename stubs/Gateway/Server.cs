@@ -27,9 +27,7 @@ namespace Gateway
         /// <summary>The account (null before the first login): UID, TOKEN, NAME, SEQ and the reply lists by their reply names.</summary>
         public static JObject Account;
 
-        static string session;
         static readonly HashSet<string> sessions = new HashSet<string>();
-        static bool hooked;
         static readonly System.Random rnd = new System.Random();
         static readonly int[] ENCHANT = { 0, 2, 2, 4, 4, 6, 6, 8, 8, 10, 10, 12 };
         static readonly int[] BONUS = { 0, 10, 20, 30, 50, 100 };
@@ -63,13 +61,13 @@ namespace Gateway
             { "/ranking.php", f => { var r = Ranking(I(f, "day")); return new JObject { ["RANK"] = r.me, ["RANKING"] = r.list }; } },
         };
 
+        static Server()
+        {
+            Host.OnReset += () => { Account = null; sessions.Clear(); };
+        }
+
         public static void Register()
         {
-            if (!hooked)
-            {
-                Host.OnReset += () => { Account = null; session = null; sessions.Clear(); };
-                hooked = true;
-            }
             WebHost.Register(SERVER_LIST, c => new WebReply { Text = new JArray("t1_44_" + Address + "_7778_DEV").ToString(Formatting.None) });
             WebHost.Register(GATEWAY, Handle);
         }
@@ -95,7 +93,11 @@ namespace Gateway
 
             var web = new WebReply { Text = reply.ToString(Formatting.None) };
             if (login && reply["errno"] == null)
+            {
+                string session = "T1SESSION=" + Guid.NewGuid().ToString("N");
+                sessions.Add(session);
                 web.Headers["Set-Cookie"] = session + "; path=/";
+            }
             return web;
         }
 
@@ -138,8 +140,6 @@ namespace Gateway
                     ["CARDSHOP"] = new JArray(),
                 };
             }
-            session = "T1SESSION=" + Guid.NewGuid().ToString("N");
-            sessions.Add(session);
             return State("UID", "TOKEN", "CARDS", "INVENTORY", "RESOURCE", "CONST", "CLAIM", "MAIL", "CARDSHOP");
         }
 
@@ -177,11 +177,23 @@ namespace Gateway
             else card["count"] = (int)card["count"] + count;
         }
 
-        static JObject NewItem(int eid, int? mountedIn)
+        static int NextSeq()
         {
             int seq = (int)Account["SEQ"] + 1;
             Account["SEQ"] = seq;
-            var item = new JObject { ["seq"] = seq, ["eid"] = eid, ["mounted_in"] = mountedIn };
+            return seq;
+        }
+
+        /// <summary>Takes the unit's item of this type off.</summary>
+        static void Unmount(int unitId, int type)
+        {
+            foreach (var other in Inv.Where(e => MountedIn(e, unitId) && Num(EquipOf((int)e["eid"])["type"]) == type))
+                other["mounted_in"] = null;
+        }
+
+        static JObject NewItem(int eid, int? mountedIn)
+        {
+            var item = new JObject { ["seq"] = NextSeq(), ["eid"] = eid, ["mounted_in"] = mountedIn };
             Inv.Add(item);
             return item;
         }
@@ -265,9 +277,7 @@ namespace Gateway
             int unitId = I(f, "card");
             var item = ItemOf(I(f, "seq"));
             if (item == null) return Err(1200, "unknown seq");
-            int type = Num(EquipOf((int)item["eid"])["type"]);
-            foreach (var other in Inv.Where(e => MountedIn(e, unitId) && Num(EquipOf((int)e["eid"])["type"]) == type))
-                other["mounted_in"] = null;
+            Unmount(unitId, Num(EquipOf((int)item["eid"])["type"]));
             item["mounted_in"] = unitId;
             return State("INVENTORY");
         }
@@ -288,8 +298,7 @@ namespace Gateway
 
             foreach (var copy in copies) copy.Remove();
             if (unitId > 0)
-                foreach (var other in Inv.Where(x => MountedIn(x, unitId) && Num(EquipOf((int)x["eid"])["type"]) == Num(desc["type"])))
-                    other["mounted_in"] = null;
+                Unmount(unitId, Num(desc["type"]));
             NewItem((int)next["id"], unitId > 0 ? unitId : (int?)null);
             return State("INVENTORY", "RESOURCE");
         }
@@ -432,9 +441,7 @@ namespace Gateway
                 for (int i = 0; i < 3; i++)
                 {
                     var u = Pick(units);
-                    int seq = (int)Account["SEQ"] + 1;
-                    Account["SEQ"] = seq;
-                    shop.Add(new JObject { ["seq"] = seq, ["unit_id"] = u["id"], ["price"] = 500 * (Num(u["rarity"]) + 1), ["count"] = 1, ["rtime"] = now });
+                    shop.Add(new JObject { ["seq"] = NextSeq(), ["unit_id"] = u["id"], ["price"] = 500 * (Num(u["rarity"]) + 1), ["count"] = 1, ["rtime"] = now });
                 }
             }
             return State("CARDSHOP");

@@ -6,12 +6,10 @@ using UnityEngine;
 public class NativeShare : MonoBehaviour
 {
     public int screenshotCount;
-    public string lastScreenshotPath;
 
     public void SaveScreenshot()
     {
         screenshotCount++;
-        lastScreenshotPath = Path.Combine(Application.persistentDataPath, "screenshot" + screenshotCount + ".png");
-        Debug.Log("NativeShare: screenshot " + lastScreenshotPath);
+        Debug.Log("NativeShare: screenshot " + Path.Combine(Application.persistentDataPath, "screenshot" + screenshotCount + ".png"));
     }
 }

@@ -21,9 +21,8 @@ namespace UnityEngine.Networking
     public class NetworkConnection
     {
         internal GameObject player;
-        internal NetworkConnection(string address, int connectionId) { this.address = address; this.connectionId = connectionId; }
+        internal NetworkConnection(string address) { this.address = address; }
         public string address { get; private set; }
-        public int connectionId { get; private set; }
         public bool isConnected { get; internal set; }
         // The only connection that can connect is the host's local one, which is never silent.
         public float lastMessageTime { get { return isConnected ? Time.time : 0f; } }
@@ -67,7 +66,6 @@ namespace UnityEngine.Networking
         public static NetworkManager singleton;
         public string offlineScene = "";
         public string onlineScene = "";
-        public GameObject playerPrefab;
         public string networkAddress = "localhost";
         public int networkPort = 7777;
         public ConnectionConfig connectionConfig = new ConnectionConfig();
@@ -78,7 +76,6 @@ namespace UnityEngine.Networking
         // Like UNET's (dontDestroyOnLoad on): the first manager survives scene loads, later ones are destroyed.
         void Awake()
         {
-            if (singleton == this) return;
             if (singleton) { Destroy(gameObject); return; }
             singleton = this;
             DontDestroyOnLoad(gameObject);
@@ -135,7 +132,7 @@ namespace UnityEngine.Networking
         {
             if (!Listen()) return null;
             Net.client = true;
-            m_Client = m_Pending = new NetworkConnection("localConnection", 0) { isConnected = true };
+            m_Client = m_Pending = new NetworkConnection("localConnection") { isConnected = true };
             Net.conns.Add(m_Client);
             OnServerConnect(m_Client);
             if (!Load(onlineScene)) OnlineSceneLoaded();
@@ -146,7 +143,7 @@ namespace UnityEngine.Networking
         public NetworkClient StartClient()
         {
             Net.client = true;
-            var conn = m_Client = new NetworkConnection(networkAddress, 0);
+            var conn = m_Client = new NetworkConnection(networkAddress);
             Host.Schedule(0, () =>
             {
                 if (m_Client != conn) return;
@@ -174,30 +171,14 @@ namespace UnityEngine.Networking
 
         public virtual void OnServerConnect(NetworkConnection conn) { }
 
-        // UNET's base destroys the connection's objects.
-        public virtual void OnServerDisconnect(NetworkConnection conn)
-        {
-            foreach (var id in conn.clientOwnedObjects.ToArray())
-            {
-                var obj = NetworkServer.FindLocalObject(id);
-                if (obj) { NetworkServer.UnSpawn(obj); Destroy(obj); }
-            }
-        }
+        public virtual void OnServerDisconnect(NetworkConnection conn) { }
 
         public virtual void OnServerError(NetworkConnection conn, int errorCode) { }
 
-        public virtual void OnServerAddPlayer(NetworkConnection conn, short playerControllerId)
-        {
-            if (playerPrefab) NetworkServer.AddPlayerForConnection(conn, Instantiate(playerPrefab), playerControllerId);
-        }
+        public virtual void OnServerAddPlayer(NetworkConnection conn, short playerControllerId) { }
 
-        // T1NetworkManager readies and adds its player itself before calling this.
-        public virtual void OnClientConnect(NetworkConnection conn)
-        {
-            if (Net.ready != null) return;
-            ClientScene.Ready(conn);
-            ClientScene.AddPlayer(0);
-        }
+        // T1NetworkManager readies and adds its player itself.
+        public virtual void OnClientConnect(NetworkConnection conn) { }
 
         public virtual void OnClientDisconnect(NetworkConnection conn) { StopClient(); }
 

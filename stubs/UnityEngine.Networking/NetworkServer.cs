@@ -22,6 +22,7 @@ namespace UnityEngine.Networking
         internal static readonly Dictionary<NetworkInstanceId, NetworkIdentity> objects = new Dictionary<NetworkInstanceId, NetworkIdentity>();
         internal static readonly Dictionary<NetworkHash128, UnSpawnDelegate> unspawners = new Dictionary<NetworkHash128, UnSpawnDelegate>();
         static readonly Dictionary<(NetworkBehaviour, FieldInfo), object> synced = new Dictionary<(NetworkBehaviour, FieldInfo), object>();
+        static readonly Dictionary<Type, (FieldInfo field, string hook)[]> hooks = new Dictionary<Type, (FieldInfo, string)[]>();
 
         static Net()
         {
@@ -40,10 +41,8 @@ namespace UnityEngine.Networking
         {
             if (!client) return;
             foreach (var nb in objects.Values.Where(ni => ni).SelectMany(ni => ni.GetComponents<NetworkBehaviour>()).ToList())
-                foreach (var f in nb.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                foreach (var (f, hook) in Hooks(nb.GetType()))
                 {
-                    var hook = f.GetCustomAttribute<SyncVarAttribute>()?.hook;
-                    if (hook == null) continue;
                     object value = f.GetValue(nb), old;
                     if (synced.TryGetValue((nb, f), out old) && !Equals(old, value))
                     {
@@ -53,6 +52,15 @@ namespace UnityEngine.Networking
                     }
                     synced[(nb, f)] = value;
                 }
+        }
+
+        // A type's fields with a SyncVar hook, looked up once per type.
+        static (FieldInfo field, string hook)[] Hooks(Type type)
+        {
+            if (!hooks.TryGetValue(type, out var h))
+                hooks[type] = h = type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                    .Select(f => (f, f.GetCustomAttribute<SyncVarAttribute>()?.hook)).Where(x => x.Item2 != null).ToArray();
+            return h;
         }
 
         internal static bool Spawned(NetworkInstanceId id, NetworkIdentity ni)

@@ -25,8 +25,8 @@ namespace Vectrosity
     public class VectorLine
     {
         readonly string name;
-        public List<Vector3> points3;
-        public List<Vector2> points2;
+        readonly List<Vector3> points3;
+        readonly List<Vector2> points2;
         public bool active = true;
         public string endCap;
         RectTransform rt;
@@ -84,11 +84,8 @@ namespace Vectrosity
         public float GetLength()
         {
             float length = 0f;
-            int n = points3 != null ? points3.Count : points2.Count;
-            for (int i = 1; i < n; i++)
-            {
-                length += points3 != null ? (points3[i] - points3[i - 1]).magnitude : (points2[i] - points2[i - 1]).magnitude;
-            }
+            for (int i = 1; i < points3.Count; i++)
+                length += (points3[i] - points3[i - 1]).magnitude;
             return length;
         }
 
