@@ -161,7 +161,7 @@ namespace Example
             detail.upgradeButton.gameObject.AddComponent<CanvasGroup>();
             detail.upgradeEquipPrice = Price(detail.upgradeEquipButton = Btn(detail.gameObject, "UpgradeEquip", detail, "OnUpgradeEquip"));
             detail.sellButton = Btn(detail.gameObject, "Sell", detail, "OnSell");
-            foreach (var popup in new[] { "ResponseEquipPopup", "ResponseCardPopup", "PromotePopup", "EquipDetail" })
+            foreach (var popup in new[] { "MessageBox", "ResponseEquipPopup", "ResponseCardPopup", "PromotePopup", "EquipDetail" })
                 Prefab(popup).GetComponent<UIPopup>().DestroyOnClose = true;
         }
 

@@ -29,7 +29,6 @@ public static class UICommon
     {
         GameObject go = GameObject.Instantiate(PrefabHolder.instance.GetPrefab("MessageBox"), GameObject.Find("UI").transform, false);
         MessageBox box = go.GetComponent<MessageBox>();
-        box.DestroyOnClose = true;
         SetLabel(go.transform, "Text", message);
         SetActive(go.transform, "Cancel", showCancel);
         go.transform.Find("OK").GetComponent<Button>().onClick.AddListener(() =>

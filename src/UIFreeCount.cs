@@ -10,16 +10,6 @@ public class UIFreeCount : UICountLabel
 
     public RESOURCE_TYPE type;
 
-    void Start()
-    {
-        UpdateLabel();
-    }
-
-    void OnResourceChanged()
-    {
-        UpdateLabel();
-    }
-
     public override int GetCount()
     {
         RESPONSE_RESOURCE resource = Global.userData.resource;

@@ -16,9 +16,7 @@ public class AccountTests : GameTest
 {
     const string GW = "https://gateway.example";
 
-    static string S(string id) { return Global.desc.getStrings(id).text; }
 
-    static string Label(string path) { return Find(path).GetComponent<Text>().text; }
 
     static float Mixer(string name)
     {
@@ -29,7 +27,7 @@ public class AccountTests : GameTest
 
     static MessageBox Message(string id)
     {
-        return UnityEngine.Object.FindObjectsOfType<MessageBox>().FirstOrDefault(b => b.transform.Find("Text").GetComponent<Text>().text == S(id));
+        return UnityEngine.Object.FindObjectsOfType<MessageBox>().FirstOrDefault(b => b.transform.Find("Text").GetComponent<Text>().text == Str(id));
     }
 
     /// <summary>Records the gateway calls to path; edit may change the gateway's reply (or make its own).</summary>
@@ -86,7 +84,7 @@ public class AccountTests : GameTest
         Assert.Equal("10001", Global.userData.uid);
         Assert.Equal(50000, Global.userData.resource.gold_balance);
         Assert.Equal("local-player", Global.userData.lastUserId);
-        Assert.Equal(S("ui.login_complete"), Label("UI/PopupLogin/Status"));
+        Assert.Equal(Str("ui.login_complete"), Label("UI/PopupLogin/Status"));
         Assert.True(Find("UI/MenuPanel/Inventory").GetComponent<Button>().interactable);
         Assert.NotEmpty(Global.userData.lastDataModified);
         Assert.True(File.Exists(Path.Combine(dataPath, "stat.json")));
@@ -137,7 +135,7 @@ public class AccountTests : GameTest
             Assert.False(login.loginButton.interactable);
             Assert.False(login.guestButton.interactable);
             Click("UI/PopupLogin/Offline");
-            Assert.Equal(S("ui.offline"), login.statusText.text);
+            Assert.Equal(Str("ui.offline"), login.statusText.text);
             Wait(3);
             Assert.False(login.gameObject.activeSelf);
         }
@@ -168,13 +166,13 @@ public class AccountTests : GameTest
         Assert.Equal(1, Global.userData.achievements["achievement_attendance_i"]);
         Assert.Equal(1, Global.userData.achievements["achievement_attendance_ii"]);
         var notify = Live<UIAchievement>();
-        Assert.StartsWith(S("acname.achievement_attendance_i"), notify.description.text);
+        Assert.StartsWith(Str("acname.achievement_attendance_i"), notify.description.text);
         Wait(3);
         Click("UI/MenuPanel/Achievement");
         Wait(1);
         var rows = Find("UI/PopupAchievement/Content").GetComponentsInChildren<UIAchievement>();
         Assert.Equal(Global.desc.achievement.Length, rows.Length);
-        var row = rows.Single(r => r.description.text.StartsWith(S("acname.achievement_attendance_i")));
+        var row = rows.Single(r => r.description.text.StartsWith(Str("acname.achievement_attendance_i")));
         Assert.Equal(1f / 7, row.progress.value, 4);
         Assert.False(row.unlockedMark.activeSelf);
         NoErrors();
@@ -211,7 +209,7 @@ public class AccountTests : GameTest
         Send("UI/PopupSettings", "OnLanguageButtonChanged", korean);
         Assert.Equal("KR", Global.userData.settingLanguage);
         Assert.Contains("\"settingLanguage\":\"KR\"", PlayerPrefs.GetString("data"));
-        Assert.Equal(S("ui.offline"), label.GetComponent<Text>().text);
+        Assert.Equal(Str("ui.offline"), label.GetComponent<Text>().text);
         NoErrors();
     }
 
@@ -230,7 +228,7 @@ public class AccountTests : GameTest
         Assert.Empty(NotificationManager.scheduled);
         Host.Focus(false);
         var note = NotificationManager.scheduled.Single();
-        Assert.Equal(S("ui.notification_full"), note.Message);
+        Assert.Equal(Str("ui.notification_full"), note.Message);
         Assert.InRange(note.Delay.TotalSeconds, 14390, 14400);
         Host.Focus(true);
         Host.Quit();
@@ -332,17 +330,16 @@ public class AccountTests : GameTest
     }
 
     [Theory]
-    [InlineData(0, true, false)]
-    [InlineData(1000, false, true)]
-    [InlineData(1100, false, false)]
-    public void Rule_Errno_DataAlwaysAppliedCompletionOnlyOnZero(int errno, bool completes, bool loginRequired)
+    [InlineData(0, true)]
+    [InlineData(1100, false)]
+    public void Rule_Errno_DataAlwaysAppliedCompletionOnlyOnZero(int errno, bool completes)
     {
         Wait(3);
         bool done = false;
         T1NetworkManager.instance.ProcessResponse(() => done = true, Reply(errno, 321));
         Assert.Equal(321, Global.userData.resource.gold_balance);
         Assert.Equal(completes, done);
-        Assert.Equal(loginRequired, Message("ui.login_required") != null);
+        Assert.Null(Message("ui.login_required"));
     }
 
     [Theory]

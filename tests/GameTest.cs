@@ -85,5 +85,29 @@ public abstract class GameTest : IDisposable
         Assert.False(string.IsNullOrEmpty(Global.userData.token));
     }
 
+    protected static string Label(string path) { return Find(path).GetComponent<Text>().text; }
+
+    protected static string Str(string id) { return Global.desc.getStrings(id).text; }
+
+    /// <summary>A fast login brings the gateway account's changes to the client.</summary>
+    protected static void Sync()
+    {
+        T1NetworkManager.instance.LoginFast();
+        Wait(1);
+    }
+
+    /// <summary>Closes the ranking popup of the launch login and plays solo; returns the player's tank.</summary>
+    protected static GameObject StartSolo()
+    {
+        Wait(3);
+        Click("UI/PopupRanking/Close");
+        Wait(1);
+        Click("UI/MenuPanel/Solo");
+        Wait(3);
+        var me = GameManager.GetMyObject();
+        Assert.NotNull(me);
+        return me;
+    }
+
     protected static void NoErrors() { Assert.Empty(Host.Errors.Select(e => e.ToString())); }
 }

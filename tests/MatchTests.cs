@@ -11,15 +11,6 @@ public class MatchTests : GameTest
 
     static TankManager[] Others { get { return GameManager.m_Tanks.Where(t => t.m_Instance != Me).ToArray(); } }
 
-    static void StartSolo()
-    {
-        Wait(3);
-        Click("UI/PopupRanking/Close");
-        Wait(1);
-        Click("UI/MenuPanel/Solo");
-        Wait(3);
-    }
-
     static void WaitUntil(Func<bool> done, float max)
     {
         for (float t = 0; t < max && !done(); t += 0.1f)

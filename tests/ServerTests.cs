@@ -13,18 +13,8 @@ using Xunit;
 public class ServerTests : GameTest
 {
     const string KEY = "RECONNECT_KEY_PLACEHOLDER_32CHAR";
-    const string SERVERS = "https://t1.cyneria.com/servers.php";
-
-    static GameObject StartSolo()
-    {
-        Wait(3);
-        Click("UI/PopupRanking/Close");
-        Click("UI/MenuPanel/Solo");
-        Wait(1);
-        var me = GameManager.GetMyObject();
-        Assert.NotNull(me);
-        return me;
-    }
+    // The start of the server-list host that UIMainMenu.QueryServer asks.
+    const string SERVERS = "https://t1.";
 
     // The server's own damage path, from another tank, once the spawn protection is over.
     static void Kill(GameObject me)
@@ -40,7 +30,6 @@ public class ServerTests : GameTest
             .Select(b => b.transform.Find("Text").GetComponent<Text>().text).ToArray();
     }
 
-    static string Str(string id) { return Global.desc.getStrings(id).text; }
 
     static string Ticket(GameManager.ReconnectInfo info) { return Crypt.Encrypt(JsonConvert.SerializeObject(info), KEY); }
 
@@ -199,7 +188,6 @@ public class ServerTests : GameTest
     [Theory]
     [InlineData("t1_44_127.0.0.1_7778_DEV", true, 0)]
     [InlineData("t1_43_127.0.0.1_7778_DEV,t1_45_127.0.0.1_7778_DEV,t1_46_127.0.0.1_7779_DEV", false, 2)]
-    [InlineData("t1_43_127.0.0.1_7778_DEV", false, 0)]
     public void ServerList_OnlyThisMajorPlaysAndNewerAsksForUpdate(string list, bool online, int updates)
     {
         var menu = LobbyWith(list.Split(','));

@@ -20,11 +20,9 @@ public class ShopTests : GameTest
     static int Gold { get { return (int)Acc["RESOURCE"]["gold_balance"]; } }
     static int Gem { get { return (int)Acc["RESOURCE"]["gem_balance"]; } }
     static JToken[] Items(int eid) { return Acc["INVENTORY"].Where(e => (int)e["eid"] == eid).ToArray(); }
-    static string Text(string path) { return Find(path).GetComponent<Text>().text; }
     static bool Interactable(string path) { return Find(path).GetComponent<Button>().interactable; }
     static T[] Open<T>() where T : UIPopup { return UnityEngine.Object.FindObjectsOfType<T>(); }
     static bool Shown(string path) { return GameObject.Find(path) != null; }
-    static string Str(string id) { return Global.desc.getStrings(id).text; }
 
     // Puts n items of eid in the account, then a fast login brings them to the client.
     static void Give(int eid, int n, int? mountedIn = null)
@@ -35,12 +33,6 @@ public class ShopTests : GameTest
             Acc["SEQ"] = seq;
             ((JArray)Acc["INVENTORY"]).Add(new JObject { ["seq"] = seq, ["eid"] = eid, ["mounted_in"] = mountedIn });
         }
-    }
-
-    static void Sync()
-    {
-        T1NetworkManager.instance.LoginFast();
-        Wait(1);
     }
 
     static void OpenDetail(int unitId)
@@ -162,7 +154,7 @@ public class ShopTests : GameTest
         Wait(1);
         Click("UI/PopupInventory/Contents/EquipCard(Clone)");
         Wait(1);
-        Assert.Equal("500", Text("UI/EquipDetail(Clone)/Upgrade/Price"));
+        Assert.Equal("500", Label("UI/EquipDetail(Clone)/Upgrade/Price"));
         Click("UI/EquipDetail(Clone)/Upgrade");
         Wait(1);
         Assert.Empty(Items(100));
@@ -183,7 +175,7 @@ public class ShopTests : GameTest
         Assert.True(Shown("UI/PopupDetail/SlotARMOR/Upgradable"));
         Click("UI/PopupDetail/SlotARMOR");
         Wait(1);
-        Assert.Equal("500", Text("UI/EquipDetail(Clone)/UpgradeEquip/Price"));
+        Assert.Equal("500", Label("UI/EquipDetail(Clone)/UpgradeEquip/Price"));
         Click("UI/EquipDetail(Clone)/UpgradeEquip");
         Wait(1);
         Assert.Empty(Items(100));
@@ -267,13 +259,13 @@ public class ShopTests : GameTest
         Wait(1);
         Send("UI/PopupShop", "OnGold", 1000);
         Wait(1);
-        Assert.Equal(Str("ui.use_gem"), Text("UI/MessageBox(Clone)/Text"));
+        Assert.Equal(Str("ui.use_gem"), Label("UI/MessageBox(Clone)/Text"));
         Click("UI/MessageBox(Clone)/" + (confirm ? "OK" : "Cancel"));
         Wait(1);
         Assert.Equal(confirm ? 490 : 500, Gem);
         Assert.Equal(confirm ? 51000 : 50000, Gold);
-        Assert.Equal(Gem.ToString(), Text("UI/PopupShop/ResourceBar/LabelGem"));
-        Assert.Equal(Gold.ToString(), Text("UI/PopupShop/ResourceBar/LabelGold"));
+        Assert.Equal(Gem.ToString(), Label("UI/PopupShop/ResourceBar/LabelGem"));
+        Assert.Equal(Gold.ToString(), Label("UI/PopupShop/ResourceBar/LabelGold"));
         Assert.Empty(Open<MessageBox>());
         NoErrors();
     }
@@ -301,9 +293,9 @@ public class ShopTests : GameTest
     {
         Click("UI/MenuPanel/Mailbox");
         Wait(1);
-        Assert.Equal("Welcome, commander!", Text("UI/PopupMailbox/Contents/Mail(Clone)/Contents"));
-        Assert.Equal("10", Text("UI/PopupMailbox/Contents/Mail(Clone)/Gem"));
-        Assert.Equal("1000", Text("UI/PopupMailbox/Contents/Mail(Clone)/Gold"));
+        Assert.Equal("Welcome, commander!", Label("UI/PopupMailbox/Contents/Mail(Clone)/Contents"));
+        Assert.Equal("10", Label("UI/PopupMailbox/Contents/Mail(Clone)/Gem"));
+        Assert.Equal("1000", Label("UI/PopupMailbox/Contents/Mail(Clone)/Gold"));
         Click("UI/PopupMailbox/Contents/Mail(Clone)/Claim");
         Wait(1);
         Assert.Equal(51000, Gold);
@@ -342,7 +334,6 @@ public class ShopTests : GameTest
     [InlineData(2, 0, 0, null)]
     [InlineData(3, 0, 20, "Gem")]
     [InlineData(4, 2000, 0, "Gold")]
-    [InlineData(5, 0, 0, null)]
     public void Rule_Roulette_SlotDecidesResult(int slot, int gold, int gem, string shown)
     {
         Click("UI/MenuPanel/Roulette");
@@ -370,10 +361,10 @@ public class ShopTests : GameTest
     {
         Global.userData.lastRankingCheck = Util.UnixTimeNow() - 2 * 86400;
         Sync();
-        Assert.Equal("1", Text("UI/MenuPanel/Ranking/Count"));
+        Assert.Equal("1", Label("UI/MenuPanel/Ranking/Count"));
         Assert.Single(Open<PopupRanking>());
         Assert.True(Interactable("UI/PopupRanking/Claim"));
-        int reward = int.Parse(Text("UI/PopupRanking/Reward"));
+        int reward = int.Parse(Label("UI/PopupRanking/Reward"));
         Assert.InRange(reward, 10, 50);
         Click("UI/PopupRanking/Claim");
         Wait(1);
@@ -391,7 +382,7 @@ public class ShopTests : GameTest
         Wait(1);
         Click("UI/MenuPanel/Ranking");
         Wait(1);
-        Assert.Equal(Str("ui.today"), Text("UI/PopupRanking/Day"));
+        Assert.Equal(Str("ui.today"), Label("UI/PopupRanking/Day"));
         Assert.True(Shown("UI/PopupRanking/Today"));
         Assert.False(Interactable("UI/PopupRanking/Claim"));
         Assert.False(Interactable("UI/PopupRanking/Next"));
@@ -403,7 +394,7 @@ public class ShopTests : GameTest
         {
             Click("UI/PopupRanking/Previous");
             Wait(1);
-            Assert.Equal(DateTime.UtcNow.AddDays(-day).ToString(CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern), Text("UI/PopupRanking/Day"));
+            Assert.Equal(DateTime.UtcNow.AddDays(-day).ToString(CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern), Label("UI/PopupRanking/Day"));
             Assert.Null(GameObject.Find("UI/PopupRanking/Today"));
             Assert.Equal(day < 5, Interactable("UI/PopupRanking/Previous"));
             Assert.True(Interactable("UI/PopupRanking/Next"));

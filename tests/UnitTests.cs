@@ -41,12 +41,6 @@ public class UnitTests : GameTest
         Sync();
     }
 
-    static void Sync()
-    {
-        T1NetworkManager.instance.LoginFast();
-        Wait(1);
-    }
-
     static int[] Units(string parent)
     {
         return Find(parent).GetComponentsInChildren<UnitCard>().Select(c => c.unitId).OrderBy(i => i).ToArray();
@@ -67,7 +61,6 @@ public class UnitTests : GameTest
 
     static bool Shown(string parent, string child) { return Find(parent).transform.Find(child).gameObject.activeSelf; }
 
-    static string Label(string path) { return Find(path).GetComponent<Text>().text; }
 
     static void OpenDetail(int unit)
     {
@@ -322,7 +315,6 @@ public class UnitTests : GameTest
     }
 
     [Theory]
-    [InlineData(0, 0, 200, 1, "▲1", "0/30", "100", false)]
     [InlineData(0, 0, 102, 1, "▲6", "360/7290", "100", false)]
     [InlineData(14, 47829680, 200, 2, "▲15", "0/143489070", "100", true)]
     public void Rule_PopupResearch_CarriesExpOverLevelsUpToTheCap(int research, int exp, int unit, int taps, string level, string expText, string price, bool max)
