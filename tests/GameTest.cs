@@ -73,7 +73,7 @@ public abstract class GameTest : IDisposable
 
     protected static void Click(string path) { Assert.True(Find(path).GetComponent<Button>().Click(), "not clickable: " + path); }
 
-    protected static T Live<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
+    protected static T Live<T>() where T : UnityEngine.Object { return (T)UnityEngine.Object.FindObjectOfType(typeof(T)); }
 
     protected static void Wait(float seconds) { Host.Run(seconds); }
 

@@ -32,7 +32,7 @@ public class MatchTests : GameTest
         Clear();
         var victim = Others.First(t => !t.m_Setup.desc.isNPC && t.m_AI.AI_Move);
         var me = Me.transform;
-        victim.m_Instance.transform.position = me.position + me.forward * dist;
+        victim.m_Instance.transform.position = me.position + me.rotation * Vector3.forward * dist;
         victim.m_Instance.transform.rotation = me.rotation;
         return victim;
     }

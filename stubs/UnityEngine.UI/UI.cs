@@ -49,7 +49,7 @@ namespace UnityEngine.UI
         public virtual float value
         {
             get { return m_Value; }
-            set { m_Value = value < m_MinValue ? m_MinValue : value > m_MaxValue ? m_MaxValue : value; }
+            set { m_Value = Mathf.Clamp(value, m_MinValue, m_MaxValue); }
         }
     }
 
@@ -67,7 +67,7 @@ namespace UnityEngine.UI
     {
         float m_Value;
 
-        public float value { get { return m_Value; } set { m_Value = value < 0f ? 0f : value > 1f ? 1f : value; } }
+        public float value { get { return m_Value; } set { m_Value = Mathf.Clamp01(value); } }
     }
 
     public class ScrollRect : MonoBehaviour
@@ -140,12 +140,10 @@ namespace UnityEngine.UI
     {
         string m_Text = "";
 
-        public int fontSize { get; set; } = 14;
-
         public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
 
         // Stand-in estimate (no font): half an em per character.
-        public virtual float preferredWidth { get { return m_Text.Length * fontSize * 0.5f; } }
+        public virtual float preferredWidth { get { return m_Text.Length * 7f; } }
     }
 
     public class Image : Graphic

@@ -2,24 +2,17 @@
 // Renderer/TrailRenderer and Material: each keeps what it is given. Does NOT animate, play sound,
 // emit particles or render. Animator: the host may attach an animation event to a trigger (AddEvent).
 // Camera.ScreenPointToRay: a ray from above, straight down through (x, 0, y); no projection.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public sealed class Animator : Behaviour
     {
-        [Serializable]
-        class FloatParam { public string name; public float value; }
-
-        [Serializable]
         class AnimEvent { public string trigger; public string message; public float delay; }
 
-        List<FloatParam> m_Floats = new List<FloatParam>();
+        Dictionary<string, float> m_Floats = new Dictionary<string, float>();
         List<AnimEvent> m_Events = new List<AnimEvent>();
-
-        // Stand-in: every trigger set, in order.
-        public List<string> triggers = new List<string>();
+        int m_TriggerCount;
 
         public float speed { get; set; } = 1f;
 
@@ -33,8 +26,7 @@ namespace UnityEngine
 
         public void SetTrigger(string name)
         {
-            triggers.Add(name);
-            int count = triggers.Count;
+            int count = ++m_TriggerCount;
             foreach (var e in m_Events)
             {
                 if (e.trigger != name)
@@ -42,37 +34,23 @@ namespace UnityEngine
                 string message = e.message;
                 Host.Schedule(e.delay, () =>
                 {
-                    if (this != null && enabled && gameObject.activeInHierarchy && triggers.Count == count)
+                    if (this != null && enabled && gameObject.activeInHierarchy && m_TriggerCount == count)
                         gameObject.SendMessage(message, null, SendMessageOptions.DontRequireReceiver);
                 });
             }
         }
 
-        public void SetFloat(string name, float value)
-        {
-            var p = m_Floats.Find(f => f.name == name);
-            if (p == null)
-                m_Floats.Add(p = new FloatParam { name = name });
-            p.value = value;
-        }
-
-        public float GetFloat(string name)
-        {
-            var p = m_Floats.Find(f => f.name == name);
-            return p == null ? 0f : p.value;
-        }
+        public void SetFloat(string name, float value) { m_Floats[name] = value; }
     }
 
     public sealed class AudioSource : Behaviour
     {
         public AudioClip clip { get; set; }
         public float pitch { get; set; } = 1f;
-        public bool loop { get; set; }
         // Stand-in: true from Play() until Stop(); a clip never ends by itself.
         public bool isPlaying { get; private set; }
 
         public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
         public void PlayOneShot(AudioClip clip) { }
     }
 
@@ -113,10 +91,8 @@ namespace UnityEngine
 
     public sealed class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
-
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
+        public void Play() { }
+        public void Stop() { }
         public void Clear() { }
     }
 

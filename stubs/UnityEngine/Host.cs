@@ -94,12 +94,11 @@ namespace UnityEngine
             building = true;
             try { scenes[index].build(); }
             finally { building = false; }
-            foreach (var c in AllBehaviours().ToList()) if (c.gameObject.IsLive && !c.m_Awoken) Wake(c);
+            foreach (Behaviour c in LiveComponents(typeof(Behaviour))) if (c.gameObject.IsLive && !c.m_Awoken) Wake(c);
             SceneManager.Loaded(SceneAt(index));
         }
 
-        static IEnumerable<Behaviour> AllBehaviours() { return objects.SelectMany(g => g.m_Components).OfType<Behaviour>(); }
-        static List<MonoBehaviour> Live() { return objects.Where(g => g.IsLive).SelectMany(g => g.m_Components).OfType<MonoBehaviour>().Where(b => !b.m_Destroyed).ToList(); }
+        static IEnumerable<MonoBehaviour> Live() { return LiveComponents(typeof(MonoBehaviour)).Cast<MonoBehaviour>(); }
 
         internal static IEnumerable<Component> LiveComponents(Type type)
         {
@@ -112,6 +111,8 @@ namespace UnityEngine
             foreach (var c in g.transform.m_Children.ToList())
                 foreach (var d in Subtree(c.gameObject)) yield return d;
         }
+
+        internal static List<GameObject> LiveSubtree(GameObject g) { return Subtree(g).Where(d => d.IsLive).ToList(); }
 
         static void RunStarts()
         {
@@ -128,7 +129,7 @@ namespace UnityEngine
             if (b.m_Enabled && b.gameObject.IsLive && !b.m_Destroyed) Call(b, "OnEnable");
         }
 
-        internal static void Activate(GameObject root, bool unused)
+        internal static void Activate(GameObject root)
         {
             foreach (var g in Subtree(root).ToList())
                 if (g.IsLive) foreach (var c in g.m_Components.ToList()) Wake(c);
@@ -262,7 +263,7 @@ namespace UnityEngine
             set { path = value; PlayerPrefs.prefs = null; }
         }
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-        public static NetworkReachability internetReachability { get; set; } = (NetworkReachability)2;
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static string version { get { return "1.0"; } }
         public static int targetFrameRate { get; set; }
         public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
@@ -282,7 +283,6 @@ namespace UnityEngine
     {
         public static float dpi { get { return 160; } }
         public static int width { get { return 1280; } }
-        public static int height { get { return 720; } }
         public static int sleepTimeout { get; set; }
     }
 
@@ -325,7 +325,6 @@ namespace UnityEngine
         public static string GetString(string key) { return Prefs.TryGetValue(key, out var v) ? v : ""; }
         public static void SetString(string key, string value) { Prefs[key] = value; }
         public static void Save() { System.IO.File.WriteAllText(File, JsonConvert.SerializeObject(Prefs)); }
-        public static void Reload() { prefs = null; }
     }
 
     public class TextAsset : Object

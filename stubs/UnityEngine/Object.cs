@@ -48,12 +48,10 @@ namespace UnityEngine
         }
 
         public static Object FindObjectOfType(Type type) { return Host.LiveComponents(type).FirstOrDefault(); }
-        public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
         public static T[] FindObjectsOfType<T>() where T : Object { return Host.LiveComponents(typeof(T)).Cast<T>().ToArray(); }
 
         public static T Instantiate<T>(T original) where T : Object { return Clone(original, null, false, null, null); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return Clone(original, null, false, position, rotation); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return Clone(original, parent, false, null, null); }
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return Clone(original, parent, worldPositionStays, null, null); }
 
         static T Clone<T>(T original, Transform parent, bool worldStays, Vector3? position, Quaternion? rotation) where T : Object
@@ -68,13 +66,13 @@ namespace UnityEngine
             if (parent != null) root.transform.SetParent(parent, worldStays);
             if (position.HasValue) root.transform.position = position.Value;
             if (rotation.HasValue) root.transform.rotation = rotation.Value;
-            Host.Activate(root, false);
+            Host.Activate(root);
             return original is GameObject ? (T)(Object)root : (T)map[original];
         }
 
         static GameObject CloneTree(GameObject src, Dictionary<object, object> map)
         {
-            var go = new GameObject(src.m_Name, src.transform is RectTransform ? typeof(RectTransform) : null, 0);
+            var go = new GameObject(src.m_Name, src.transform is RectTransform);
             map[src] = go;
             go.tag = src.tag; go.layer = src.layer; go.m_Active = src.m_Active;
             src.transform.CopyPose(go.transform);
@@ -111,7 +109,7 @@ namespace UnityEngine
         {
             if (t.IsArray) return Serializable(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
-            return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || t.IsValueType || t.IsDefined(typeof(SerializableAttribute), false) || t.Assembly == StubAssembly;
+            return t == typeof(string) || t.IsValueType || typeof(Object).IsAssignableFrom(t) || t.IsDefined(typeof(SerializableAttribute), false) || t.Assembly == StubAssembly;
         }
 
         static object CloneValue(object v, Dictionary<object, object> map)
@@ -157,16 +155,15 @@ namespace UnityEngine
         public string tag = "Untagged";
         public int layer;
 
-        public GameObject() : this("New Game Object") { }
-        public GameObject(string name) : this(name, null, 0) { }
-        public GameObject(string name, params Type[] components) : this(name, components.FirstOrDefault(t => t == typeof(RectTransform)), 0)
+        public GameObject(string name) : this(name, false) { }
+        public GameObject(string name, params Type[] components) : this(name, components.Contains(typeof(RectTransform)))
         {
             foreach (var t in components) if (t != typeof(RectTransform)) AddComponent(t);
         }
-        internal GameObject(string name, Type transformType, int unused)
+        internal GameObject(string name, bool rectTransform)
         {
             this.name = name;
-            m_Transform = transformType == typeof(RectTransform) ? new RectTransform() : new Transform();
+            m_Transform = rectTransform ? new RectTransform() : new Transform();
             m_Transform.m_GameObject = this;
             m_Components.Add(m_Transform);
             Host.objects.Add(this);
@@ -185,9 +182,9 @@ namespace UnityEngine
         public void SetActive(bool value)
         {
             if (m_Active == value) return;
-            var before = Host.Subtree(this).Where(g => g.IsLive).ToList();
+            var before = Host.LiveSubtree(this);
             m_Active = value;
-            if (value) Host.Activate(this, false);
+            if (value) Host.Activate(this);
             else foreach (var g in before) Host.Deactivate(g);
         }
 
@@ -204,7 +201,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() { return (T)(object)m_Components.FirstOrDefault(c => c is T && c); }
-        public Component GetComponent(Type type) { return m_Components.FirstOrDefault(c => type.IsInstanceOfType(c) && c); }
         public T[] GetComponents<T>() { return m_Components.Where(c => c is T && c).Cast<T>().ToArray(); }
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
@@ -223,7 +219,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
@@ -263,22 +258,16 @@ namespace UnityEngine
         internal bool m_Awoken, m_Started;
         public GameObject gameObject { get { return m_GameObject; } }
         public Transform transform { get { return m_GameObject.transform; } }
-        public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
+        public string tag { get { return m_GameObject.tag; } }
         public bool CompareTag(string tag) { return m_GameObject.tag == tag; }
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
         public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(false); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
-        public void SendMessage(string methodName) { m_GameObject.SendMessage(methodName); }
-        public void SendMessage(string methodName, object value) { m_GameObject.SendMessage(methodName, value); }
         public void SendMessage(string methodName, object value, SendMessageOptions options) { m_GameObject.SendMessage(methodName, value, options); }
         public void SendMessageUpwards(string methodName, object value) { m_GameObject.SendMessageUpwards(methodName, value); }
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { m_GameObject.SendMessageUpwards(methodName, value, options); }
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { m_GameObject.BroadcastMessage(methodName, parameter, options); }
     }
 
     public class Behaviour : Component
@@ -334,8 +323,6 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time) { m_Invokes.Add((methodName, Time.time + time, -1)); }
         public void InvokeRepeating(string methodName, float time, float repeatRate) { m_Invokes.Add((methodName, Time.time + time, repeatRate)); }
-        public void CancelInvoke() { m_Invokes.Clear(); }
-        public void CancelInvoke(string methodName) { m_Invokes.RemoveAll(i => i.method == methodName); }
     }
 
     public class Transform : Component, IEnumerable
@@ -381,29 +368,21 @@ namespace UnityEngine
             get { return m_Parent == null ? m_LocalRotation : m_Parent.rotation * m_LocalRotation; }
             set { m_LocalRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value; }
         }
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value.x, value.y, value.z); } }
-        public Vector3 forward { get { return rotation * Vector3.forward; } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
         public void Rotate(float xAngle, float yAngle, float zAngle) { m_LocalRotation = m_LocalRotation * Quaternion.Euler(xAngle, yAngle, zAngle); }
 
         public Transform parent { get { return m_Parent; } set { SetParent(value, true); } }
         public Transform root { get { return m_Parent == null ? this : m_Parent.root; } }
 
-        public void SetParent(Transform parent) { SetParent(parent, true); }
         public void SetParent(Transform parent, bool worldPositionStays)
         {
             var pos = position; var rot = rotation;
-            var before = gameObject.IsLive;
+            var live = gameObject.IsLive ? Host.LiveSubtree(gameObject) : null;
             m_Parent?.m_Children.Remove(this);
             m_Parent = parent;
             parent?.m_Children.Add(this);
             if (worldPositionStays) { position = pos; rotation = rot; }
-            if (before != gameObject.IsLive)
-            {
-                if (before) foreach (var g in Host.Subtree(gameObject)) Host.Deactivate(g);
-                else Host.Activate(gameObject, false);
-            }
+            if (live != null && !gameObject.IsLive) foreach (var g in live) Host.Deactivate(g);
+            else if (live == null && gameObject.IsLive) Host.Activate(gameObject);
         }
 
         public Transform Find(string n)
@@ -422,18 +401,18 @@ namespace UnityEngine
 
     public sealed class RectTransform : Transform
     {
-        public Vector2 anchorMin, anchorMax, sizeDelta, pivot = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMin, anchorMax, sizeDelta;
         // Anchors are taken to sit at the parent's pivot, where the anchored position is the local one.
         public Vector2 anchoredPosition
         {
             get { return localPosition; }
             set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
         }
-        public Rect rect { get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); } }
+        public Rect rect { get { return new Rect { width = sizeDelta.x, height = sizeDelta.y }; } }
         internal override void CopyPose(Transform to)
         {
             base.CopyPose(to);
-            if (to is RectTransform r) { r.anchorMin = anchorMin; r.anchorMax = anchorMax; r.sizeDelta = sizeDelta; r.pivot = pivot; }
+            if (to is RectTransform r) { r.anchorMin = anchorMin; r.anchorMax = anchorMax; r.sizeDelta = sizeDelta; }
         }
     }
 }

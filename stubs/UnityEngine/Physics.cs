@@ -62,7 +62,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
-        public Vector3 point { get; internal set; }
         public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
     }
 
@@ -158,7 +157,6 @@ namespace UnityEngine
                 {
                     best = t;
                     hitInfo.collider = c;
-                    hitInfo.point = start + d * t;
                 }
             }
             return hitInfo.collider != null;
@@ -177,20 +175,26 @@ namespace UnityEngine
                 }
             }
 
-            List<Collider> all = Colliders(-1);
+            List<(Collider c, Rigidbody body, Vector3 p, float r)> all = new List<(Collider, Rigidbody, Vector3, float)>();
+            foreach (Collider c in Colliders(-1))
+            {
+                Vector3 p;
+                float r;
+                if (Sphere(c, out p, out r))
+                {
+                    all.Add((c, c.attachedRigidbody, p, r));
+                }
+            }
             HashSet<(Collider, Collider)> now = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < all.Count; i++)
             {
                 for (int j = i + 1; j < all.Count; j++)
                 {
-                    Collider a = all[i], b = all[j];
-                    Rigidbody ra = a.attachedRigidbody, rb = b.attachedRigidbody;
-                    Vector3 pa, pb;
-                    float sa, sb;
-                    if ((a.isTrigger || b.isTrigger) && (ra != null || rb != null) && ra != rb
-                        && Sphere(a, out pa, out sa) && Sphere(b, out pb, out sb) && (pa - pb).magnitude <= sa + sb)
+                    var a = all[i];
+                    var b = all[j];
+                    if ((a.c.isTrigger || b.c.isTrigger) && (a.body != null || b.body != null) && a.body != b.body && (a.p - b.p).magnitude <= a.r + b.r)
                     {
-                        now.Add(triggerPairs.Contains((b, a)) ? (b, a) : (a, b));
+                        now.Add(triggerPairs.Contains((b.c, a.c)) ? (b.c, a.c) : (a.c, b.c));
                     }
                 }
             }

@@ -14,10 +14,8 @@ namespace UnityEngine
     public class WebCall
     {
         public string Url;
-        public string Method;
         public Dictionary<string, string> Form = new Dictionary<string, string>();
         public Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        public byte[] Body;
     }
 
     public class WebReply
@@ -46,7 +44,7 @@ namespace UnityEngine
 
         internal static WebReply Call(string url, byte[] body, Dictionary<string, string> headers)
         {
-            var call = new WebCall { Url = url, Method = body == null ? "GET" : "POST", Body = body };
+            var call = new WebCall { Url = url };
             if (headers != null)
                 foreach (var h in headers) call.Headers[h.Key] = h.Value;
             if (body != null)
@@ -111,17 +109,14 @@ namespace UnityEngine
             reply = WebHost.Call(url, postData, headers);
         }
 
-        public bool isDone { get { return true; } }
         public string error { get { return reply.Error; } }
         public string text { get { return reply.Text; } }
-        public byte[] bytes { get { return reply.Bytes; } }
         public Dictionary<string, string> responseHeaders { get { return WebHost.HeadersOf(reply); } }
     }
 
     /// <summary>Returned by UnityWebRequest.Send; the work is already done.</summary>
     public class AsyncOperation
     {
-        public bool isDone { get { return true; } }
     }
 
     /// <summary>Answers a real ICMP echo on a background task; time is in ms, -1 until answered or on failure.</summary>
@@ -157,7 +152,6 @@ namespace UnityEngine.Networking
     public class DownloadHandler
     {
         public byte[] data { get; internal set; }
-        public string text { get { return data == null ? null : Encoding.UTF8.GetString(data); } }
     }
 
     /// <summary>GET only; Send() answers at once.</summary>
@@ -186,7 +180,6 @@ namespace UnityEngine.Networking
 
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
         public long responseCode { get { return reply == null ? -1 : reply.Status; } }
-        public string error { get { return reply?.Error; } }
 
         public Dictionary<string, string> GetResponseHeaders()
         {
