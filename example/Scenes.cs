@@ -47,10 +47,10 @@ namespace Example
         }
 
         // A button wired, as in the editor, to target's method.
-        static Button Btn(GameObject parent, string name, Component target, string method)
+        static Button Btn(GameObject parent, string name, Component target, string method, object argument = null)
         {
             var b = Add<Button>(parent, name);
-            b.onClick.AddPersistentListener(target, method);
+            b.onClick.AddPersistentListener(target, method, argument);
             return b;
         }
 
@@ -122,7 +122,8 @@ namespace Example
             var panel = Obj("MenuPanel", ui);
             Obj("DebugPanel", panel);
             Btn(panel, "CafeButton", menu, "OnClickCafe");
-            Obj("RemoveAdsButton", panel, typeof(Button));
+            var iap = GameObject.Find("App").GetComponent<IAP>();
+            Btn(panel, "RemoveAdsButton", iap, "Purchase", "remove_ad");
             Btn(panel, "Facebook", menu, "OnClickFacebook");
             var capture = Obj("Capture", panel, typeof(Button), typeof(CaptureButton));
             capture.GetComponent<Button>().onClick.AddPersistentListener(capture.GetComponent<CaptureButton>(), "CaptureScreenShot");
@@ -177,6 +178,10 @@ namespace Example
 
             var shop = menu.popupShop = Popup<PopupShop>(ui, "PopupShop");
             ResourceBar(shop.gameObject);
+            foreach (var gold in new[] { 1000, 5000, 10000 })
+                Btn(shop.gameObject, "Gold" + gold, shop, "OnGold", gold);
+            foreach (CONSUMABLE_PRODUCTS product in Enum.GetValues(typeof(CONSUMABLE_PRODUCTS)))
+                Btn(shop.gameObject, product.ToString(), iap, "Purchase", product.ToString());
 
             var set = menu.popupSettings = Popup<PopupSettings>(ui, "PopupSettings");
             set.toggleSound = Add<Toggle>(set.gameObject, "Sound");

@@ -30,6 +30,13 @@ namespace Stores
             UnityPurchasing.Initialize(this, builder);
         }
 
+        /// <summary>Buys a product (the shop's gem offers, the remove-ads button); the store answers through ProcessPurchase or OnPurchaseFailed.</summary>
+        public void Purchase(string productId)
+        {
+            if (controller != null)
+                controller.InitiatePurchase(productId);
+        }
+
         public static void RestorePurchases()
         {
             if (extensions != null)

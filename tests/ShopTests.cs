@@ -257,7 +257,7 @@ public class ShopTests : GameTest
     {
         Click("UI/MenuPanel/Shop");
         Wait(1);
-        Send("UI/PopupShop", "OnGold", 1000);
+        Click("UI/PopupShop/Gold1000");
         Wait(1);
         Assert.Equal(Str("ui.use_gem"), Label("UI/MessageBox(Clone)/Text"));
         Click("UI/MessageBox(Clone)/" + (confirm ? "OK" : "Cancel"));
@@ -271,8 +271,15 @@ public class ShopTests : GameTest
     }
 
     [Fact]
-    public void Job16_IAP_StoreSetUpUnpaidAndRestore()
+    public void Job16_IAP_StoreSetUpPurchaseDeclinedAndRestore()
     {
+        Assert.False(IAP.purchasedRemoveAd);
+        var log = new System.IO.StringWriter();
+        var console = Console.Out;
+        Console.SetOut(log);
+        try { Click("UI/MenuPanel/RemoveAdsButton"); }
+        finally { Console.SetOut(console); }
+        Assert.Contains("IAP purchase failed : PaymentDeclined", log.ToString());
         Assert.False(IAP.purchasedRemoveAd);
         Assert.True(Shown("UI/MenuPanel/RemoveAdsButton"));
         Click("UI/MenuPanel/Settings");

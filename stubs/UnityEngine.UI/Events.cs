@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Events (UnityAction, UnityEvent): runtime listeners plus "persistent"
-// calls as a scene would hold them, kept as (target, method name) fields so Instantiate remaps them.
-// Does NOT do: arguments (generic UnityEvent<T>), call states, or editor serialization.
+// calls as a scene would hold them, kept as (target, method name, static argument) fields so
+// Instantiate remaps them. Does NOT do: dynamic arguments (generic UnityEvent<T>), call states, or
+// editor serialization.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -14,6 +15,7 @@ namespace UnityEngine.Events
     {
         public Object target;
         public string method;
+        public object argument;
     }
 
     public class UnityEvent
@@ -24,11 +26,12 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call) { m_Runtime += call; }
 
 
-        // Stand-in: what a listener wired in the editor is: a method with no parameters, by name,
-        // on the target component or (for a GameObject target) on each of its components.
-        public void AddPersistentListener(Object target, string method)
+        // Stand-in: what a listener wired in the editor is: a method by name, with no parameters or
+        // with the one static argument given, on the target component or (for a GameObject target)
+        // on each of its components.
+        public void AddPersistentListener(Object target, string method, object argument = null)
         {
-            m_PersistentCalls.Add(new PersistentCall { target = target, method = method });
+            m_PersistentCalls.Add(new PersistentCall { target = target, method = method, argument = argument });
         }
 
         public void Invoke()
@@ -40,10 +43,10 @@ namespace UnityEngine.Events
                 var go = call.target as GameObject;
                 bool found = false;
                 if (go == null)
-                    found = Call(call.target, call.method);
+                    found = Call(call.target, call.method, call.argument);
                 else
                     foreach (var c in go.GetComponents<Component>())
-                        found |= Call(c, call.method);
+                        found |= Call(c, call.method, call.argument);
                 if (!found)
                     Debug.LogError("UnityEvent: no method " + call.method + "() on " + call.target.name);
             }
@@ -51,15 +54,16 @@ namespace UnityEngine.Events
                 m_Runtime();
         }
 
-        static bool Call(object target, string method)
+        static bool Call(object target, string method, object argument)
         {
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            var types = argument == null ? Type.EmptyTypes : new[] { argument.GetType() };
             for (var t = target.GetType(); t != null; t = t.BaseType)
             {
-                var m = t.GetMethod(method, flags, null, Type.EmptyTypes, null);
+                var m = t.GetMethod(method, flags, null, types, null);
                 if (m != null)
                 {
-                    m.Invoke(target, BindingFlags.DoNotWrapExceptions, null, null, null);
+                    m.Invoke(target, BindingFlags.DoNotWrapExceptions, null, argument == null ? null : new[] { argument }, null);
                     return true;
                 }
             }
