@@ -20,6 +20,11 @@ namespace Example
         {
             Scenes.server = server;
             MakePrefabs();
+            // The sign-in service's configuration: each achievement of more than one step is incremental.
+            var desc = new DescriptionManager();
+            foreach (var id in typeof(GPGSIds).GetFields())
+                if (desc.getAchievement(id.Name)?.steps > 1)
+                    GooglePlayGames.PlayGamesPlatform.DefineIncremental((string)id.GetValue(null), desc.getAchievement(id.Name).steps);
             Host.RegisterScene(0, "lobby", Lobby);
             Host.RegisterScene(1, "match", Match);
         }

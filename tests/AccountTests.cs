@@ -370,7 +370,6 @@ public class AccountTests : GameTest
         Wait(6);
         const string name = "achievement_beginner__uk";
         var service = PlayGamesPlatform.Instance.GetAchievement(GPGSIds.achievement_beginner__uk);
-        service.IsIncremental = true;
         for (int i = 1; i <= 4; i++)
             AchievementManager.DoAchievement(name);
         Assert.Equal(4, Global.userData.achievements[name]);

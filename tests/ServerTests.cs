@@ -95,7 +95,7 @@ public class ServerTests : GameTest
     }
 
     [Fact]
-    public void Job33_ResultPost_ShowsGainedGold()
+    public void Job33_ResultPost_ShowsGainedGoldAndRewardCards()
     {
         var me = StartSolo();
         me.GetComponent<TankHealth>().Gain(10000);
@@ -109,21 +109,7 @@ public class ServerTests : GameTest
         Assert.StartsWith("100 ", result.baseGold.text);
         Assert.StartsWith(final + " ", result.finalGold.text);
         Assert.Equal(gold + final, Global.userData.resource.gold_balance);
-        NoErrors();
-    }
-
-    [Fact]
-    public void Job33_ResultWithUnits_ShowsRewardCards()
-    {
-        var me = StartSolo();
-        WebHost.Register("https://gateway.example/user/result.php", c => new WebReply
-        {
-            Text = "{\"RESULT\":{\"GAINGOLD\":10,\"BONUS\":0,\"FINALGOLD\":10},\"UNITS\":[200]}"
-        });
-        Kill(me);
-        Wait(0.1f);
-        var cards = Live<PopupResult>().rewardCards.GetComponentsInChildren<UnitCard>();
-        Assert.Equal(new[] { 200 }, cards.Select(c => c.unitId));
+        Assert.Equal(10, result.rewardCards.GetComponentsInChildren<UnitCard>().Length);
         NoErrors();
     }
 

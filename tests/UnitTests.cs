@@ -150,12 +150,11 @@ public class UnitTests : GameTest
         int unit = reward.GetComponentInChildren<UnitCard>().unitId;
         Assert.NotNull(ServerCard(unit));
         Assert.True(reward.transform.Find("Background" + Global.desc.get(unit).rarity).gameObject.activeSelf);
-        int before = UnitCard.UnitCardInfo(unit).count;
 
         Click("UI/" + reward.name + "/Close");
         Wait(1);
         Assert.Null(Live<PopupResponseCard>());
-        Assert.Equal(before + 1, UnitCard.UnitCardInfo(unit).count);
+        Assert.Equal((int)ServerCard(unit)["count"], UnitCard.UnitCardInfo(unit).count);
         Assert.Contains(unit, Units("UI/PopupCards/Contents"));
         NoErrors();
     }

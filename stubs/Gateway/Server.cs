@@ -249,16 +249,9 @@ namespace Gateway
 
             if (unit)
             {
-                var pool = Units().Where(u => type == "GEM" || Num(u["rarity"]) <= 2).ToList();
-                var units = new JArray();
-                for (int i = 0; i < count; i++)
-                {
-                    int id = (int)Pick(pool)["id"];
-                    AddCard(id, 1);
-                    units.Add(id);
-                }
-                var reply = State("CARDS", "RESOURCE");
-                reply["UNITS"] = units;
+                // The game adds each drawn card itself when its reward popup closes.
+                var reply = State("RESOURCE");
+                reply["UNITS"] = DrawUnits(Units().Where(u => type == "GEM" || Num(u["rarity"]) <= 2).ToList(), count);
                 return reply;
             }
 
@@ -269,6 +262,19 @@ namespace Gateway
             var res = State("RESOURCE");
             res["EQUIPS"] = equips;
             return res;
+        }
+
+        /// <summary>Adds count cards picked from pool to the account; their unit ids.</summary>
+        static JArray DrawUnits(List<JObject> pool, int count)
+        {
+            var units = new JArray();
+            for (int i = 0; i < count; i++)
+            {
+                int id = (int)Pick(pool)["id"];
+                AddCard(id, 1);
+                units.Add(id);
+            }
+            return units;
         }
 
         /// <summary>Mounts the item on the card's unit; another item of its type there comes off.</summary>
@@ -415,7 +421,8 @@ namespace Gateway
             return reply;
         }
 
-        /// <summary>resultInfo: a score, or JSON with "score"; gold = max(10, score / 10) plus a bonus from the result wheel.</summary>
+        /// <summary>resultInfo: a score, or JSON with "score"; gold = max(10, score / 10) plus a bonus from the result wheel,
+        /// and a unit card for each full 100 of score.</summary>
         static JObject Result(Dictionary<string, string> f)
         {
             string info = f.GetValueOrDefault("resultInfo") ?? "";
@@ -426,6 +433,7 @@ namespace Gateway
             Pay(-final, 0);
             var reply = State("RESOURCE");
             reply["RESULT"] = new JObject { ["GAINGOLD"] = gain, ["BONUS"] = bonus, ["FINALGOLD"] = final };
+            reply["UNITS"] = DrawUnits(Units(), score / 100);
             return reply;
         }
 
@@ -469,7 +477,7 @@ namespace Gateway
             var rows = new List<JObject>();
             for (int i = 0; i < 10; i++)
             {
-                var u = i == 0 && card != null ? UnitOf((int)card["unit_id"]) : Pick(units);
+                var u = i == 0 && card != null ? UnitOf((int)card["unit_id"]) : units[r.Next(units.Count)];
                 string name = (string)u["name"] ?? "";
                 if (i == 0 && card != null)
                     name += ((int)card["enchant"] > 0 ? "+" + card["enchant"] : "") + ((int)card["research"] > 0 ? "^" + card["research"] : "");

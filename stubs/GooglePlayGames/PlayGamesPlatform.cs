@@ -1,7 +1,8 @@
 // Stands in for the Google Play Games plug-in (GooglePlayGames): a local player who signs in at
-// once, and achievements kept in memory from what the game reports. It does not reach any
-// service, show any UI, know the achievements' definitions (an unknown id reads as a new, locked,
-// non-incremental achievement) or keep anything across Host.Reset.
+// once, and achievements kept in memory from what the game reports. Which achievements are
+// incremental, and their total steps, is the service's configuration: the host gives it
+// (DefineIncremental); an incremental one unlocks when its steps are reached. It does not reach
+// any service, show any UI, or keep achievement progress across Host.Reset.
 using System;
 using System.Collections.Generic;
 using GooglePlayGames.BasicApi;
@@ -13,6 +14,7 @@ namespace GooglePlayGames
     public class PlayGamesPlatform
     {
         static PlayGamesPlatform sInstance;
+        static readonly Dictionary<string, int> totalSteps = new Dictionary<string, int>();
         readonly Dictionary<string, Achievement> achievements = new Dictionary<string, Achievement>();
 
         static PlayGamesPlatform()
@@ -30,6 +32,12 @@ namespace GooglePlayGames
         public static void InitializeInstance(PlayGamesClientConfiguration configuration)
         {
             sInstance = sInstance ?? new PlayGamesPlatform();
+        }
+
+        /// <summary>Stand-in only: the service's configuration of an incremental achievement.</summary>
+        public static void DefineIncremental(string achievementId, int steps)
+        {
+            totalSteps[achievementId] = steps;
         }
 
         public static PlayGamesPlatform Activate()
@@ -57,7 +65,7 @@ namespace GooglePlayGames
             Achievement a;
             if (!achievements.TryGetValue(achievementId, out a))
             {
-                a = new Achievement { Id = achievementId };
+                a = new Achievement { Id = achievementId, IsIncremental = totalSteps.ContainsKey(achievementId) };
                 achievements[achievementId] = a;
             }
             return a;
@@ -66,7 +74,13 @@ namespace GooglePlayGames
         public void IncrementAchievement(string achievementID, int steps, Action<bool> callback)
         {
             Achievement a = GetAchievement(achievementID);
+            int total;
             a.CurrentSteps += steps;
+            if (totalSteps.TryGetValue(achievementID, out total) && a.CurrentSteps >= total)
+            {
+                a.CurrentSteps = total;
+                a.IsUnlocked = true;
+            }
             a.LastModifiedTime = DateTime.Now;
             if (callback != null)
             {
