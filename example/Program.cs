@@ -1,11 +1,11 @@
 // The start: registers the gateway stand-in and the scenes, loads the lobby and acts out standard input,
 // one user action a line: "wait N" (N simulated seconds), "<object path> <Method> [arg]" (a message, as a
 // button wired to it sends), "<object path>" (a click on the Button there). "-batchmode" runs the dedicated
-// server instead (the lobby without UI, then StartServerSafely, which reads "-port N").
+// server instead (the lobby without UI, then StartServerSafely, which reads "-port N"). The profile and the
+// gateway's accounts stay in the save folder (Application.persistentDataPath) between runs.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -18,8 +18,6 @@ namespace Example
         public static int Main(string[] args)
         {
             bool server = args.Contains("-batchmode");
-            // The gateway stand-in keeps its account in memory only, so each run starts from a new profile.
-            Directory.Delete(Application.persistentDataPath, true);
             Gateway.Server.Register();
             Scenes.Register(server);
             SceneManager.LoadScene(0);

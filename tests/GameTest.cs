@@ -36,11 +36,10 @@ public abstract class GameTest : IDisposable
 
     /// <summary>
     /// The app (re)started on this device: the game's statics as at a process start, the same PlayerPrefs
-    /// folder, the same gateway account.
+    /// folder (with the gateway's accounts in it).
     /// </summary>
     protected void Launch(Action beforeStart = null)
     {
-        var account = Gateway.Server.Account;
         Host.Reset();
         foreach (var pair in Statics)
             pair.Key.SetValue(null, pair.Value is Array a ? a.Clone()
@@ -48,7 +47,6 @@ public abstract class GameTest : IDisposable
                 : pair.Value);
         Application.persistentDataPath = dataPath;
         Gateway.Server.Register();
-        Gateway.Server.Account = account;
         Example.Scenes.Register(server);
         beforeStart?.Invoke();
         SceneManager.LoadScene(0);

@@ -1,8 +1,10 @@
 // Stands in for the game's web gateway (its HTTP server) and its server-list page: a plain in-process server,
-// registered with WebHost. One account, in memory only, made at the first login_android/login_guest (login_ios
-// too); each endpoint works its reply out of the form fields, the account and src/Resources/data tables.
-// It does NOT: persist anything, verify sign-in codes, serve more than one account, keep real rankings
-// (a day's ranking is made up from the date), refill free draws over time, or apply rates/odds of the real game.
+// registered with WebHost. Two accounts, the signed-in player's (login_android, login_ios) and this device's
+// guest (login_guest), each made at its first login and kept in gateway.json in the save folder
+// (Application.persistentDataPath); each endpoint works its reply out of the form fields, the session's account
+// and src/Resources/data tables. It does NOT: verify sign-in codes, serve other players or devices, keep sessions
+// across Host.Reset, keep real rankings (a day's ranking is made up from the date), refill free draws over time,
+// or apply rates/odds of the real game.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -24,10 +26,13 @@ namespace Gateway
         /// <summary>The address the server list names (the start may set it).</summary>
         public static string Address = "127.0.0.1";
 
-        /// <summary>The account (null before the first login): UID, TOKEN, NAME, SEQ and the reply lists by their reply names.</summary>
+        /// <summary>The current session's account (null before a login): UID, TOKEN, NAME, SEQ and the reply lists by their reply names.</summary>
         public static JObject Account;
 
-        static readonly HashSet<string> sessions = new HashSet<string>();
+        // "player" and "guest", read from the save folder at the first request after Host.Reset.
+        static JObject accounts;
+        static string AccountsFile { get { return Path.Combine(Application.persistentDataPath, "gateway.json"); } }
+        static readonly Dictionary<string, JObject> sessions = new Dictionary<string, JObject>();
         static readonly System.Random rnd = new System.Random();
         static readonly int[] ENCHANT = { 0, 2, 2, 4, 4, 6, 6, 8, 8, 10, 10, 12 };
         static readonly int[] BONUS = { 0, 10, 20, 30, 50, 100 };
@@ -41,9 +46,9 @@ namespace Gateway
         static readonly Dictionary<string, Func<Dictionary<string, string>, JObject>> Api =
             new Dictionary<string, Func<Dictionary<string, string>, JObject>>
         {
-            { "/user/login_android.php", f => Login(f.GetValueOrDefault("userName")) },
-            { "/user/login_guest.php", f => Login(f.GetValueOrDefault("lastUserName")) },
-            { "/user/login_ios.php", f => Login(f.GetValueOrDefault("USERNAME")) },
+            { "/user/login_android.php", f => Login("player", f.GetValueOrDefault("userName")) },
+            { "/user/login_guest.php", f => Login("guest", f.GetValueOrDefault("lastUserName")) },
+            { "/user/login_ios.php", f => Login("player", f.GetValueOrDefault("USERNAME")) },
             { "/user/login_fast.php", LoginFast },
             { "/user/gacha.php", Gacha },
             { "/user/equip.php", Equip },
@@ -63,7 +68,7 @@ namespace Gateway
 
         static Server()
         {
-            Host.OnReset += () => { Account = null; sessions.Clear(); };
+            Host.OnReset += () => { Account = null; accounts = null; sessions.Clear(); };
         }
 
         public static void Register()
@@ -82,20 +87,23 @@ namespace Gateway
 
             bool login = path.StartsWith("/user/login_");
             string cookie;
-            JObject reply;
-            if (!login && (!c.Headers.TryGetValue("Cookie", out cookie) || !sessions.Any(cookie.Contains)))
+            JObject reply, own = null;
+            accounts ??= File.Exists(AccountsFile) ? JObject.Parse(File.ReadAllText(AccountsFile)) : new JObject();
+            if (!login && (!c.Headers.TryGetValue("Cookie", out cookie) || (own = sessions.FirstOrDefault(s => cookie.Contains(s.Key)).Value) == null))
                 reply = Err(1000, "login required");
             else
             {
+                Account = own ?? Account;
                 try { reply = api(c.Form); }
                 catch (Exception e) { reply = Err(1300, "bad request: " + e.Message); }
+                File.WriteAllText(AccountsFile, accounts.ToString(Formatting.None));
             }
 
             var web = new WebReply { Text = reply.ToString(Formatting.None) };
             if (login && reply["errno"] == null)
             {
                 string session = "T1SESSION=" + Guid.NewGuid().ToString("N");
-                sessions.Add(session);
+                sessions[session] = Account;
                 web.Headers["Set-Cookie"] = session + "; path=/";
             }
             return web;
@@ -116,16 +124,17 @@ namespace Gateway
             return new JObject(keys.Select(k => new JProperty(k, Account[k].DeepClone())));
         }
 
-        static JObject Login(string name)
+        static JObject Login(string kind, string name)
         {
+            Account = (JObject)accounts[kind];
             if (Account == null)
             {
                 string now = Now();
-                Account = new JObject
+                accounts[kind] = Account = new JObject
                 {
-                    ["UID"] = "10001",
+                    ["UID"] = kind == "player" ? "10001" : "10002",
                     ["TOKEN"] = Guid.NewGuid().ToString("N"),
-                    ["NAME"] = name ?? "guest",
+                    ["NAME"] = name ?? kind,
                     ["SEQ"] = 0,
                     ["CARDS"] = new JArray(NewCard(100, 1)),
                     ["INVENTORY"] = new JArray(),
@@ -145,9 +154,10 @@ namespace Gateway
 
         static JObject LoginFast(Dictionary<string, string> f)
         {
-            if (Account == null || f.GetValueOrDefault("uid") != (string)Account["UID"] || f.GetValueOrDefault("token") != (string)Account["TOKEN"])
+            var account = accounts.Properties().FirstOrDefault(a => f.GetValueOrDefault("uid") == (string)a.Value["UID"] && f.GetValueOrDefault("token") == (string)a.Value["TOKEN"]);
+            if (account == null)
                 return Err(1000, "unknown uid or token");
-            return Login(null);
+            return Login(account.Name, null);
         }
 
         /// <summary>Takes gold and gems, or answers the error without taking anything.</summary>
