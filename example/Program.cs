@@ -1,8 +1,9 @@
 // The start: registers the gateway stand-in and the scenes, loads the lobby and acts out standard input,
 // one user action a line: "wait N" (N simulated seconds), "<object path> <Method> [arg]" (a message, as a
 // button wired to it sends), "<object path>" (a click on the Button there). "-batchmode" runs the dedicated
-// server instead (the lobby without UI, then StartServerSafely, which reads "-port N"). The profile and the
-// gateway's accounts stay in the save folder (Application.persistentDataPath) between runs.
+// server instead (the lobby without UI, then StartServerSafely, which reads "-port N"). "-offline": no network;
+// "-nosignin": no sign-in account on the device; "-servers A,B": the server-list page's entries. The profile
+// and the gateway's accounts stay in the save folder (Application.persistentDataPath) between runs.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -18,6 +19,12 @@ namespace Example
         public static int Main(string[] args)
         {
             bool server = args.Contains("-batchmode");
+            if (args.Contains("-offline"))
+                Application.internetReachability = NetworkReachability.NotReachable;
+            GooglePlayGames.PlayGamesLocalUser.NoAccount = args.Contains("-nosignin");
+            int servers = Array.IndexOf(args, "-servers");
+            if (servers >= 0 && servers + 1 < args.Length)
+                Gateway.Server.Servers = args[servers + 1].Split(',');
             Gateway.Server.Register();
             Scenes.Register(server);
             SceneManager.LoadScene(0);

@@ -127,22 +127,16 @@ public class AccountTests : GameTest
     public void Job05_Offline_LoginButtonsOffAndOfflinePlay()
     {
         Wait(3);
-        var reachability = Application.internetReachability;
-        try
-        {
-            Launch(() => Application.internetReachability = NetworkReachability.NotReachable);
-            var login = Find("UI/PopupLogin").GetComponent<PopupLogin>();
-            Assert.False(login.loginButton.interactable);
-            Assert.False(login.guestButton.interactable);
-            Click("UI/PopupLogin/Offline");
-            Assert.Equal(Str("ui.offline"), login.statusText.text);
-            Wait(3);
-            Assert.False(login.gameObject.activeSelf);
-        }
-        finally
-        {
-            Application.internetReachability = reachability;
-        }
+        Launch(() => Application.internetReachability = NetworkReachability.NotReachable);
+        var login = Find("UI/PopupLogin").GetComponent<PopupLogin>();
+        Assert.False(login.loginButton.interactable);
+        Assert.False(login.guestButton.interactable);
+        Click("UI/PopupLogin/Offline");
+        Assert.Equal(Str("ui.offline"), login.statusText.text);
+        Wait(3);
+        Assert.False(login.gameObject.activeSelf);
+        Assert.False(T1NetworkManager.t1logined);
+        NoErrors();
     }
 
     [Fact]

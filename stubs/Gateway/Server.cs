@@ -26,6 +26,9 @@ namespace Gateway
         /// <summary>The address the server list names (the start may set it).</summary>
         public static string Address = "127.0.0.1";
 
+        /// <summary>The entries the server-list page serves (the start may set them); null: one on Address, port 7778.</summary>
+        public static string[] Servers;
+
         /// <summary>The current session's account (null before a login): UID, TOKEN, NAME, SEQ and the reply lists by their reply names.</summary>
         public static JObject Account;
 
@@ -73,7 +76,7 @@ namespace Gateway
 
         public static void Register()
         {
-            WebHost.Register(SERVER_LIST, c => new WebReply { Text = new JArray("t1_44_" + Address + "_7778_DEV").ToString(Formatting.None) });
+            WebHost.Register(SERVER_LIST, c => new WebReply { Text = new JArray(Servers ?? new[] { "t1_44_" + Address + "_7778_DEV" }).ToString(Formatting.None) });
             WebHost.Register(GATEWAY, Handle);
         }
 

@@ -2,6 +2,8 @@
 // once, and achievements kept in memory from what the game reports. It does not reach any
 // service, show any UI, know the achievements' definitions (an unknown id reads as a new, locked,
 // non-incremental achievement) or keep anything across Host.Reset.
+// Sign-in fails when Application.internetReachability is NotReachable or the host says the device
+// has no account (PlayGamesLocalUser.NoAccount, the start's -nosignin; Host.Reset clears it).
 using System;
 using System.Collections.Generic;
 using GooglePlayGames.BasicApi;
@@ -86,8 +88,16 @@ namespace GooglePlayGames
         }
     }
 
-    class PlayGamesLocalUser : ILocalUser
+    public class PlayGamesLocalUser : ILocalUser
     {
+        /// <summary>Stand-in only: no sign-in account on the device (the start's -nosignin).</summary>
+        public static bool NoAccount;
+
+        static PlayGamesLocalUser()
+        {
+            Host.OnReset += () => NoAccount = false;
+        }
+
         public bool authenticated { get; private set; }
 
         public string id
@@ -102,8 +112,8 @@ namespace GooglePlayGames
 
         public void Authenticate(Action<bool> callback)
         {
-            authenticated = true;
-            callback(true);
+            authenticated = !NoAccount && Application.internetReachability != NetworkReachability.NotReachable;
+            callback(authenticated);
         }
     }
 }

@@ -256,6 +256,7 @@ namespace UnityEngine
 
     public static class Application
     {
+        static Application() { Host.OnReset += () => internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; }
         static string path = Path.Combine(AppContext.BaseDirectory, "save");
         public static string persistentDataPath
         {

@@ -1,7 +1,8 @@
 // Stands in for Unity's web access: WWW, WWWForm, UnityWebRequest, DownloadHandler, AsyncOperation, and Ping.
 // Nothing goes over the network: a request is answered at once, in process, by the handler registered with
-// WebHost for the longest matching URL prefix; no match fails like a failed host lookup. No real HTTP, cookie jar,
-// redirects, timeouts, progress or upload handlers. Ping does send a real ICMP echo, on a background task.
+// WebHost for the longest matching URL prefix; no match, or Application.internetReachability NotReachable, fails
+// like a failed host lookup. No real HTTP, cookie jar, redirects, timeouts, progress or upload handlers. Ping does
+// send a real ICMP echo, on a background task.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,7 +54,8 @@ namespace UnityEngine
                     var kv = pair.Split('=', 2);
                     call.Form[Unescape(kv[0])] = kv.Length > 1 ? Unescape(kv[1]) : "";
                 }
-            var prefix = handlers.Keys.Where(url.StartsWith).OrderByDescending(k => k.Length).FirstOrDefault();
+            var prefix = Application.internetReachability == NetworkReachability.NotReachable ? null
+                : handlers.Keys.Where(url.StartsWith).OrderByDescending(k => k.Length).FirstOrDefault();
             var reply = prefix == null
                 ? new WebReply { Status = 0, Error = "Cannot resolve destination host" }
                 : handlers[prefix](call) ?? new WebReply { Status = 0, Error = "No reply" };
