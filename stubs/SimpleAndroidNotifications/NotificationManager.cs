@@ -1,6 +1,7 @@
 // Stands in for the Simple Android Notifications plug-in: a scheduled notification is kept in
-// NotificationManager.scheduled (with its id) until CancelAll; Host.Reset clears it. Nothing is
-// ever posted to a device, and nothing fires when a delay passes.
+// NotificationManager.scheduled (with its id) until CancelAll; Host.Reset clears it. Each schedule
+// (delay and text) and cancel goes to Debug.Log. Nothing is ever posted to a device, and nothing
+// fires when a delay passes.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -29,12 +30,14 @@ namespace Assets.SimpleAndroidNotifications
 
         public static int SendWithAppIcon(TimeSpan delay, string title, string message, Color smallIconColor, NotificationIcon smallIcon = NotificationIcon.Bell)
         {
+            Debug.Log("notification in " + delay + ": " + message);
             scheduled.Add(new NotificationParams { Id = ++lastId, Delay = delay, Title = title, Message = message, SmallIconColor = smallIconColor, SmallIcon = smallIcon });
             return lastId;
         }
 
         public static void CancelAll()
         {
+            Debug.Log("notifications cancelled (" + scheduled.Count + ")");
             scheduled.Clear();
         }
     }

@@ -2,6 +2,7 @@
 // Renderer/TrailRenderer and Material: each keeps what it is given. Does NOT animate, play sound,
 // emit particles or render. Animator: the host may attach an animation event to a trigger (AddEvent).
 // Camera.ScreenPointToRay: a ray from above, straight down through (x, 0, y); no projection.
+// AudioMixer prints each level set (Debug.Log).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -125,13 +126,14 @@ namespace UnityEngine
 
 namespace UnityEngine.Audio
 {
-    // Stand-in: exposed parameters are whatever was set.
+    // Stand-in: exposed parameters are whatever was set; each level set goes to Debug.Log.
     public class AudioMixer : Object
     {
         Dictionary<string, float> m_Values = new Dictionary<string, float>();
 
         public bool SetFloat(string name, float value)
         {
+            Debug.Log("mixer " + name + " " + value + " dB");
             m_Values[name] = value;
             return true;
         }

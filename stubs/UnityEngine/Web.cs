@@ -1,8 +1,8 @@
 // Stands in for Unity's web access: WWW, WWWForm, UnityWebRequest, DownloadHandler, AsyncOperation, and Ping.
 // Nothing goes over the network: a request is answered at once, in process, by the handler registered with
 // WebHost for the longest matching URL prefix; no match, or Application.internetReachability NotReachable, fails
-// like a failed host lookup. No real HTTP, cookie jar, redirects, timeouts, progress or upload handlers. Ping does
-// send a real ICMP echo, on a background task.
+// like a failed host lookup. Each request's path and reply status (or error) go to Debug.Log. No real HTTP,
+// cookie jar, redirects, timeouts, progress or upload handlers. Ping does send a real ICMP echo, on a background task.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -62,6 +62,7 @@ namespace UnityEngine
             reply.Bytes ??= Encoding.UTF8.GetBytes(reply.Text ?? "");
             reply.Text ??= reply.Error != null ? "" : Encoding.UTF8.GetString(reply.Bytes);
             if (reply.Error == null && reply.Status >= 400) reply.Error = reply.Status + " Error";
+            Debug.Log("web " + new Uri(url).AbsolutePath + " " + (reply.Status > 0 ? reply.Status.ToString() : reply.Error));
             return reply;
         }
 
