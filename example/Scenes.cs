@@ -281,6 +281,20 @@ namespace Example
             res.levelText = Add<Text>(res.gameObject, "Level");
             res.expText = Add<Text>(res.gameObject, "Exp");
             res.maxText = Add<Text>(res.gameObject, "Max");
+
+            // Fixed captions in the player's language: the menu buttons' and their popups' titles.
+            foreach (var name in new[] { "Solo", "Online", "Inventory", "Cards", "Shop", "CardShop", "Mailbox", "Roulette", "Achievement", "Settings", "Ranking" })
+            {
+                Caption(panel.transform.Find(name).gameObject, "Text", "ui." + name.ToLowerInvariant());
+                var popup = ui.transform.Find("Popup" + name);
+                if (popup != null)
+                    Caption(popup.gameObject, "Title", "ui." + name.ToLowerInvariant());
+            }
+        }
+
+        static void Caption(GameObject parent, string name, string stringId)
+        {
+            Obj(name, parent, typeof(Text), typeof(LocalizeText)).GetComponent<LocalizeText>().stringId = stringId;
         }
 
         static void Match()

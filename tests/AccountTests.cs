@@ -176,12 +176,9 @@ public class AccountTests : GameTest
     public void Job22_Settings_SavedAppliedLanguageAndLoginState()
     {
         Wait(3);
-        var label = new GameObject("Localized", typeof(Text));
-        label.SetActive(false);
-        label.AddComponent<LocalizeText>().stringId = "ui.offline";
-        label.SetActive(true);
         Click("UI/MenuPanel/Settings");
         Wait(1);
+        Assert.Equal("Settings", Label("UI/PopupSettings/Title"));
         var set = Live<PopupSettings>();
         Assert.True(set.toggleSound.isOn);
         Assert.Equal("Connected", Label("UI/PopupSettings/Login/Label"));
@@ -198,12 +195,12 @@ public class AccountTests : GameTest
         Assert.Equal(-80f, Mixer("VolumeMusic"));
         Assert.Contains("\"settingSound\":false,\"settingMusic\":false,\"settingAutoTarget\":false", PlayerPrefs.GetString("data"));
 
-        label.GetComponent<Text>().text = "";
         int korean = set.dropdownLanguage.options.FindIndex(o => o.text == "한국어");
         Send("UI/PopupSettings", "OnLanguageButtonChanged", korean);
         Assert.Equal("KR", Global.userData.settingLanguage);
         Assert.Contains("\"settingLanguage\":\"KR\"", PlayerPrefs.GetString("data"));
-        Assert.Equal(Str("ui.offline"), label.GetComponent<Text>().text);
+        Assert.Equal("설정", Label("UI/PopupSettings/Title"));
+        Assert.Equal("솔로", Label("UI/MenuPanel/Solo/Text"));
         NoErrors();
     }
 
