@@ -1,6 +1,8 @@
 // Stands in for the Google Play Games plug-in (GooglePlayGames): a local player who signs in at
-// once, and achievements kept in memory from what the game reports. Which achievements are
-// incremental, and their total steps, is the service's configuration: the host gives it
+// once, and achievements kept in memory from what the game reports. Sign-in fails when
+// Application.internetReachability is NotReachable or the host says the device has no account
+// (PlayGamesLocalUser.NoAccount, the start's -nosignin; Host.Reset clears it). Which achievements
+// are incremental, and their total steps, is the service's configuration: the host gives it
 // (DefineIncremental); an incremental one unlocks when its steps are reached. It does not reach
 // any service, show any UI, or keep achievement progress across Host.Reset.
 using System;
@@ -100,8 +102,16 @@ namespace GooglePlayGames
         }
     }
 
-    class PlayGamesLocalUser : ILocalUser
+    public class PlayGamesLocalUser : ILocalUser
     {
+        /// <summary>Stand-in only: no sign-in account on the device (the start's -nosignin).</summary>
+        public static bool NoAccount;
+
+        static PlayGamesLocalUser()
+        {
+            Host.OnReset += () => NoAccount = false;
+        }
+
         public bool authenticated { get; private set; }
 
         public string id
@@ -116,8 +126,8 @@ namespace GooglePlayGames
 
         public void Authenticate(Action<bool> callback)
         {
-            authenticated = true;
-            callback(true);
+            authenticated = !NoAccount && Application.internetReachability != NetworkReachability.NotReachable;
+            callback(authenticated);
         }
     }
 }
