@@ -96,9 +96,12 @@ public class AccountTests : GameTest
     [Fact]
     public void Job03_GuestLogin_PostsDeviceAndName()
     {
+        Launch(() => PlayGamesLocalUser.NoAccount = true);
         string name = Global.userData.lastUserName;
         var guest = Spy("/user/login_guest.php");
-        LoginAsGuest();
+        Click("UI/PopupLogin/Guest");
+        Wait(1);
+        Assert.Equal("10002", Global.userData.uid);
         var form = guest.Single().Form;
         Assert.Equal(SystemInfo.deviceModel, form["deviceModel"]);
         Assert.Equal(SystemInfo.deviceUniqueIdentifier, form["deviceUniqueIdentifier"]);

@@ -75,14 +75,6 @@ public abstract class GameTest : IDisposable
 
     protected static void Wait(float seconds) { Host.Run(seconds); }
 
-    /// <summary>Guest login through the login popup, as a user taps it.</summary>
-    protected static void LoginAsGuest()
-    {
-        Live<PopupLogin>().OnGuest();
-        Wait(1);
-        Assert.False(string.IsNullOrEmpty(Global.userData.token));
-    }
-
     protected static string Label(string path) { return Find(path).GetComponent<Text>().text; }
 
     protected static string Str(string id) { return Global.desc.getStrings(id).text; }
