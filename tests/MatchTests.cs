@@ -55,9 +55,11 @@ public class MatchTests : GameTest
         Assert.Equal(unit, Me.GetComponent<TankSetup>().desc.id);
         Assert.Contains(Others, t => t.m_Setup.desc.isNPC);
         int kills = Global.userData.unitStat.TryGetValue(unit, out var stat) ? stat.kill : 0;
-        var victim = Stage(15);
+        var victim = Stage(38);
+        victim.m_AI.setTarget(Me);
         victim.m_Health.m_CurrentHealth = 80;
         WaitUntil(() => !victim.m_Health.IsAlive, 10);
+        Assert.True((victim.m_Instance.transform.position - Me.transform.position).magnitude < 30);
         Wait(0.2f);
         Assert.NotEmpty(SpawnManager.instance.GetPool("Shell").m_Pool);
         var gm = Live<GameManager>();
@@ -120,7 +122,7 @@ public class MatchTests : GameTest
         Clear();
         var rapid = Me.GetComponent<TankAI>().m_RapidReloadSlider.gameObject;
         var body = Me.GetComponent<Rigidbody>();
-        Func<float> topSpeed = () => { body.velocity = new Vector3(100, 0, 0); Wait(0.02f); var v = body.velocity.magnitude; body.velocity = Vector3.zero; return v; };
+        Func<float> topSpeed = () => { body.position = Vector3.zero; body.velocity = new Vector3(100, 0, 0); Wait(0.02f); var v = body.position.magnitude / 0.02f; body.velocity = Vector3.zero; return v; };
         Assert.Equal(40 / 3.6f, topSpeed(), 3);
         Assert.False(rapid.activeSelf);
         DropItem((int)TankBuf.Buf.rapid, Me.transform.position);

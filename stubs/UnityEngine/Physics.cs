@@ -1,8 +1,10 @@
 // Stand-in for Unity's physics: Collider, BoxCollider, WheelCollider, Rigidbody, Collision, RaycastHit
 // and Physics. Colliders are spheres (radius = half the largest side of the box size x lossy scale);
-// queries and triggers use those spheres. Does NOT: solve forces, gravity, collisions or wheels (torques
-// are stored only; AddExplosionForce does nothing; OnCollisionEnter is never sent), use a layer
-// collision matrix, or send OnTriggerExit when a collider is disabled or destroyed (as Unity).
+// queries and triggers use those spheres. A WheelCollider's motor torque speeds its body along the body's
+// forward axis and its brake torque slows it, each at torque/10 m/s². Does NOT: solve other forces,
+// gravity, collisions, friction, drag, wheel slip or suspension (AddExplosionForce does nothing;
+// OnCollisionEnter is never sent), use a layer collision matrix, or send OnTriggerExit when a collider
+// is disabled or destroyed (as Unity).
 using System;
 using System.Collections.Generic;
 
@@ -172,6 +174,16 @@ namespace UnityEngine
                     int f = (int)rb.constraints;
                     Vector3 v = rb.velocity;
                     rb.transform.position += new Vector3((f & 2) != 0 ? 0 : v.x, (f & 4) != 0 ? 0 : v.y, (f & 8) != 0 ? 0 : v.z) * dt;
+                }
+            }
+            // After the move, so the speed a driver capped in FixedUpdate is the speed it moved at.
+            foreach (WheelCollider w in Object.FindObjectsOfType<WheelCollider>())
+            {
+                Rigidbody rb = w.attachedRigidbody;
+                if (Live(w) && rb != null && !rb.isKinematic)
+                {
+                    Vector3 v = rb.velocity + rb.rotation * Vector3.forward * (w.motorTorque / 10 * dt);
+                    rb.velocity = v.normalized * Math.Max(0, v.magnitude - w.brakeTorque / 10 * dt);
                 }
             }
 
