@@ -119,7 +119,7 @@ namespace UnityEngine
             List<MonoBehaviour> todo;
             while ((todo = Live().Where(b => b.m_Awoken && !b.m_Started && b.enabled).ToList()).Count > 0)
                 foreach (var b in todo)
-                    if (!b.m_Started && !b.m_Destroyed) { b.m_Started = true; Call(b, "Start"); }
+                    if (!b.m_Started && !b.m_Destroyed && b.enabled && b.gameObject.IsLive) { b.m_Started = true; Call(b, "Start"); }
         }
 
         internal static void Wake(Component c)
