@@ -1,8 +1,8 @@
 // Stand-in for UNET's NetworkServer, NetworkIdentity, NetworkBehaviour, NetworkTransform, the ids, spawn delegates
 // and attributes. Spawning keeps the identity flags as UNET sets them on a host (OnStartServer at spawn, OnStartClient
 // on the next frame). A SyncVar hook runs on the host at the end of the frame in which its field changed (no weaver
-// intercepts the assignment). Does not: send anything (Commands and RPCs are plain calls), observers, authority
-// transfer, NetworkTransform syncing.
+// intercepts the assignment), from the values the object had at the end of its spawn frame. Does not: send anything
+// (Commands and RPCs are plain calls), observers, authority transfer, NetworkTransform syncing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -63,6 +63,12 @@ namespace UnityEngine.Networking
             return h;
         }
 
+        // What the hooks remember of an object goes when it is unspawned or spawned anew (a pooled object's last life).
+        internal static void Forget(GameObject obj)
+        {
+            foreach (var key in synced.Keys.Where(k => ReferenceEquals(k.Item1.gameObject, obj)).ToList()) synced.Remove(key);
+        }
+
         internal static bool Spawned(NetworkInstanceId id, NetworkIdentity ni)
         {
             NetworkIdentity x;
@@ -107,6 +113,7 @@ namespace UnityEngine.Networking
             var ni = obj ? obj.GetComponent<NetworkIdentity>() : null;
             if (!Net.Spawned(ni ? ni.netId : default(NetworkInstanceId), ni)) return;
             Net.objects.Remove(ni.netId);
+            Net.Forget(obj);
             var owner = ni.connectionToClient;
             if (owner != null)
             {
@@ -128,6 +135,7 @@ namespace UnityEngine.Networking
         {
             var ni = NetworkIdentity.Of(obj);
             if (!active || Net.Spawned(ni.netId, ni)) return;
+            Net.Forget(obj);
             var id = ni.netId = new NetworkInstanceId(++Net.nextId);
             ni.m_IsServer = true;
             ni.isClient = Net.client;
