@@ -42,8 +42,9 @@ public class PopupUpgrade : UIPopup
         if (currentId == 0 || !me || !GetNextIds(currentId).Any(d => d.id == unitId))
             return;
 
+        // Hidden first: on the host the upgrade offers the next tier at once, if its bar is already full.
+        Show(false);
         RESPONSE_CARDS info = UnitCard.UnitCardInfo(unitId);
         me.GetComponent<TankHealth>().CmdRequestUpgrade(unitId, TankSetup.GetEquips(unitId), info.enchant, info.research);
-        Show(false);
     }
 }
