@@ -1,7 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
+using System.Net.Sockets;
 using System.Threading;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -253,14 +252,12 @@ public class DedicatedServerTests : GameTest
     [InlineData(1, 7779)]
     [InlineData(99, 7877)]
     [InlineData(100, 0)]
-    public void StartServerSafely_SkipsPortsTakenInThisProcess(int taken, int port)
+    public void StartServerSafely_SkipsPortsTakenOnThisMachine(int taken, int port)
     {
-        var ports = (HashSet<int>)typeof(NetworkServer).Assembly.GetType("UnityEngine.Networking.Net")
-            .GetField("ports", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-        for (int p = 7778; p < 7778 + taken; p++)
-            ports.Add(p);
+        var sockets = Enumerable.Range(7778, taken).Select(p => new UdpClient(p)).ToList();
         T1NetworkManager.instance.StartServerSafely();
         Wait(taken * 0.1f + 0.5f);
+        sockets.ForEach(s => s.Dispose());
         Assert.Equal(port == 0, Host.QuitRequested);
         if (port != 0)
             Assert.Equal(port, NetworkServer.listenPort);

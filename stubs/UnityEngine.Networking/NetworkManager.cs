@@ -1,7 +1,9 @@
 // Stand-in for UNET's NetworkManager, NetworkClient, ClientScene, NetworkConnection and ConnectionConfig.
-// In process, no transport: StartHost runs the server and a local client here; StartServer binds its port in a
-// table of this process (the same port twice fails); StartClient never reaches a server (client error 6, then
-// disconnect, on a later frame). Does not: matchmaking, remote clients, messages, scene sync to clients.
+// In process, no transport: StartHost runs the server and a local client here, its port claimed in a table of this
+// process only, so a solo match does not depend on the machine's ports; StartServer claims its port on this machine
+// with a bound UDP socket (a port any process holds fails), let go when the server stops; StartClient never reaches
+// a server (client error 6, then disconnect, on a later frame). Does not: matchmaking, remote clients, messages,
+// scene sync to clients, receive anything on the socket.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.SceneManagement;
@@ -109,9 +111,10 @@ namespace UnityEngine.Networking
             return true;
         }
 
-        bool Listen()
+        // The dedicated server claims its port on this machine; a host claims it in this process only.
+        bool Listen(bool onMachine)
         {
-            if (!Net.ports.Add(networkPort))
+            if (onMachine ? !Net.Claim(networkPort) : !Net.ports.Add(networkPort))
             {
                 Debug.LogError("StartServer listen failed.");
                 return false;
@@ -123,14 +126,14 @@ namespace UnityEngine.Networking
 
         public bool StartServer()
         {
-            if (!Listen()) return false;
+            if (!Listen(true)) return false;
             if (!Load(onlineScene)) OnlineSceneLoaded();
             return true;
         }
 
         public NetworkClient StartHost()
         {
-            if (!Listen()) return null;
+            if (!Listen(false)) return null;
             Net.client = true;
             m_Client = m_Pending = new NetworkConnection("localConnection") { isConnected = true };
             Net.conns.Add(m_Client);

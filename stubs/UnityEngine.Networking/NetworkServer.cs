@@ -6,6 +6,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 
 namespace UnityEngine.Networking
@@ -17,6 +19,7 @@ namespace UnityEngine.Networking
         internal static int port;
         internal static uint nextId;
         internal static NetworkConnection ready;
+        static Socket socket;
         internal static readonly HashSet<int> ports = new HashSet<int>();
         internal static readonly List<NetworkConnection> conns = new List<NetworkConnection>();
         internal static readonly Dictionary<NetworkInstanceId, NetworkIdentity> objects = new Dictionary<NetworkInstanceId, NetworkIdentity>();
@@ -29,7 +32,7 @@ namespace UnityEngine.Networking
             Host.LateFrame += SyncHooks;
             Host.OnReset += () =>
             {
-                server = client = false; port = 0; nextId = 0; ready = null;
+                server = client = false; port = 0; nextId = 0; ready = null; Release();
                 ports.Clear(); conns.Clear(); objects.Clear(); unspawners.Clear(); synced.Clear();
                 NetworkManager.singleton = null;
             };
@@ -61,6 +64,22 @@ namespace UnityEngine.Networking
                 hooks[type] = h = type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                     .Select(f => (f, f.GetCustomAttribute<SyncVarAttribute>()?.hook)).Where(x => x.Item2 != null).ToArray();
             return h;
+        }
+
+        // A UDP socket bound to the port, as a listening server holds it; false when any process holds it.
+        internal static bool Claim(int port)
+        {
+            var s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            try { s.Bind(new IPEndPoint(IPAddress.Any, port)); }
+            catch (SocketException) { s.Dispose(); return false; }
+            socket = s;
+            return true;
+        }
+
+        internal static void Release()
+        {
+            socket?.Dispose();
+            socket = null;
         }
 
         // What the hooks remember of an object goes when it is unspawned or spawned anew (a pooled object's last life).
@@ -175,6 +194,7 @@ namespace UnityEngine.Networking
             foreach (var c in Net.conns) c.isConnected = false;
             Net.conns.Clear();
             Net.ports.Remove(Net.port);
+            Net.Release();
             Net.server = false;
         }
     }
