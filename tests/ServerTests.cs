@@ -87,7 +87,7 @@ public class ServerTests : GameTest
         Assert.Equal(health.m_CurrentHealth, info.health);
         Assert.Equal(me.transform.position.x, info.posx);
         Assert.False(info.isContinue);
-        Wait(0.1f);
+        Wait(8.1f);
         Assert.Equal("lobby", SceneManager.GetActiveScene().name);
         Assert.Equal("127.0.0.1", NetworkManager.singleton.networkAddress);
         Assert.Contains(Str("ui.busy"), Messages());
@@ -136,7 +136,7 @@ public class ServerTests : GameTest
         Assert.True(Find("UI/PopupConnecting").activeSelf);
         Assert.Equal("127.0.0.1", NetworkManager.singleton.networkAddress);
         Assert.Equal(7778, NetworkManager.singleton.networkPort);
-        Wait(0.1f);
+        Wait(8.1f);
         Assert.Null(GameObject.Find("UI/PopupConnecting"));
         Assert.Contains(Str("ui.busy"), Messages());
         Assert.Equal("lobby", SceneManager.GetActiveScene().name);

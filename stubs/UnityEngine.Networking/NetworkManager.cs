@@ -2,8 +2,8 @@
 // In process, no transport: StartHost runs the server and a local client here, its port claimed in a table of this
 // process only, so a solo match does not depend on the machine's ports; StartServer claims its port on this machine
 // with a bound UDP socket (a port any process holds fails), let go when the server stops; StartClient never reaches
-// a server (client error 6, then disconnect, on a later frame). Does not: matchmaking, remote clients, messages,
-// scene sync to clients, receive anything on the socket.
+// a server (client error 6, then disconnect, once MaxConnectionAttempt x ConnectTimeout of simulated time has
+// passed). Does not: matchmaking, remote clients, messages, scene sync to clients, receive anything on the socket.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.SceneManagement;
@@ -13,6 +13,7 @@ namespace UnityEngine.Networking
     public class ConnectionConfig
     {
         public byte MaxConnectionAttempt = 10;
+        public uint ConnectTimeout = 2000;
     }
 
     public class NetworkClient
@@ -142,12 +143,13 @@ namespace UnityEngine.Networking
             return new NetworkClient();
         }
 
-        // No server of this process listens for clients, so every attempt fails as an unreachable server does.
+        // No server of this process listens for clients, so every attempt fails as an unreachable server does: once
+        // MaxConnectionAttempt requests, ConnectTimeout ms apart, have gone unanswered.
         public NetworkClient StartClient()
         {
             Net.client = true;
             var conn = m_Client = new NetworkConnection(networkAddress);
-            Host.Schedule(0, () =>
+            Host.Schedule(connectionConfig.MaxConnectionAttempt * connectionConfig.ConnectTimeout / 1000f, () =>
             {
                 if (m_Client != conn) return;
                 OnClientError(conn, 6);
