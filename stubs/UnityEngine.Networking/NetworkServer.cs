@@ -1,11 +1,13 @@
 // Stand-in for UNET's NetworkServer, NetworkIdentity, NetworkBehaviour, NetworkTransform, the ids, spawn delegates
 // and attributes. Spawning keeps the identity flags as UNET sets them on a host (OnStartServer at spawn, OnStartClient
 // on the next frame). A SyncVar hook runs on the host at the end of the frame in which its field changed (no weaver
-// intercepts the assignment). Does not: send anything (Commands and RPCs are plain calls), observers, authority
-// transfer, NetworkTransform syncing.
+// intercepts the assignment), from the values the object had at the end of its spawn frame. Does not: send anything
+// (Commands and RPCs are plain calls), observers, authority transfer, NetworkTransform syncing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 
 namespace UnityEngine.Networking
@@ -17,6 +19,7 @@ namespace UnityEngine.Networking
         internal static int port;
         internal static uint nextId;
         internal static NetworkConnection ready;
+        static Socket socket;
         internal static readonly HashSet<int> ports = new HashSet<int>();
         internal static readonly List<NetworkConnection> conns = new List<NetworkConnection>();
         internal static readonly Dictionary<NetworkInstanceId, NetworkIdentity> objects = new Dictionary<NetworkInstanceId, NetworkIdentity>();
@@ -29,7 +32,7 @@ namespace UnityEngine.Networking
             Host.LateFrame += SyncHooks;
             Host.OnReset += () =>
             {
-                server = client = false; port = 0; nextId = 0; ready = null;
+                server = client = false; port = 0; nextId = 0; ready = null; Release();
                 ports.Clear(); conns.Clear(); objects.Clear(); unspawners.Clear(); synced.Clear();
                 NetworkManager.singleton = null;
             };
@@ -61,6 +64,28 @@ namespace UnityEngine.Networking
                 hooks[type] = h = type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                     .Select(f => (f, f.GetCustomAttribute<SyncVarAttribute>()?.hook)).Where(x => x.Item2 != null).ToArray();
             return h;
+        }
+
+        // A UDP socket bound to the port, as a listening server holds it; false when any process holds it.
+        internal static bool Claim(int port)
+        {
+            var s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            try { s.Bind(new IPEndPoint(IPAddress.Any, port)); }
+            catch (SocketException) { s.Dispose(); return false; }
+            socket = s;
+            return true;
+        }
+
+        internal static void Release()
+        {
+            socket?.Dispose();
+            socket = null;
+        }
+
+        // What the hooks remember of an object goes when it is unspawned or spawned anew (a pooled object's last life).
+        internal static void Forget(GameObject obj)
+        {
+            foreach (var key in synced.Keys.Where(k => ReferenceEquals(k.Item1.gameObject, obj)).ToList()) synced.Remove(key);
         }
 
         internal static bool Spawned(NetworkInstanceId id, NetworkIdentity ni)
@@ -107,6 +132,7 @@ namespace UnityEngine.Networking
             var ni = obj ? obj.GetComponent<NetworkIdentity>() : null;
             if (!Net.Spawned(ni ? ni.netId : default(NetworkInstanceId), ni)) return;
             Net.objects.Remove(ni.netId);
+            Net.Forget(obj);
             var owner = ni.connectionToClient;
             if (owner != null)
             {
@@ -128,6 +154,7 @@ namespace UnityEngine.Networking
         {
             var ni = NetworkIdentity.Of(obj);
             if (!active || Net.Spawned(ni.netId, ni)) return;
+            Net.Forget(obj);
             var id = ni.netId = new NetworkInstanceId(++Net.nextId);
             ni.m_IsServer = true;
             ni.isClient = Net.client;
@@ -167,6 +194,7 @@ namespace UnityEngine.Networking
             foreach (var c in Net.conns) c.isConnected = false;
             Net.conns.Clear();
             Net.ports.Remove(Net.port);
+            Net.Release();
             Net.server = false;
         }
     }
