@@ -100,7 +100,8 @@ namespace Example
 
             Card(P("SelectUnitCard", typeof(Button)), view);
             Card(P("UnitCard", typeof(Button), typeof(Animator)));
-            Card(P("TechTreeCard", typeof(Toggle)));
+            var treeCard = Card(P("TechTreeCard", typeof(Toggle)));
+            treeCard.GetComponent<Toggle>().onValueChanged.AddPersistentListener(treeCard, "OnToggle");
             Card(P("ResearchCard", typeof(Button)));
             foreach (var name in new[] { "SelectUnitCard", "UnitCard", "ResearchCard" })
                 Prefab(name).GetComponent<Button>().onClick.AddPersistentListener(Prefab(name).GetComponent<UnitCard>(), "OnSelect");

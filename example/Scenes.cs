@@ -64,6 +64,22 @@ namespace Example
             return popup;
         }
 
+        // A toggle wired, as in the editor, to target's method.
+        static Toggle Tgl(GameObject parent, string name, Component target, string method)
+        {
+            var t = Add<Toggle>(parent, name);
+            t.onValueChanged.AddPersistentListener(target, method);
+            return t;
+        }
+
+        // A dropdown's caption label, and its onValueChanged wired, as in the editor, to target's method.
+        static Dropdown Wire(Dropdown d, Component target, string method)
+        {
+            d.captionText = Add<Text>(d.gameObject, "Label");
+            d.onValueChanged.AddPersistentListener(target, method);
+            return d;
+        }
+
         static Text Price(Button b)
         {
             return Add<Text>(b.gameObject, "Price");
@@ -109,6 +125,8 @@ namespace Example
         static void LobbyUI()
         {
             Obj("TankDesk", null);
+            // The lobby's camera: TouchManager casts each touch through Camera.main.
+            Obj("Main Camera", null, typeof(Camera)).tag = "MainCamera";
             var ui = Obj("UI", null, typeof(AudioSource), typeof(UIMainMenu));
             var menu = ui.GetComponent<UIMainMenu>();
             menu.lineTex = new Texture2D();
@@ -117,7 +135,9 @@ namespace Example
             Add<Image>(ui, "Fader");
 
             var sel = Obj("PopupSelect", ui, typeof(AudioSource), typeof(PopupSelect)).GetComponent<PopupSelect>();
-            sel.content = Obj("Content", Obj("Scroll View", sel.gameObject, typeof(ScrollRect)));
+            var carousel = Add<ScrollRect>(sel.gameObject, "Scroll View");
+            sel.content = Obj("Content", carousel.gameObject);
+            carousel.content = (RectTransform)sel.content.transform;
 
             var panel = Obj("MenuPanel", ui);
             Obj("DebugPanel", panel);
@@ -145,6 +165,7 @@ namespace Example
                 b.interactable = false;
             var servers = Obj("Server", panel, typeof(Dropdown), typeof(ServerListItem)).GetComponent<ServerListItem>();
             servers.pingLabel = Add<Text>(servers.gameObject, "Ping");
+            Wire(servers.GetComponent<Dropdown>(), menu, "OnServerButtonChanged");
             menu.serverButton = servers;
 
             var login = Obj("PopupLogin", ui, typeof(CanvasGroup), typeof(PopupLogin)).GetComponent<PopupLogin>();
@@ -179,13 +200,13 @@ namespace Example
             ResourceBar(shop.gameObject);
 
             var set = menu.popupSettings = Popup<PopupSettings>(ui, "PopupSettings");
-            set.toggleSound = Add<Toggle>(set.gameObject, "Sound");
-            set.toggleMusic = Add<Toggle>(set.gameObject, "Music");
-            set.toggleAutoTarget = Add<Toggle>(set.gameObject, "AutoTarget");
+            set.toggleSound = Tgl(set.gameObject, "Sound", set, "OnToggleSound");
+            set.toggleMusic = Tgl(set.gameObject, "Music", set, "OnToggleMusic");
+            set.toggleAutoTarget = Tgl(set.gameObject, "AutoTarget", set, "OnToggleAutoTarget");
             set.Login = Btn(set.gameObject, "Login", set, "OnLogin");
             Add<Text>(set.Login.gameObject, "Label");
             Obj("On", set.Login.gameObject);
-            set.dropdownLanguage = Add<Dropdown>(set.gameObject, "Language");
+            set.dropdownLanguage = Wire(Add<Dropdown>(set.gameObject, "Language"), set, "OnLanguageButtonChanged");
             Add<Text>(set.gameObject, "NickName");
             Add<Text>(set.gameObject, "UserId");
             Btn(set.gameObject, "RateThis", set, "OnRateThis");
@@ -209,6 +230,7 @@ namespace Example
             scroll.horizontalScrollbar = Add<Scrollbar>(scroll.gameObject, "Horizontal");
             scroll.verticalScrollbar = Add<Scrollbar>(scroll.gameObject, "Vertical");
             det.content = Obj("Content", Obj("Viewport", scroll.gameObject), typeof(ToggleGroup));
+            scroll.content = (RectTransform)det.content.transform;
             det.enchantButton = Btn(det.gameObject, "EnchantButton", det, "OnEnchant");
             Btn(det.gameObject, "ResearchButton", det, "OnResearch");
             Btn(det.gameObject, "PromoteButton", det, "OnPromote");

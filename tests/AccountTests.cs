@@ -193,20 +193,16 @@ public class AccountTests : GameTest
         Assert.Equal("Connected", Label("UI/PopupSettings/Login/Label"));
         Assert.True(set.Login.transform.Find("On").gameObject.activeSelf);
 
-        set.toggleSound.isOn = false;
-        Send("UI/PopupSettings", "OnToggleSound");
-        set.toggleMusic.isOn = false;
-        Send("UI/PopupSettings", "OnToggleMusic");
-        set.toggleAutoTarget.isOn = false;
-        Send("UI/PopupSettings", "OnToggleAutoTarget");
+        Assert.True(set.toggleSound.Click());
+        Assert.True(set.toggleMusic.Click());
+        Assert.True(set.toggleAutoTarget.Click());
         Assert.Equal(-80f, Mixer("VolumeSFX"));
         Assert.Equal(-80f, Mixer("VolumeDriving"));
         Assert.Equal(-80f, Mixer("VolumeMusic"));
         Assert.Contains("\"settingSound\":false,\"settingMusic\":false,\"settingAutoTarget\":false", PlayerPrefs.GetString("data"));
 
         label.GetComponent<Text>().text = "";
-        int korean = set.dropdownLanguage.options.FindIndex(o => o.text == "한국어");
-        Send("UI/PopupSettings", "OnLanguageButtonChanged", korean);
+        Assert.True(set.dropdownLanguage.Pick("한국어"));
         Assert.Equal("KR", Global.userData.settingLanguage);
         Assert.Contains("\"settingLanguage\":\"KR\"", PlayerPrefs.GetString("data"));
         Assert.Equal(Str("ui.offline"), label.GetComponent<Text>().text);

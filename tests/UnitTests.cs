@@ -79,16 +79,16 @@ public class UnitTests : GameTest
     [Fact]
     public void Job07_UnitCarousel_CentredCardSelected_LockedUnitRefusesPlay()
     {
-        var content = Find(Carousel);
         Assert.Equal(new[] { 100, 200, 300, 400, 500 }, Units(Carousel));
         Assert.Equal(100, PopupSelect.selectedUnitId);
         Assert.InRange(CardOf(Carousel, 100).transform.localScale.x, 2.39f, 2.41f);
 
         var renault = CardOf(Carousel, 500);
-        // The user drags the carousel until the Renault card is in the middle.
-        content.GetComponent<RectTransform>().anchoredPosition = new Vector2(960 - renault.GetComponent<RectTransform>().anchoredPosition.x, 0);
+        // The user swipes the carousel about four cards left; it snaps the Renault card to the middle.
+        Find("UI/PopupSelect/Scroll View").GetComponent<ScrollRect>().Swipe(-800);
         Wait(1);
         Assert.Equal(500, PopupSelect.selectedUnitId);
+        Assert.InRange(Find(Carousel).transform.localPosition.x + renault.transform.localPosition.x, 959, 961);
         Assert.True(renault.lockObject.activeSelf);
 
         Click("UI/MenuPanel/Solo");

@@ -1,8 +1,10 @@
-// Stand-in for UnityEngine.Events (UnityAction, UnityEvent): runtime listeners plus "persistent"
-// calls as a scene would hold them, kept as (target, method name) fields so Instantiate remaps them.
-// Does NOT do: arguments (generic UnityEvent<T>), call states, or editor serialization.
+// Stand-in for UnityEngine.Events (UnityAction, UnityEvent, UnityEvent<T0>): runtime listeners plus
+// "persistent" calls as a scene would hold them, kept as (target, method name) fields so Instantiate remaps
+// them; a persistent call of a UnityEvent<T0> gets the value when its method takes one (a dynamic call).
+// Does NOT do: static arguments, call states, or editor serialization.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine.Events
@@ -16,22 +18,18 @@ namespace UnityEngine.Events
         public string method;
     }
 
-    public class UnityEvent
+    public abstract class UnityEventBase
     {
-        UnityAction m_Runtime;   // delegates are not cloned by Instantiate (as in Unity)
         List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 
-        public void AddListener(UnityAction call) { m_Runtime += call; }
-
-
-        // Stand-in: what a listener wired in the editor is: a method with no parameters, by name,
-        // on the target component or (for a GameObject target) on each of its components.
+        // Stand-in: what a listener wired in the editor is: a method by name, with the event's value or
+        // no parameters, on the target component or (for a GameObject target) on each of its components.
         public void AddPersistentListener(Object target, string method)
         {
             m_PersistentCalls.Add(new PersistentCall { target = target, method = method });
         }
 
-        public void Invoke()
+        protected void InvokePersistent(params object[] args)
         {
             foreach (var call in m_PersistentCalls.ToArray())
             {
@@ -40,30 +38,49 @@ namespace UnityEngine.Events
                 var go = call.target as GameObject;
                 bool found = false;
                 if (go == null)
-                    found = Call(call.target, call.method);
+                    found = Call(call.target, call.method, args);
                 else
                     foreach (var c in go.GetComponents<Component>())
-                        found |= Call(c, call.method);
+                        found |= Call(c, call.method, args);
                 if (!found)
                     Debug.LogError("UnityEvent: no method " + call.method + "() on " + call.target.name);
             }
-            if (m_Runtime != null)
-                m_Runtime();
         }
 
-        static bool Call(object target, string method)
+        static bool Call(object target, string method, object[] args)
         {
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
             for (var t = target.GetType(); t != null; t = t.BaseType)
             {
-                var m = t.GetMethod(method, flags, null, Type.EmptyTypes, null);
+                var m = t.GetMethod(method, flags, null, args.Select(a => a.GetType()).ToArray(), null)
+                    ?? t.GetMethod(method, flags, null, Type.EmptyTypes, null);
                 if (m != null)
                 {
-                    m.Invoke(target, BindingFlags.DoNotWrapExceptions, null, null, null);
+                    m.Invoke(target, BindingFlags.DoNotWrapExceptions, null, m.GetParameters().Length == 0 ? null : args, null);
                     return true;
                 }
             }
             return false;
         }
+    }
+
+    public class UnityEvent : UnityEventBase
+    {
+        UnityAction m_Runtime;   // delegates are not cloned by Instantiate (as in Unity)
+
+        public void AddListener(UnityAction call) { m_Runtime += call; }
+
+        public void Invoke()
+        {
+            InvokePersistent();
+            if (m_Runtime != null)
+                m_Runtime();
+        }
+    }
+
+    // As Toggle's and Dropdown's onValueChanged (bool, int).
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        public void Invoke(T0 arg0) { InvokePersistent(arg0); }
     }
 }

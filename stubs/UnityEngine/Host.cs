@@ -296,17 +296,31 @@ namespace UnityEngine
 
     public enum KeyCode { None = 0, Escape = 27 }
 
+    // Keys and fingers that the host gives. A finger's touch is seen as a device reports it: in the first
+    // frame after the host's call with the phase given (Began, Moved, Ended), then Moved while it stays
+    // down (no Stationary); a lifted finger is gone after its Ended frame. The mouse button is held only
+    // while a ScrollRect's swipe drags it.
     public static class Input
     {
         internal static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
-        static Touch[] m_Touches = new Touch[0];
-        public static Touch[] touches { get { return m_Touches; } }
-        public static int touchCount { get { return m_Touches.Length; } }
-        public static bool GetMouseButton(int button) { return false; }
+        internal static bool mouseHeld;
+        static readonly Dictionary<int, (TouchPhase phase, Vector2 position, int frame)> fingers = new Dictionary<int, (TouchPhase, Vector2, int)>();
+        public static Touch[] touches
+        {
+            get
+            {
+                foreach (var id in fingers.Where(f => f.Value.phase == TouchPhase.Ended && Host.frame > f.Value.frame + 1).Select(f => f.Key).ToList())
+                    fingers.Remove(id);
+                return fingers.Select(f => new Touch { fingerId = f.Key, position = f.Value.position, phase = Host.frame > f.Value.frame + 1 ? TouchPhase.Moved : f.Value.phase }).ToArray();
+            }
+        }
+        public static int touchCount { get { return touches.Length; } }
+        public static bool GetMouseButton(int button) { return button == 0 && mouseHeld; }
         public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
-        public static void SetTouches(params Touch[] touches) { m_Touches = touches; }
+        // Stand-in: a finger put down (Began), moved (Moved) or lifted (Ended) at a screen point.
+        public static void Finger(int fingerId, TouchPhase phase, Vector2 position) { fingers[fingerId] = (phase, position, Host.frame); }
         public static void SetKeyDown(KeyCode key) { keysDown.Add(key); }
-        internal static void Reset() { keysDown.Clear(); m_Touches = new Touch[0]; }
+        internal static void Reset() { keysDown.Clear(); fingers.Clear(); mouseHeld = false; }
     }
 
     public static class PlayerPrefs
