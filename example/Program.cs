@@ -1,12 +1,16 @@
 // The start: registers the gateway stand-in and the scenes, loads the lobby and acts out standard input,
 // one user action a line: "wait N" (N simulated seconds), "<object path> <Method> [arg]" (a message, as a
-// button wired to it sends), "<object path>" (a click on the Button there). "-batchmode" runs the dedicated
-// server instead (the lobby without UI, then StartServerSafely, which reads "-port N").
+// button wired to it sends), "<object path>" (a tap on the Button or Toggle there), "pick <object path>
+// <option>" (a Dropdown's option), "swipe <object path> N" (a ScrollRect dragged N pixels to the right in
+// the next frames), "finger F down|move|up [X Y]" (a finger at a screen point; the frame that sees it runs).
+// In a path, "name[n]" is the n-th active child of that name. "-batchmode" runs the dedicated server instead
+// (the lobby without UI, then StartServerSafely, which reads "-port N").
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -48,20 +52,68 @@ namespace Example
                 }
                 return;
             }
+            if (words.Length > 2 && words[0] == "finger" && int.TryParse(words[1], out var id) && Fingers.TryGetValue(words[2], out var phase))
+            {
+                var at = Input.touches.FirstOrDefault(t => t.fingerId == id).position;
+                if (words.Length == 5 && float.TryParse(words[3], NumberStyles.Float, CultureInfo.InvariantCulture, out var x)
+                    && float.TryParse(words[4], NumberStyles.Float, CultureInfo.InvariantCulture, out var y))
+                    at = new Vector2(x, y);
+                Input.Finger(id, phase, at);
+                Host.Step();
+                return;
+            }
+            bool pick = words.Length > 0 && words[0] == "pick", swipe = words.Length > 0 && words[0] == "swipe";
+            if (pick || swipe)
+                words = words.Skip(1).ToArray();
             // The longest leading part that names an active object is the path (names may hold spaces).
             for (int i = words.Length; i > 0; i--)
             {
-                var go = GameObject.Find(string.Join(" ", words.Take(i)));
+                var go = Find(string.Join(" ", words.Take(i)));
                 if (go == null)
                     continue;
-                if (i < words.Length)
+                var rest = string.Join(" ", words.Skip(i));
+                bool done;
+                if (pick)
+                    done = go.GetComponent<Dropdown>() is Dropdown d && Tap(() => d.Pick(rest));
+                else if (swipe)
+                    done = go.GetComponent<ScrollRect>() is ScrollRect s && float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out var px)
+                        && Tap(() => { s.Swipe(px); return true; });
+                else if (i < words.Length)
+                {
                     go.SendMessage(words[i], Arg(string.Join(" ", words.Skip(i + 1))));
-                else if (go.GetComponent<Button>() == null || !Click(go.GetComponent<Button>()))
-                    Console.WriteLine("? not clickable: " + go.name);
+                    return;
+                }
+                else
+                    done = go.GetComponent<Button>() is Button b ? Tap(b.Click) : go.GetComponent<Toggle>() is Toggle t && Tap(t.Click);
+                if (!done)
+                    Console.WriteLine("? " + (pick ? "no option " + rest + " on" : swipe ? "can't swipe " + rest + " on" : "not clickable:") + " " + go.name);
                 return;
             }
             if (words.Length > 0)
                 Console.WriteLine("? no active object: " + string.Join(" ", words));
+        }
+
+        static readonly Dictionary<string, TouchPhase> Fingers = new Dictionary<string, TouchPhase>
+        {
+            ["down"] = TouchPhase.Began, ["move"] = TouchPhase.Moved, ["up"] = TouchPhase.Ended,
+        };
+
+        // GameObject.Find's path, where a part after the first may be "name[n]": the n-th active child of
+        // that name (from 1), as same-named siblings (cards, clones) are told apart.
+        static GameObject Find(string path)
+        {
+            var parts = path.Split('/');
+            int i = Array.FindIndex(parts, p => Regex.IsMatch(p, @"\[\d{1,9}\]$"));
+            if (i < 1)
+                return i < 0 ? GameObject.Find(path) : null;
+            var t = GameObject.Find(string.Join("/", parts.Take(i)))?.transform;
+            for (; t != null && i < parts.Length; i++)
+            {
+                var m = Regex.Match(parts[i], @"^(.*?)(?:\[(\d{1,9})\])?$");
+                t = t.Cast<Transform>().Where(c => c.name == m.Groups[1].Value && c.gameObject.activeInHierarchy)
+                    .ElementAtOrDefault(m.Groups[2].Success ? int.Parse(m.Groups[2].Value) - 1 : 0);
+            }
+            return t?.gameObject;
         }
 
         // What a user reads on the screen: each active label whose text changed since the last look.
@@ -74,18 +126,26 @@ namespace Example
                 if (string.IsNullOrEmpty(label.text) || shown.TryGetValue(label, out var seen) && seen == label.text)
                     continue;
                 shown[label] = label.text;
-                var path = label.name;
+                var path = Part(label.transform);
                 for (var t = label.transform.parent; t != null; t = t.parent)
-                    path = t.name + "/" + path;
+                    path = Part(t) + "/" + path;
                 Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "  [{0:0.0}s] {1}: {2}", Time.time, path, label.text.Replace('\n', ' ')));
             }
         }
 
-        static bool Click(Button button)
+        // A path's part as Find reads it: "name[n]" where active siblings share the name.
+        static string Part(Transform t)
+        {
+            var same = t.parent == null ? null : t.parent.Cast<Transform>().Where(c => c.name == t.name && c.gameObject.activeInHierarchy).ToList();
+            return same == null || same.Count < 2 ? t.name : t.name + "[" + (same.IndexOf(t) + 1) + "]";
+        }
+
+        // A tap: whether it reached its control; a handler's exception is logged as the engine logs it.
+        static bool Tap(Func<bool> tap)
         {
             try
             {
-                return button.Click();
+                return tap();
             }
             catch (Exception e)
             {
