@@ -118,6 +118,7 @@ namespace Example
 
         // What a user reads on the screen: each active label whose text changed since the last look.
         static readonly Dictionary<Text, string> shown = new Dictionary<Text, string>();
+        static string tankShown;
 
         static void Look()
         {
@@ -131,6 +132,15 @@ namespace Example
                     path = Part(t) + "/" + path;
                 Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "  [{0:0.0}s] {1}: {2}", Time.time, path, label.text.Replace('\n', ' ')));
             }
+            // And what the camera that follows the player's tank shows: where it is, its heading, its target.
+            var me = GameManager.GetMyObject();
+            if (me == null)
+                return;
+            var target = me.GetComponent<TankAI>().GetTarget();
+            var tank = string.Format(CultureInfo.InvariantCulture, "at {0} heading {1}, target {2}", At(me), Math.Round(me.transform.rotation.eulerAngles.y) % 360,
+                target != null ? target.name + " at " + At(target) : "none");
+            if (tank != tankShown)
+                Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "  [{0:0.0}s] tank: {1}", Time.time, tankShown = tank));
         }
 
         // A path's part as Find reads it: "name[n]" where active siblings share the name.
@@ -138,6 +148,12 @@ namespace Example
         {
             var same = t.parent == null ? null : t.parent.Cast<Transform>().Where(c => c.name == t.name && c.gameObject.activeInHierarchy).ToList();
             return same == null || same.Count < 2 ? t.name : t.name + "[" + (same.IndexOf(t) + 1) + "]";
+        }
+
+        // A position on the ground as (x, z), the screen point that a finger taps to reach it.
+        static string At(GameObject go)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "({0:0.0}, {1:0.0})", go.transform.position.x, go.transform.position.z);
         }
 
         // A tap: whether it reached its control; a handler's exception is logged as the engine logs it.
