@@ -23,8 +23,8 @@ namespace Example
             // The sign-in service's configuration: each achievement of more than one step is incremental.
             var desc = new DescriptionManager();
             foreach (var id in typeof(GPGSIds).GetFields())
-                if (desc.getAchievement(id.Name)?.steps > 1)
-                    GooglePlayGames.PlayGamesPlatform.DefineIncremental((string)id.GetValue(null), desc.getAchievement(id.Name).steps);
+                if (desc.getAchievement(id.Name) is AchievementDescription a && a.steps > 1)
+                    GooglePlayGames.PlayGamesPlatform.DefineIncremental((string)id.GetValue(null), a.steps);
             Host.RegisterScene(0, "lobby", Lobby);
             Host.RegisterScene(1, "match", Match);
         }
