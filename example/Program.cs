@@ -123,7 +123,9 @@ namespace Example
 
         // What a user reads on the screen: each active label whose text changed since the last look.
         static readonly Dictionary<Text, string> shown = new Dictionary<Text, string>();
-        static string tankShown;
+        static string tankShown, viewShown;
+        // Item keeps its table row private; the start reads it to name what a user sees on the ground.
+        static readonly System.Reflection.FieldInfo ItemDesc = typeof(Item).GetField("desc", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 
         static void Look()
         {
@@ -146,6 +148,13 @@ namespace Example
                 target != null ? target.name + " at " + At(target) : "none");
             if (tank != tankShown)
                 Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "  [{0:0.0}s] tank: {1}", Time.time, tankShown = tank));
+            // Each other living tank and each item on the ground within the camera's view, the item by the item table's name.
+            var view = GameManager.m_Tanks.Select(t => t.m_Instance).Where(t => t != null && t != me && t.activeInHierarchy && t.GetComponent<TankHealth>().IsAlive)
+                .Select(t => (t, t.name)).Concat(UnityEngine.Object.FindObjectsOfType<Item>().Select(i => (i.gameObject, ((ItemDescription)ItemDesc.GetValue(i))?.name)))
+                .Where(x => x.Item2 != null && GameManager.IsInCullingDistance(x.Item1.transform.position)).Select(x => x.Item2 + " at " + At(x.Item1));
+            var inView = "in view: " + (view.Any() ? string.Join(", ", view) : "none");
+            if (inView != viewShown)
+                Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "  [{0:0.0}s] {1}", Time.time, viewShown = inView));
         }
 
         // A path's part as Find reads it: "name[n]" where active siblings share the name.

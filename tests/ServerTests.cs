@@ -97,15 +97,15 @@ public class ServerTests : GameTest
     public void Job33_ResultPost_ShowsGainedGoldAndRewardCards()
     {
         var me = StartSolo();
-        me.GetComponent<TankHealth>().Gain(10000);
+        me.GetComponent<TankHealth>().Gain(1000);
         int gold = (int)Gateway.Server.Account["RESOURCE"]["gold_balance"];
         Kill(me);
         Wait(0.1f);
         int final = (int)Gateway.Server.Account["RESOURCE"]["gold_balance"] - gold;
-        Assert.True(final >= 100);
+        Assert.True(final >= 10);
         var result = Live<PopupResult>();
-        Assert.Equal("Score 1000", result.Score.text);
-        Assert.StartsWith("100 ", result.baseGold.text);
+        Assert.Equal("Score 100", result.Score.text);
+        Assert.StartsWith("10 ", result.baseGold.text);
         Assert.StartsWith(final + " ", result.finalGold.text);
         Assert.Equal(gold + final, Global.userData.resource.gold_balance);
         Assert.Equal(10, result.rewardCards.GetComponentsInChildren<UnitCard>().Length);

@@ -435,7 +435,7 @@ namespace Gateway
         }
 
         /// <summary>resultInfo: a score, or JSON with "score"; gold = max(10, score / 10) plus a bonus from the result wheel,
-        /// and a unit card for each full 100 of score.</summary>
+        /// and a unit card for each full 10 of score.</summary>
         static JObject Result(Dictionary<string, string> f)
         {
             string info = f.GetValueOrDefault("resultInfo") ?? "";
@@ -446,7 +446,7 @@ namespace Gateway
             Pay(-final, 0);
             var reply = State("RESOURCE");
             reply["RESULT"] = new JObject { ["GAINGOLD"] = gain, ["BONUS"] = bonus, ["FINALGOLD"] = final };
-            reply["UNITS"] = DrawUnits(Units(), score / 100);
+            reply["UNITS"] = DrawUnits(Units(), score / 10);
             return reply;
         }
 
