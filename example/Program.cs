@@ -151,8 +151,8 @@ namespace Example
             // Each other living tank and each item on the ground within the camera's view, the item by the item table's name.
             var view = GameManager.m_Tanks.Select(t => t.m_Instance).Where(t => t != null && t != me && t.activeInHierarchy && t.GetComponent<TankHealth>().IsAlive)
                 .Select(t => (t, t.name)).Concat(UnityEngine.Object.FindObjectsOfType<Item>().Select(i => (i.gameObject, ((ItemDescription)ItemDesc.GetValue(i))?.name)))
-                .Where(x => x.Item2 != null && GameManager.IsInCullingDistance(x.Item1.transform.position)).Select(x => x.Item2 + " at " + At(x.Item1));
-            var inView = "in view: " + (view.Any() ? string.Join(", ", view) : "none");
+                .Where(x => x.Item2 != null && GameManager.IsInCullingDistance(x.Item1.transform.position)).Select(x => x.Item2 + " at " + At(x.Item1)).ToList();
+            var inView = "in view: " + (view.Count > 0 ? string.Join(", ", view) : "none");
             if (inView != viewShown)
                 Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "  [{0:0.0}s] {1}", Time.time, viewShown = inView));
         }
