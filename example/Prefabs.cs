@@ -161,6 +161,7 @@ namespace Example
             detail.upgradePrice = Price(detail.upgradeButton = Btn(detail.gameObject, "Upgrade", detail, "OnUpgrade"));
             detail.upgradeButton.gameObject.AddComponent<CanvasGroup>();
             detail.upgradeEquipPrice = Price(detail.upgradeEquipButton = Btn(detail.gameObject, "UpgradeEquip", detail, "OnUpgradeEquip"));
+            detail.upgradeEquipButton.gameObject.AddComponent<CanvasGroup>();
             detail.sellButton = Btn(detail.gameObject, "Sell", detail, "OnSell");
             foreach (var popup in new[] { "MessageBox", "ResponseEquipPopup", "ResponseCardPopup", "PromotePopup", "EquipDetail" })
                 Prefab(popup).GetComponent<UIPopup>().DestroyOnClose = true;

@@ -65,7 +65,7 @@ public class EquipCard : MonoBehaviour {
     {
         if(upgradeProgress)
         {
-            int stars = Global.desc.getEquipment(equipmentId).stars;
+            int stars = (Global.desc.getEquipment(equipmentId) ?? new Equipment()).stars;
             if (stars >= 3)
             {
                 upgradeProgress.value = 0;
@@ -79,10 +79,7 @@ public class EquipCard : MonoBehaviour {
                 upgradeProgressText.text = string.Format("{0}/{1}", count, 5);
             }
 
-            if (count >= 5)
-            {
-                upgradableObject.SetActive(true);
-            }
+            upgradableObject.SetActive(count >= 5 && stars < 3);
         }
     }
 
@@ -115,6 +112,8 @@ public class EquipCard : MonoBehaviour {
     string GetDescriptionString(int equipId)
     {
         Equipment equip = Global.desc.getEquipment(equipId);
+        if (equip == null)
+            return string.Empty;
         string str = Global.desc.getStrings("equipdesc." + equip.type).text;
         switch(equip.type)
         {

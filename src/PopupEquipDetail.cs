@@ -60,6 +60,7 @@ public class PopupEquipDetail : UIPopup
 			if (star >= 3)
 			{
 				upgradeButton.gameObject.SetActive(false);
+				upgradeEquipButton.gameObject.SetActive(false);
 				break;
 			}
 
@@ -70,6 +71,7 @@ public class PopupEquipDetail : UIPopup
 
 			// Upgrading needs five unmounted copies.
 			UICommon.SetButtonInteractableWithCanvasGroup(upgradeButton, count >= 5);
+			UICommon.SetButtonInteractableWithCanvasGroup(upgradeEquipButton, count >= 5);
 
 			int gold = PopupDetail.GetUpgradeGold(star);
 			UICommon.SetupBuyButtonLabel(upgradeButton, upgradePrice, gold, Global.userData.resource.gold_balance);

@@ -292,7 +292,7 @@ public class T1NetworkManager : NetworkManager
         StartCoroutine(Post("/user/login_ios.php", form, () =>
         {
             OnConnected();
-	        _t1logined = true;
+	        LoginComplete();
         }));
     }
 

@@ -231,9 +231,16 @@ public class UIMainMenu : MonoBehaviour
 
 		string data = query.text;
 
-		// Expects a JSON array of underscore-separated strings. A null result leaves online play
-		// off and retries.
-		serverList = JsonConvert.DeserializeObject<List<string>>(data);
+		// Expects a JSON array of underscore-separated strings. A null result, or text that is not
+		// JSON, leaves online play off and retries.
+		try
+		{
+			serverList = JsonConvert.DeserializeObject<List<string>>(data);
+		}
+		catch(JsonException)
+		{
+			serverList = null;
+		}
 
 		bool available = false;
 
@@ -555,9 +562,8 @@ public class UIMainMenu : MonoBehaviour
 	void CheckAttendance()
 	{
 		var lastTime = Util.DateTimeFromUnixTime(Global.userData.lastAttendance);
-		// Compares only the day of the month, so the same day number in a later month counts as
-		// already attended.
-		if(DateTime.Now.Day != lastTime.Day)
+		// Compares the local date, so any later day counts as a new attendance.
+		if(DateTime.Now.Date != lastTime.Date)
 		{
 			Global.userData.lastAttendance = Util.UnixTimeNow();
 

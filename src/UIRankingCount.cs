@@ -21,9 +21,9 @@ public class UIRankingCount : UICountLabel
 	void CheckRanking()
 	{
 		var lastTime = Util.DateTimeFromUnixTime(Global.userData.lastRankingCheck).ToUniversalTime();
-		// Uses the UTC day of the month. Attendance uses local time, so the two can roll over at
+		// Uses the UTC date. Attendance uses local time, so the two can roll over at
 		// different moments.
-		if(DateTime.UtcNow.Day != lastTime.Day)
+		if(DateTime.UtcNow.Date != lastTime.Date)
 		{
 			PopupRanking.RequestRanking(
 				1,
@@ -31,9 +31,9 @@ public class UIRankingCount : UICountLabel
 					Global.userData.lastRankingCheck = Util.UnixTimeNow();
 					Global.userData.lastRanking = (PopupRanking.rank!=null) ? PopupRanking.rank.rank : 0;
 
-					// Ranking check time is saved even if the object is gone. Unity's overloaded
+					// Ranking check time is saved even if the component is gone. Unity's overloaded
 					// == reports a destroyed object as null.
-					if(gameObject == null) // disposed while request data
+					if(this == null) // disposed while request data
 						return;
 
 					int rankingClaimableCount = UpdateLabel();

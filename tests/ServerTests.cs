@@ -181,6 +181,20 @@ public class ServerTests : GameTest
     }
 
     [Fact]
+    public void ServerList_AnErrorPageIsAskedAgain()
+    {
+        WebHost.Register(SERVERS, c => new WebReply { Status = 502, Text = "<html>Bad Gateway</html>" });
+        SceneManager.LoadScene(0);
+        Wait(0.1f);
+        var menu = Live<UIMainMenu>();
+        Assert.False(menu.onlineButton.interactable);
+        WebHost.Register(SERVERS, c => new WebReply { Text = "[\"t1_44_127.0.0.1_7778_DEV\"]" });
+        Wait(5.1f);
+        Assert.True(menu.onlineButton.interactable);
+        NoErrors();
+    }
+
+    [Fact]
     public void ServerList_ChosenZoneConnectsToItsServer()
     {
         LobbyWith("t1_44_127.0.0.1_7001_EU", "t1_44_127.0.0.2_7002_US", "t1_44_127.0.0.3_7003_EU");
