@@ -40,13 +40,12 @@ public class ItemSpawner : NetworkBehaviour
 
     private void SpawnItem()
     {
-        // One instance per spawner is reused: it is pulled from the pool once and afterwards only
-        // repositioned and reactivated.
+        // One instance per spawner is reused: it is pulled from the pool once and afterwards
+        // repositioned, reactivated and set up again, which restarts its life time.
         Pool pool = SpawnManager.instance.GetPool("Item");
         if (itemInstance == null)
         {
             itemInstance = pool.Instantiate();
-            itemInstance.GetComponent<Item>().Setup(itemId);
             itemInstance.name = gameObject.name + "_instance";
         }
 
@@ -54,6 +53,7 @@ public class ItemSpawner : NetworkBehaviour
         itemInstance.transform.position = GameManager.RandomPoint(transform.position, 40f);
 
         itemInstance.SetActive(true);
+        itemInstance.GetComponent<Item>().Setup(itemId);
         NetworkServer.Spawn(itemInstance, pool.assetId);
     }
 }

@@ -84,6 +84,7 @@ public class TankBuf : NetworkBehaviour {
 				SpawnManager.instance.UnSpawnObject (dicEffects [key]);
 			}
 		}
+		dicEffects.Clear ();
 	}
 
 

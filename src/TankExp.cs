@@ -37,7 +37,8 @@ public class TankExp : NetworkBehaviour {
 		// zero.
 		exp = (int)(ratio * exp);
 
-		TargetOnGainExp(connectionToClient, exp);
+		if (connectionToClient != null)
+			TargetOnGainExp(connectionToClient, exp);
 	}
 
     [TargetRpc]

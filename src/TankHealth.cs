@@ -150,6 +150,7 @@ public class TankHealth : NetworkBehaviour
     // server -> all
     void OnCurrentStateChanged(STATE state) // this is hook function and param come from synced variable.
     {
+        this.state = state;
         if (state == STATE.alive && !m_Setup.desc.isNPC)
         {
 			GameObject obj = GameManager.ShowEffect(this.transform.position, "newborn", false);

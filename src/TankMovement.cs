@@ -516,7 +516,7 @@ public class TankMovement : NetworkBehaviour
             float input = 0;
             if (dir.sqrMagnitude > 0)
             {
-                input = dir.sqrMagnitude / 0;
+                input = dir.sqrMagnitude / 1.0f;
                 input = Mathf.Max(Mathf.Min(input, 1.0f), 0.0f);
             }
             SetMovementInput(input);

@@ -96,6 +96,7 @@ public class TankSetup : NetworkBehaviour
     public void SetupEquipments(int[] equips)
     {
         promoteLevel = 0;
+        Array.Clear(equipLevel, 0, equipLevel.Length);
 
         this.equips.Clear();
         foreach (var equip in equips)

@@ -37,7 +37,6 @@ public class TouchManager
                 continue;
             isTouching = true;
             tp = t.position;
-            break;
         }
         if (isTouching && tc < 2)
         {

@@ -69,13 +69,23 @@ public class MatchTests : GameTest
         Assert.DoesNotContain(victim.m_Setup.m_PlayerName, gm.m_LeaderBoardText.text);
         Assert.Equal(8 + 20 / 5, Me.GetComponent<TankExp>().Exp);
         Assert.Equal(kills + 1, Global.userData.unitStat[unit].kill);
+
+        // An AI tank half a metre short of its target point drives at a quarter throttle.
+        var ai = Others.First(t => t.m_AI.AI_Move && t.m_Health.IsAlive).m_Movement;
+        ai.ClearPath();
+        ai.SetTargetTo(ai.transform.position + ai.transform.rotation * Vector3.forward * 0.5f);
+        Host.Step();
+        Assert.InRange(ai.GetMovementInput(), 0.2f, 0.3f);
         NoErrors();
     }
 
     [Fact]
     public void Job28_TierUpgrade_FullExpBarOffersNextUnitsAndUpgrades()
     {
+        Wait(3);
+        Global.userData.inventory.Add(new RESPONSE_EQUIPMENT { seq = 900, eid = 103, mounted_in = 100 });
         StartSolo();
+        Assert.Equal(4, Me.GetComponent<TankSetup>().GetEquipLevel(EQUIP_TYPE.ARMOR));
         var popup = Live<GameManager>().popupUpgrade;
         Assert.False(popup.gameObject.activeSelf);
         Me.GetComponent<TankExp>().GainExp(TankExp.GetTierExp(1));
@@ -86,6 +96,7 @@ public class MatchTests : GameTest
         Assert.True(card.GetComponent<Button>().Click());
         Wait(1);
         Assert.Equal(101, Me.GetComponent<TankSetup>().desc.id);
+        Assert.Equal(0, Me.GetComponent<TankSetup>().GetEquipLevel(EQUIP_TYPE.ARMOR));
         Assert.False(popup.gameObject.activeSelf);
         NoErrors();
     }
@@ -174,6 +185,9 @@ public class MatchTests : GameTest
         StartSolo();
         var move = Me.GetComponent<TankMovement>();
         var heading = Me.transform.rotation;
+        // A finger resting off the tanks before the stick's, so the tap below is listed first.
+        Input.Finger(2, TouchPhase.Began, new Vector2(5000, 5000));
+        Wait(0.1f);
         Input.Finger(1, TouchPhase.Began, new Vector2(100, 300));
         Wait(0.1f);
         Input.Finger(1, TouchPhase.Moved, new Vector2(100, 350));

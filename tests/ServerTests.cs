@@ -248,6 +248,24 @@ public class DedicatedServerTests : GameTest
         NoErrors();
     }
 
+    [Fact]
+    public void Job29_ItemSpawner_PickupExpiresAndComesBackOnADedicatedServer()
+    {
+        T1NetworkManager.instance.StartServerSafely();
+        Wait(0.1f);
+        var spawner = Live<ItemSpawner>();
+        spawner.transform.position = new Vector3(5000, 0, 5000);
+        spawner.itemId = 10000;
+        spawner.interval = 1;
+        Func<bool> shown = () => GameObject.Find(spawner.name + "_instance") != null;
+        foreach (var (wait, expected) in new[] { (1.5f, true), (20f, false), (3f, true), (20f, false) })
+        {
+            Wait(wait);
+            Assert.Equal(expected, shown());
+        }
+        NoErrors();
+    }
+
     [Theory]
     [InlineData(1, 7779)]
     [InlineData(99, 7877)]
