@@ -115,8 +115,7 @@ namespace Example
             for (; t != null && i < parts.Length; i++)
             {
                 var m = Regex.Match(parts[i], @"^(.*?)(?:\[(\d{1,9})\])?$");
-                t = t.Cast<Transform>().Where(c => c.name == m.Groups[1].Value && c.gameObject.activeInHierarchy)
-                    .ElementAtOrDefault(m.Groups[2].Success ? int.Parse(m.Groups[2].Value) - 1 : 0);
+                t = Namesakes(t, m.Groups[1].Value).ElementAtOrDefault(m.Groups[2].Success ? int.Parse(m.Groups[2].Value) - 1 : 0);
             }
             return t?.gameObject;
         }
@@ -160,8 +159,14 @@ namespace Example
         // A path's part as Find reads it: "name[n]" where active siblings share the name.
         static string Part(Transform t)
         {
-            var same = t.parent == null ? null : t.parent.Cast<Transform>().Where(c => c.name == t.name && c.gameObject.activeInHierarchy).ToList();
+            var same = t.parent == null ? null : Namesakes(t.parent, t.name).ToList();
             return same == null || same.Count < 2 ? t.name : t.name + "[" + (same.IndexOf(t) + 1) + "]";
+        }
+
+        // The active children of parent called name, in order.
+        static IEnumerable<Transform> Namesakes(Transform parent, string name)
+        {
+            return parent.Cast<Transform>().Where(c => c.name == name && c.gameObject.activeInHierarchy);
         }
 
         // A position on the ground as (x, z), the screen point that a finger taps to reach it.

@@ -32,14 +32,17 @@ public class ServerTests : GameTest
 
     static string Ticket(GameManager.ReconnectInfo info) { return Crypt.Encrypt(JsonConvert.SerializeObject(info), KEY); }
 
-    // A lobby that reads this server list.
-    static UIMainMenu LobbyWith(params string[] servers)
+    // A lobby whose server-list page answers this text with this HTTP status.
+    static UIMainMenu LobbyReading(string page, long status = 200)
     {
-        WebHost.Register(SERVERS, c => new WebReply { Text = JsonConvert.SerializeObject(servers) });
+        WebHost.Register(SERVERS, c => new WebReply { Status = status, Text = page });
         SceneManager.LoadScene(0);
         Wait(0.1f);
         return Live<UIMainMenu>();
     }
+
+    // A lobby that reads this server list.
+    static UIMainMenu LobbyWith(params string[] servers) { return LobbyReading(JsonConvert.SerializeObject(servers)); }
 
     [Fact]
     public void Job31_DeathContinue_RejoinsWithTicketState()
@@ -183,10 +186,7 @@ public class ServerTests : GameTest
     [Fact]
     public void ServerList_AnErrorPageIsAskedAgain()
     {
-        WebHost.Register(SERVERS, c => new WebReply { Status = 502, Text = "<html>Bad Gateway</html>" });
-        SceneManager.LoadScene(0);
-        Wait(0.1f);
-        var menu = Live<UIMainMenu>();
+        var menu = LobbyReading("<html>Bad Gateway</html>", 502);
         Assert.False(menu.onlineButton.interactable);
         WebHost.Register(SERVERS, c => new WebReply { Text = "[\"t1_44_127.0.0.1_7778_DEV\"]" });
         Wait(5.1f);

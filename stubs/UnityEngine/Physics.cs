@@ -7,6 +7,7 @@
 // is disabled or destroyed (as Unity).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -177,10 +178,11 @@ namespace UnityEngine
                 }
             }
             // After the move, so the speed a driver capped in FixedUpdate is the speed it moved at.
-            foreach (WheelCollider w in Object.FindObjectsOfType<WheelCollider>())
+            List<Collider> colliders = Colliders(-1);
+            foreach (WheelCollider w in colliders.OfType<WheelCollider>())
             {
                 Rigidbody rb = w.attachedRigidbody;
-                if (Live(w) && rb != null && !rb.isKinematic)
+                if (rb != null && !rb.isKinematic)
                 {
                     Vector3 v = rb.velocity + rb.rotation * Vector3.forward * (w.motorTorque / 10 * dt);
                     rb.velocity = v.normalized * Math.Max(0, v.magnitude - w.brakeTorque / 10 * dt);
@@ -188,7 +190,7 @@ namespace UnityEngine
             }
 
             List<(Collider c, Rigidbody body, Vector3 p, float r)> all = new List<(Collider, Rigidbody, Vector3, float)>();
-            foreach (Collider c in Colliders(-1))
+            foreach (Collider c in colliders)
             {
                 Vector3 p;
                 float r;
