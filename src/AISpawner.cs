@@ -97,13 +97,13 @@ public class AISpawner : NetworkBehaviour
     {
         Vector3 position = GameManager.RandomPoint(randomPosCenter, range);
         Quaternion quat = GameManager.RandomRotation();
-        Pool p = SpawnManager.instance.GetPool("CompleteTank");
+        Pool pool = SpawnManager.instance.GetPool("CompleteTank");
         //spawn
-        GameObject obj = p.GetFromPool(position);
-        obj.transform.rotation = quat;
-        NetworkServer.Spawn(obj);
+        GameObject tankObject = pool.GetFromPool(position);
+        tankObject.transform.rotation = quat;
+        NetworkServer.Spawn(tankObject);
 
-        TankSetup setup = obj.GetComponent<TankSetup>();
+        TankSetup setup = tankObject.GetComponent<TankSetup>();
         setup.SetupTank(unitId);
         if (setup.desc.isNPC)
             setup.teamId = 1;
@@ -112,18 +112,18 @@ public class AISpawner : NetworkBehaviour
         setup.m_PlayerNumber = T1NetworkManager.newPlayerId;
 
         //AI 이름 할당
-        string name = setup.desc.isNPC ? string.Empty : RandomName();
+        string playerName = setup.desc.isNPC ? string.Empty : RandomName();
 
-        obj.GetComponent<TankAI>().AI_Move = true;
-        obj.GetComponent<TankExp>().SetTierExp(setup.desc.tier);
+        tankObject.GetComponent<TankAI>().AI_Move = true;
+        tankObject.GetComponent<TankExp>().SetTierExp(setup.desc.tier);
 
         //tank 객체 생성
         int[] equips = System.Linq.Enumerable.Empty<int>().ToArray();
-        obj.GetComponent<TankHealth>().m_Manager.Respawn(unitId, equips, 0, 0, position, quat, showEffect, name, setup.desc.HP);
+        tankObject.GetComponent<TankHealth>().m_Manager.Respawn(unitId, equips, 0, 0, position, quat, showEffect, playerName, setup.desc.HP);
 
 
         //add AI
-        list.Add(obj.GetComponent<TankHealth>().m_Manager);
+        list.Add(tankObject.GetComponent<TankHealth>().m_Manager);
 
     }
 
@@ -146,8 +146,7 @@ public class AISpawner : NetworkBehaviour
                 // AI_SPAWN_SET is a struct, so ai is a copy; the list it refers to is shared with
                 // the element because List is a reference type.
                 var ai = AISpawnIds[i];
-                int target = ai.count;
-                ManageTanks(target, ai.tier, 0, ref ai.tanks);
+                ManageTanks(ai.count, ai.tier, 0, ref ai.tanks);
             }
 
             for (int i = 0; i < NPCSpawnIds.Count; ++i)
@@ -167,13 +166,13 @@ public class AISpawner : NetworkBehaviour
         int index = 0;
         while (index < tanks.Count)
         {
-            TankManager m = tanks[index];
+            TankManager tank = tanks[index];
             // Only dead tanks driven by the AI are removed. They are dropped from the list now and
             // despawned later.
-            if (!m.m_Health.IsAlive && m.m_AI.AI_Move)
+            if (!tank.m_Health.IsAlive && tank.m_AI.AI_Move)
             {
                 tanks.RemoveAt(index);
-                StartCoroutine(RemoveTank(m));
+                StartCoroutine(RemoveTank(tank));
             }
             else
             {
@@ -243,8 +242,7 @@ public class AISpawner : NetworkBehaviour
     /// </summary>
     override public bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-        bool wroteSyncVar = false;
-        return wroteSyncVar;
+        return false;
     }
     #endregion
 

@@ -35,12 +35,12 @@ public class EquipSlot : MonoBehaviour
 
         int unitId = GetUnitId();
         int promoteLevel = PopupDetail.GetPromoteLevel(unitId);
-        bool enabled = Global.desc.get(unitId).isUnlockedInTree;
+        bool unlockedInTree = Global.desc.get(unitId).isUnlockedInTree;
 
         properEquipId = GetProperId(unitId, promoteLevel, equipType);
 
         Button button = GetComponent<Button>();
-        button.interactable = enabled && properEquipId != 0;
+        button.interactable = unlockedInTree && properEquipId != 0;
 
         EquipCard equipCard = GetComponent<EquipCard>();
         equipCard.Setup(properEquipId, 0, 1);
@@ -56,13 +56,13 @@ public class EquipSlot : MonoBehaviour
         {
             GetComponent<CanvasGroup>().alpha = 0.3f;
 
-            var result = Global.userData.inventory.Where(e => e.eid == properEquipId && e.mounted_in == null);
-            equippable = result.Count() > 0;            
+            var unmounted = Global.userData.inventory.Where(e => e.eid == properEquipId && e.mounted_in == null);
+            equippable = unmounted.Count() > 0;            
             equippableObject.SetActive(equippable);            
 
             if (equippable)
             {
-                equippableSeq = result.First().seq;
+                equippableSeq = unmounted.First().seq;
             }
             else if(!equipped && !equippable)
             {
@@ -81,7 +81,7 @@ public class EquipSlot : MonoBehaviour
             {
                 int sourceEid = source.First().id;
                 var validEquip = Global.userData.inventory.Where(e => e.eid == sourceEid && e.mounted_in == null);
-                if (validEquip.Count() >= 5)
+                if (validEquip.Count() >= GameConst.EQUIPMENT_UPGRADE_COUNT)
                 {
                     upgradableEid = sourceEid;
                     return true;
@@ -127,12 +127,11 @@ public class EquipSlot : MonoBehaviour
         if (promoteLevel > MAX_STARS) return 0;
 
         EQUIP_SIZE mySize = Global.desc.get(unitId).size;
-        var q = Global.desc.equip.Where(e => e.type == equipType && e.stars == promoteLevel && e.size == mySize);
-        if (q.Count() == 0)
+        var matches = Global.desc.equip.Where(e => e.type == equipType && e.stars == promoteLevel && e.size == mySize);
+        if (matches.Count() == 0)
             return 0;
 
-        Equipment equip = q.First();
-        return equip.id;
+        return matches.First().id;
     }
 
     public void OnEquipButton()

@@ -38,9 +38,9 @@ public class PopupSelect : MonoBehaviour {
 
 	void Clear()
 	{		
-		foreach(var temp in uiObjects)
+		foreach(var uiObject in uiObjects)
 		{
-			GameObject.Destroy(temp);
+			GameObject.Destroy(uiObject);
 		}
 
 		uiObjects = new List<GameObject>();
@@ -88,8 +88,8 @@ public class PopupSelect : MonoBehaviour {
 			var pos = new Vector3(i * unitCardWidth + GAP, 0, 0);
 			var copy = Instantiate(PrefabHolder.instance.GetPrefab("SelectUnitCard"), pos, Quaternion.identity);
 			copy.transform.SetParent(content.transform, false);
-			var c = copy.GetComponent<UnitCard>();
-			c.Setup(d.id, true);
+			var card = copy.GetComponent<UnitCard>();
+			card.Setup(d.id, true);
 			uiObjects.Add(copy);
 			copy.name = d.name;
 
@@ -158,10 +158,10 @@ public class PopupSelect : MonoBehaviour {
 		bool touching = Input.GetMouseButton(0) || Input.touches.Length > 0;
 		
 		// selected selectUnitCard index.
-		float lastSelected = (1920 + unitCardWidth) / 2 - rect.anchoredPosition.x - uiObjects.First().GetComponent<RectTransform>().anchoredPosition.x;
+		float centerOffset = (1920 + unitCardWidth) / 2 - rect.anchoredPosition.x - uiObjects.First().GetComponent<RectTransform>().anchoredPosition.x;
 		// Index of the card under the screen centre, counted from the current first card, which
 		// changes as cards are recycled.
-		int index = (int)(lastSelected / unitCardWidth);
+		int index = (int)(centerOffset / unitCardWidth);
 
 		if (index < 0 || index >= uiObjects.Count)
 		{
@@ -243,7 +243,7 @@ public class PopupSelect : MonoBehaviour {
 	{
 		foreach (var each in uiObjects)
 		{
-			var c = each.GetComponent<UnitCard>();
+			var card = each.GetComponent<UnitCard>();
 			float x = each.GetComponent<RectTransform>().anchoredPosition.x;
 			// Cards stay active within one card width outside the 1920-wide view, so recycled
 			// cards are ready before they come into sight.
@@ -251,12 +251,12 @@ public class PopupSelect : MonoBehaviour {
 				 (x < -rect.anchoredPosition.x + 1920 + unitCardWidth))
 			{
 				each.SetActive(true);
-				c.ActivateTarget(true);
+				card.ActivateTarget(true);
 			}
 			else
 			{
 				each.SetActive(false);
-				c.ActivateTarget(false);
+				card.ActivateTarget(false);
 			}
 		}
 	}

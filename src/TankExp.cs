@@ -20,11 +20,11 @@ public class TankExp : NetworkBehaviour {
 		exp = 0;
 	}
 
-    public void GainExp(int v)
+    public void GainExp(int amount)
     {
-		if (v <= 0) return;
+		if (amount <= 0) return;
 
-        exp += v;
+        exp += amount;
 
         if (connectionToClient != null)
         {
@@ -42,9 +42,9 @@ public class TankExp : NetworkBehaviour {
 	}
 
     [TargetRpc]
-    void TargetOnGainExp(NetworkConnection target, int v)
+    void TargetOnGainExp(NetworkConnection target, int totalExp)
     {
-        exp = v;
+        exp = totalExp;
         RefreshUI();
     }
 

@@ -45,11 +45,11 @@ public class TankShooting : NetworkBehaviour
         {
             float dist = (GetComponent<TankAI>().GetTarget().transform.position - fire.position).magnitude;
             float angleOfFire = fire.rotation.eulerAngles.x;
-            float velocity = (dist * 9.8f) / (Mathf.Sin(2.0f * angleOfFire * Mathf.Deg2Rad));
-            LaunchForce = Mathf.Sqrt(Mathf.Abs(velocity));
+            float velocitySquared = (dist * 9.8f) / (Mathf.Sin(2.0f * angleOfFire * Mathf.Deg2Rad));
+            LaunchForce = Mathf.Sqrt(Mathf.Abs(velocitySquared));
         }
-        float aoe = Mathf.Rad2Deg * GetComponent<TankAI>().GetAngleOfElevation();
-        Vector3 forward = fire.rotation * Quaternion.AngleAxis(-aoe, Vector3.right) * Vector3.forward;
+        float angleOfElevation = Mathf.Rad2Deg * GetComponent<TankAI>().GetAngleOfElevation();
+        Vector3 forward = fire.rotation * Quaternion.AngleAxis(-angleOfElevation, Vector3.right) * Vector3.forward;
         if (this.isServer)
         {
             // on the server, just call the function and do everything as usual
@@ -117,8 +117,7 @@ public class TankShooting : NetworkBehaviour
 
         Rigidbody shellRigidbody = shell.GetComponent<Rigidbody>();
 
-        Vector3 velocity = launchForce * forward;
-        shellRigidbody.velocity = velocity;
+        shellRigidbody.velocity = launchForce * forward;
 
         ShellExplosion se = shell.GetComponent<ShellExplosion>();
         se.SetOwner(gameObject);

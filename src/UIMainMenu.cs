@@ -133,11 +133,11 @@ public class UIMainMenu : MonoBehaviour
 			if(serverList != null)
 			{
 				// Only entries of major version 44, the one this client accepts, are considered.
-				var cur = serverList.Where(c => c.StartsWith("t1_" + 44)).ToArray();
+				var cur = serverList.Where(c => c.StartsWith("t1_" + T1NetworkManager.T1_PROTOCOL_VER)).ToArray();
 				foreach(var item in cur)
 				{
-					string[] pp = item.Split('_');
-					StartCoroutine(CheckPing(pp[2], pp[4]));
+					string[] parts = item.Split('_');
+					StartCoroutine(CheckPing(parts[2], parts[4]));
 				}
 
 				if(cur.Count() > 0)
@@ -156,7 +156,7 @@ public class UIMainMenu : MonoBehaviour
 		{
 			// Fraction of the 300 s cooldown elapsed since the last roulette ad. Example: 150 s
 			// ago gives 0.5, and the button stays disabled until 1.
-			rouletteCooltime.value = Mathf.Clamp((Time.realtimeSinceStartup - App.lastRouletteAdPlayedTime) / 300f, 0, 1);
+			rouletteCooltime.value = Mathf.Clamp((Time.realtimeSinceStartup - App.lastRouletteAdPlayedTime) / App.ROULETTE_AD_COOLTIME, 0, 1);
 
 			bool isRouletteCooled = rouletteCooltime.value == 1;
 			rouletteButton.interactable = isRouletteCooled;
@@ -246,7 +246,7 @@ public class UIMainMenu : MonoBehaviour
 
 		if(serverList != null)
 		{
-			var cur = serverList.Where(c => c.StartsWith("t1_" + 44)).ToArray();
+			var cur = serverList.Where(c => c.StartsWith("t1_" + T1NetworkManager.T1_PROTOCOL_VER)).ToArray();
 			if(cur.Length > 0)
 			{
 				available = true;
@@ -258,11 +258,11 @@ public class UIMainMenu : MonoBehaviour
 				foreach(var item in serverList)
 				{
 					int major = Convert.ToInt32(item.Split('_')[1]);
-					if(major > 44)
+					if(major > T1NetworkManager.T1_PROTOCOL_VER)
 					{
-						string g = Global.desc.getStrings("ui.update").text;
+						string text = Global.desc.getStrings("ui.update").text;
 
-						UICommon.ShowMessage(g, delegate() {
+						UICommon.ShowMessage(text, delegate() {
 							OpenMarketUrl();
 						}, false);
 					}
@@ -429,15 +429,15 @@ public class UIMainMenu : MonoBehaviour
 
 			// Matching uses EndsWith on the zone, so one zone name that is a suffix of another
 			// would match both. An empty zone matches every entry.
-			var cur = serverList.Where(c => c.StartsWith("t1_" + 44) && c.EndsWith(currentZone)).ToArray();
+			var cur = serverList.Where(c => c.StartsWith("t1_" + T1NetworkManager.T1_PROTOCOL_VER) && c.EndsWith(currentZone)).ToArray();
 			if(cur.Length > 0)
 			{
 				// Reseeds so the choice among the zone's servers spreads clients across them.
 				UnityEngine.Random.InitState(DateTime.Now.Millisecond);
 
-				string[] p = cur[UnityEngine.Random.Range(0, cur.Length)].Split('_');
-				string ip = p[2];
-				int port = Convert.ToInt32(p[3]);
+				string[] parts = cur[UnityEngine.Random.Range(0, cur.Length)].Split('_');
+				string ip = parts[2];
+				int port = Convert.ToInt32(parts[3]);
 
 				NetworkManager NM = NetworkManager.singleton;
 				NM.networkAddress = ip;
@@ -459,7 +459,7 @@ public class UIMainMenu : MonoBehaviour
 
 		// Code 100 shows the busy message; every other code shows maintenance. Both refresh the
 		// server list.
-		if(errorCode == 100)
+		if(errorCode == T1NetworkManager.T1_BUSY)
 		{
 			string text = Global.desc.getStrings("ui.busy").text;
 			UICommon.ShowMessage(text, null, false);
@@ -619,7 +619,7 @@ public class UIMainMenu : MonoBehaviour
 	{
 		// One entry per distinct zone, in first-appearance order. The dropdown indices depend on
 		// this order.
-		zones = serverList.Where(c => c.StartsWith("t1_" + 44)).GroupBy(c => c.Split('_')[4]).Select(c => c.First().Split('_')[4]).ToArray();
+		zones = serverList.Where(c => c.StartsWith("t1_" + T1NetworkManager.T1_PROTOCOL_VER)).GroupBy(c => c.Split('_')[4]).Select(c => c.First().Split('_')[4]).ToArray();
 
 		var dpd = serverButton.GetComponent<Dropdown>();
 		dpd.ClearOptions();

@@ -61,8 +61,6 @@ public class UIRankingCount : UICountLabel
 		string key = "RANKING_" + string.Format("{0:yyyy-MM-dd}", referDate);
 		bool isClaimed = Global.userData.isClaimed(key);
 		bool isClaimable = isClaimed == false && 1 <= Global.userData.lastRanking && Global.userData.lastRanking <= 99;
-		int rankingClaimableCount = isClaimable ? 1 : 0;
-
-		return rankingClaimableCount;
+		return isClaimable ? 1 : 0;
 	}
 }

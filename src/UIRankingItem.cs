@@ -46,9 +46,9 @@ public class UIRankingItem : MonoBehaviour {
 			youObject.SetActive(true);
 		}
 
-		var country = PrefabHolder.instance.GetSprite(r.country);
-		if(country != null)
-			flag.sprite = country;
+		var flagSprite = PrefabHolder.instance.GetSprite(r.country);
+		if(flagSprite != null)
+			flag.sprite = flagSprite;
 		else
 			flag.enabled = false;
 
