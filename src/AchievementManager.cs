@@ -21,14 +21,13 @@ class AchievementManager
         {
             return null;
         }
-        var psn = achievementIds.First();
-        if (psn == null)
+        var idField = achievementIds.First();
+        if (idField == null)
         {
             return null;
         }
-        string id = psn.GetValue(null).ToString();
-        var achievement = PlayGamesPlatform.Instance.GetAchievement(id);
-        return achievement;
+        string id = idField.GetValue(null).ToString();
+        return PlayGamesPlatform.Instance.GetAchievement(id);
     }
 
     public static void DoAchievement(string name)
@@ -84,8 +83,8 @@ class AchievementManager
         GameObject prefab = PrefabHolder.instance.GetPrefab("AchievementNotify");
         GameObject go = GameObject.Find("UI");
         // Needs a scene object named "UI" to parent the notification.
-        GameObject obj = (GameObject)UnityEngine.Object.Instantiate(prefab, go.transform, false);
-        UIAchievement ui = obj.GetComponent<UIAchievement>();
+        GameObject notification = UnityEngine.Object.Instantiate(prefab, go.transform, false);
+        UIAchievement ui = notification.GetComponent<UIAchievement>();
         ui.Setup(desc);
     }
 
@@ -227,6 +226,6 @@ class AchievementManager
         int count = 0;
         Global.userData.achievements.TryGetValue(name, out count);
         // For example, 3 of 10 steps gives 0.3.
-        return ((float)count/(float)desc.steps);
+        return ((float)count/desc.steps);
     }
 }

@@ -37,7 +37,7 @@ public class Pool
     {
         // Entries start inactive and survive scene loads, so the same pool can be reused across
         // matches.
-        GameObject go = (GameObject)GameObject.Instantiate(m_Prefab, Vector3.zero, m_Prefab.transform.rotation);
+        GameObject go = GameObject.Instantiate(m_Prefab, Vector3.zero, m_Prefab.transform.rotation);
         go.SetActive(false);
         GameObject.DontDestroyOnLoad(go);
         return go;

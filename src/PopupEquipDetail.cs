@@ -64,14 +64,14 @@ public class PopupEquipDetail : UIPopup
 				break;
 			}
 
-			if (count >= 5)
+			if (count >= GameConst.EQUIPMENT_UPGRADE_COUNT)
 			{
 				equipCard.upgradableObject.SetActive(true);
 			}
 
 			// Upgrading needs five unmounted copies.
-			UICommon.SetButtonInteractableWithCanvasGroup(upgradeButton, count >= 5);
-			UICommon.SetButtonInteractableWithCanvasGroup(upgradeEquipButton, count >= 5);
+			UICommon.SetButtonInteractableWithCanvasGroup(upgradeButton, count >= GameConst.EQUIPMENT_UPGRADE_COUNT);
+			UICommon.SetButtonInteractableWithCanvasGroup(upgradeEquipButton, count >= GameConst.EQUIPMENT_UPGRADE_COUNT);
 
 			int gold = PopupDetail.GetUpgradeGold(star);
 			UICommon.SetupBuyButtonLabel(upgradeButton, upgradePrice, gold, Global.userData.resource.gold_balance);

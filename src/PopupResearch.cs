@@ -42,14 +42,14 @@ public class PopupResearch : UIPopup {
 	
 	void Clear()
 	{			
-		foreach(var temp in contents.GetComponentsInChildren<UnitCard>())
+		foreach(var card in contents.GetComponentsInChildren<UnitCard>())
 		{
-			Pool.Release(temp.gameObject);
+			Pool.Release(card.gameObject);
 		}
 
-		foreach(var temp in contentsSelected.GetComponentsInChildren<UnitCard>())
+		foreach(var card in contentsSelected.GetComponentsInChildren<UnitCard>())
 		{
-			Pool.Release(temp.gameObject);
+			Pool.Release(card.gameObject);
 		}
 	}
 
@@ -111,9 +111,9 @@ public class PopupResearch : UIPopup {
 			// went up and the promotion popup is shown.
 			if (cardInfo.research != after.research)
 			{
-				var p = PrefabHolder.instance.GetPrefab("PromotePopup");
-				var temp = Instantiate(p, GameObject.Find("UI").transform, false);
-				var cardAfter = temp.GetComponentInChildren<UnitCard>();
+				var prefab = PrefabHolder.instance.GetPrefab("PromotePopup");
+				var popup = Instantiate(prefab, GameObject.Find("UI").transform, false);
+				var cardAfter = popup.GetComponentInChildren<UnitCard>();
 				cardAfter.Setup(unitId, true);
 			}
 		});
@@ -136,7 +136,7 @@ public class PopupResearch : UIPopup {
 
 		CalcLevelAfter(ref expAfter, ref levelAfter);
 
-		if (levelAfter >= 15)
+		if (levelAfter >= GameConst.MAX_RESEARCH_LEVEL)
 		{
 			return;
 		}
@@ -231,7 +231,7 @@ public class PopupResearch : UIPopup {
 		CalcLevelAfter(ref expAfter, ref levelAfter);
 
 		string msg = Global.desc.getStrings("ui.research_desc").text;
-		descriptionText.text = string.Format(msg, 2f * levelAfter);
+		descriptionText.text = string.Format(msg, GameConst.RESEARCH_PENETRATION_BONUS * levelAfter);
 
 		// Refresh runs every animation frame with the interpolated values, so level and cost count
 		// up smoothly.
@@ -241,7 +241,7 @@ public class PopupResearch : UIPopup {
 
 		// 15 is the research cap; at the cap the bar is drawn full and the leftover experience is
 		// ignored.
-		bool max = levelAfter >= 15;
+		bool max = levelAfter >= GameConst.MAX_RESEARCH_LEVEL;
 
 		if (max)
 		{
@@ -262,7 +262,7 @@ public class PopupResearch : UIPopup {
 	{
 		// Carries experience over level thresholds, for example with a need of 100 and 250
 		// experience it gains two levels and leaves 50.
-		while (levelAfter < 15 && Global.userData.RESEARCH_EXP_NEED(levelAfter) <= expAfter)
+		while (levelAfter < GameConst.MAX_RESEARCH_LEVEL && Global.userData.RESEARCH_EXP_NEED(levelAfter) <= expAfter)
 		{
 			expAfter -= Global.userData.RESEARCH_EXP_NEED(levelAfter);
 			++levelAfter;

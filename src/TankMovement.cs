@@ -114,7 +114,7 @@ public class TankMovement : NetworkBehaviour
             maxVelocity += 2.7777777f;
         }
         // Each promote level adds 1%, so level 5 multiplies the cap by 1.05.
-        maxVelocity *= 1.0f + m_Setup.promoteLevel * 0.01f;
+        maxVelocity *= 1.0f + m_Setup.promoteLevel * GameConst.PROMOTE_BONUS_SPEED;
         m_MaxVelocity = maxVelocity;
     }
 
@@ -125,11 +125,11 @@ public class TankMovement : NetworkBehaviour
         int suspensionLevel = m_Setup.GetEquipLevel(EQUIP_TYPE.SUSPENSION);
         // Turn multiplies this by deltaTime, so the value is degrees per second, and each
         // suspension level adds 5.
-        m_TurnSpeed += suspensionLevel * 5.0f;
+        m_TurnSpeed += suspensionLevel * GameConst.EQUIP_ROTATION_BONUS;
 
         if (GetComponent<TankBuf>().isBufExists(TankBuf.Buf.speed))
         {
-            m_TurnSpeed += 30.0f;
+            m_TurnSpeed += GameConst.BUF_BONUS_ROTATION_SPEED;
         }
     }
 
@@ -475,7 +475,7 @@ public class TankMovement : NetworkBehaviour
 
         m_TurretSpeed = m_Setup.desc.turret_speed;
         int turretLevel = m_Setup.GetEquipLevel(EQUIP_TYPE.TURRET);
-        m_TurretSpeed += turretLevel * 5.0f;
+        m_TurretSpeed += turretLevel * GameConst.EQUIP_TURRET_ROTATION_BONUS;
 
         // Clears the speed history so a respawn jump is not measured as movement.
         lastPositions.Clear();
@@ -508,9 +508,9 @@ public class TankMovement : NetworkBehaviour
 
             if (dir.sqrMagnitude > 1.0f)
             {
-                Quaternion angle = Quaternion.LookRotation(dir) * Quaternion.Inverse(m_Rigidbody.rotation);
+                Quaternion rotation = Quaternion.LookRotation(dir) * Quaternion.Inverse(m_Rigidbody.rotation);
 
-                RotateTo(angle, false);
+                RotateTo(rotation, false);
             }
 
             float input = 0;
@@ -564,12 +564,12 @@ public class TankMovement : NetworkBehaviour
     private void UpdatePath()
     {
         float flexibility = 3.0f;
-        var rideable = GetComponent<Rigidbody>();
+        var body = GetComponent<Rigidbody>();
         // Aims 3 m ahead of the current progress along the path, so the tank chases a point in
         // front of it rather than the line itself.
         Vector3 target = path.GetPoint(currentPathDistance + flexibility);
         target.y = 0;
-        Vector3 direction = target - rideable.position;
+        Vector3 direction = target - body.position;
 
         float distance = direction.magnitude;
         // The path is finished once less than ARRIVED_DISTANCE of its length remains.

@@ -13,17 +13,17 @@ namespace Unity
         /// </summary>
         public static Int32[] _ReadArrayInt32_None(NetworkReader reader)
         {
-            UInt16 num = reader.ReadUInt16();
-            if (num == 0)
+            UInt16 count = reader.ReadUInt16();
+            if (count == 0)
             {
                 return new Int32[0];
             }
-            Int32[] value = new Int32[(int)num];
-            for (UInt16 num2 = 0; num2 < value.Length; num2 += 1)
+            Int32[] value = new Int32[count];
+            for (UInt16 index = 0; index < value.Length; index += 1)
             {
                 // Casting back to Int32 restores negatives that were written as large unsigned
                 // values.
-                value[(int)num2] = (Int32)reader.ReadPackedUInt32();
+                value[index] = (Int32)reader.ReadPackedUInt32();
             }
             return value;
         }
@@ -37,11 +37,10 @@ namespace Unity
                 return;
             }
             // The count is a 16-bit prefix, so only lengths up to 65535 are representable.
-            UInt16 i = (UInt16)value.Length;
-            writer.Write(i);
-            for (UInt16 num = 0; num < value.Length; num += 1)
+            writer.Write((UInt16)value.Length);
+            for (UInt16 index = 0; index < value.Length; index += 1)
             {
-                writer.WritePackedUInt32((UInt32)value[(int)num]);
+                writer.WritePackedUInt32((UInt32)value[index]);
             }
         }
         
@@ -55,11 +54,10 @@ namespace Unity
                 writer.Write((UInt16)0);
                 return;
             }
-            UInt16 i = (UInt16)value.Length;
-            writer.Write(i);
-            for (UInt16 num = 0; num < value.Length; num += 1)
+            writer.Write((UInt16)value.Length);
+            for (UInt16 index = 0; index < value.Length; index += 1)
             {
-                writer.WritePackedUInt32((UInt32)value[(int)num]);
+                writer.WritePackedUInt32((UInt32)value[index]);
             }
         }
         
@@ -73,11 +71,10 @@ namespace Unity
                 writer.Write((UInt16)0);
                 return;
             }
-            UInt16 i = (UInt16)value.Length;
-            writer.Write(i);
-            for (UInt16 num = 0; num < value.Length; num += 1)
+            writer.Write((UInt16)value.Length);
+            for (UInt16 index = 0; index < value.Length; index += 1)
             {
-                writer.WritePackedUInt32((UInt32)value[(int)num]);
+                writer.WritePackedUInt32((UInt32)value[index]);
             }
         }
 
@@ -91,11 +88,10 @@ namespace Unity
                 writer.Write((UInt16)0);
                 return;
             }
-            UInt16 i = (UInt16)value.Length;
-            writer.Write(i);
-            for (UInt16 num = 0; num < value.Length; num += 1)
+            writer.Write((UInt16)value.Length);
+            for (UInt16 index = 0; index < value.Length; index += 1)
             {
-                writer.WritePackedUInt32((UInt32)value[(int)num]);
+                writer.WritePackedUInt32((UInt32)value[index]);
             }
         }
     }
