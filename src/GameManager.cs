@@ -80,32 +80,32 @@ public class GameManager : NetworkBehaviour
 
     public static TankManager AddTank(GameObject tank, int playerNum, string name)
     {
-        TankManager m_Instant = new TankManager();
-        m_Instant.m_Instance = tank;
-        m_Instant.m_PlayerNumber = playerNum;
-        m_Instant.m_PlayerName = name;
-        m_Instant.Setup();
+        TankManager manager = new TankManager();
+        manager.m_Instance = tank;
+        manager.m_PlayerNumber = playerNum;
+        manager.m_PlayerName = name;
+        manager.Setup();
 
-        m_Tanks.Add(m_Instant);
+        m_Tanks.Add(manager);
 
-        return m_Instant;
+        return manager;
     }
 
     public static void RemoveTank(GameObject tank)
     {
-        TankManager m_Instant = null;
+        TankManager manager = null;
         foreach (TankManager tkm in m_Tanks)
         {
             if (tkm.m_Instance == tank)
             {
-                m_Instant = tkm;
+                manager = tkm;
                 break;
             }
         }
 
-        if (m_Instant != null)
+        if (manager != null)
         {
-            m_Tanks.Remove(m_Instant);
+            m_Tanks.Remove(manager);
         }
     }
 
@@ -211,10 +211,10 @@ public class GameManager : NetworkBehaviour
         }
     }
 
-    private static void DumpList(string name, List<KeyValuePair<string, int>> myList)
+    private static void DumpList(string name, List<KeyValuePair<string, int>> counts)
     {
         string str = name + ":\n";
-        foreach (var p in myList)
+        foreach (var p in counts)
         {
             str += p.Key + ": " + p.Value + "\n";
         }
@@ -446,8 +446,7 @@ public class GameManager : NetworkBehaviour
             return null;
 
         Pool pool = SpawnManager.instance.GetPool(name);
-        GameObject obj = pool.GetFromPool(pos);
-        return obj;
+        return pool.GetFromPool(pos);
     }
 
     // Returns this client's tank
@@ -472,9 +471,7 @@ public class GameManager : NetworkBehaviour
         if (GetMyObject() == null)
             return 1;
 
-        TankSetup setup = GetMyObject().GetComponent<TankSetup>();
-        Description desc = setup.desc;
-        return desc.tier;
+        return GetMyObject().GetComponent<TankSetup>().desc.tier;
     }
 
     public static GameObject GetObjectByPlayerId(int id)
@@ -532,43 +529,41 @@ public class GameManager : NetworkBehaviour
         return desc.id;
     }
 
-    public string GetReconnectedKey(TankManager i, bool isContinue, bool start4)
+    public string GetReconnectedKey(TankManager manager, bool isContinue, bool start4)
     {
         ReconnectInfo info = new ReconnectInfo();
-        info.id = i.m_Setup.desc.id;
-        info.equips = i.m_Setup.Equips;
-        info.enchant = i.m_Setup.enchantLevel;
-        info.research = i.m_Setup.researchLevel;
+        info.id = manager.m_Setup.desc.id;
+        info.equips = manager.m_Setup.Equips;
+        info.enchant = manager.m_Setup.enchantLevel;
+        info.research = manager.m_Setup.researchLevel;
 
         // The start4 ticket resets the tank to its base model with tier-3 experience and a score
         // of zero.
         if (start4)
         {
-            info.id = GetBaseId(i.m_Setup.desc.id);
+            info.id = GetBaseId(manager.m_Setup.desc.id);
             info.exp = TankExp.GetTierExp(3);
         }
         else
         {
-            info.exp = i.m_Instance.GetComponent<TankExp>().Exp;
+            info.exp = manager.m_Instance.GetComponent<TankExp>().Exp;
         }
 
         // A continue ticket restores full HP for start4 or half HP otherwise; a reconnect ticket
         // keeps the current health.
-        info.health = isContinue ? start4 ? i.m_Setup.desc.HP : i.m_Setup.desc.HP * 0.5f : i.m_Health.m_CurrentHealth;
-        info.score = start4 ? 0 : i.m_Health.m_nScore;
-        info.posx = i.m_Instance.transform.position.x;
-        info.posy = i.m_Instance.transform.position.y;
-        info.posz = i.m_Instance.transform.position.z;
-        info.roty = i.m_Instance.transform.rotation.eulerAngles.y;
+        info.health = isContinue ? start4 ? manager.m_Setup.desc.HP : manager.m_Setup.desc.HP * 0.5f : manager.m_Health.m_CurrentHealth;
+        info.score = start4 ? 0 : manager.m_Health.m_nScore;
+        info.posx = manager.m_Instance.transform.position.x;
+        info.posy = manager.m_Instance.transform.position.y;
+        info.posz = manager.m_Instance.transform.position.z;
+        info.roty = manager.m_Instance.transform.rotation.eulerAngles.y;
         info.timeStamp = Util.UnixTimeNow();
         info.isContinue = isContinue;
 
         string js = JsonConvert.SerializeObject(info);
         // The ticket is the encrypted JSON of the tank state; GetReconnectInfo reverses this with
         // the same key.
-        string crypt = Crypt.Encrypt(js, reconnectKey);
-
-        return crypt;
+        return Crypt.Encrypt(js, reconnectKey);
     }
 
     public class ReconnectInfo

@@ -15,9 +15,9 @@ public class PopupEnchant : UIPopup
 		UnitCard unitCard = GetComponentInChildren<UnitCard>(true);
 		unitCard.Setup(unitId, true);
 		RESPONSE_CARDS cardInfo = UnitCard.UnitCardInfo(unitId);
-		string text = Global.desc.getStrings("ui.enchant_desc").text;
+		string formatString = Global.desc.getStrings("ui.enchant_desc").text;
 		// Shows the bonus of the next enchant level, 5 percent per level, e.g. level 2 shows 10.
-		descriptionText.text = string.Format(text, (5 * (cardInfo.enchant+1)));
+		descriptionText.text = string.Format(formatString, (GameConst.ENCHANT_DAMAGE_BONUS * (cardInfo.enchant+1)));
 		// Reads the next level's cost, so the table needs an entry one past the current enchant.
 		int gem = GameConst.ENCHANT_REQUIRED_GEM[cardInfo.enchant + 1];
 		UICommon.SetupBuyButtonLabel(enchantButton, enchantPrice, gem, Global.userData.resource.gem_balance);
@@ -34,8 +34,8 @@ public class PopupEnchant : UIPopup
 		},
 			() =>
 			{
-				GameObject promote = PrefabHolder.instance.GetPrefab("PromotePopup");
-				GameObject go = Instantiate(promote, GameObject.Find("UI").transform, false);
+				GameObject prefab = PrefabHolder.instance.GetPrefab("PromotePopup");
+				GameObject go = Instantiate(prefab, GameObject.Find("UI").transform, false);
 				UnitCard card = go.GetComponentInChildren<UnitCard>();
 				card.Setup(unitId, true);
 			}

@@ -42,9 +42,9 @@ public class PopupPromote : UIPopup {
                 var prefab = PrefabHolder.instance.GetPrefab("PromotePopup");
                 // The result popup goes under the "UI" object so it stays visible after this popup
                 // hides.
-                var obj = Instantiate(prefab, GameObject.Find("UI").transform, false);
+                var popup = Instantiate(prefab, GameObject.Find("UI").transform, false);
 
-                UnitCard card = obj.GetComponentInChildren<UnitCard>();
+                UnitCard card = popup.GetComponentInChildren<UnitCard>();
                 card.Setup(unitId, true);
 
                 Show(false);

@@ -54,8 +54,8 @@ public class PopupRanking : UIPopup {
         bool rankUnitExists = false;
 
         foreach (var item in ranking) {
-            var obj = Instantiate(prefab);
-            var ui = obj.GetComponent<UIRankingItem>();
+            var itemObject = Instantiate(prefab);
+            var ui = itemObject.GetComponent<UIRankingItem>();
 
             // The player's own entry is matched on rank, nickname and unit name together.
             bool isRankUnit = (rank != null && rank.rank == item.rank &&
@@ -64,7 +64,7 @@ public class PopupRanking : UIPopup {
 
             rankUnitExists |= isRankUnit;
 
-            obj.transform.SetParent(contents.transform, false);
+            itemObject.transform.SetParent(contents.transform, false);
         }
 
         // Claim ids are keyed by UTC date, e.g. day 2 on 2 March UTC gives RANKING_ followed by 28
@@ -78,11 +78,11 @@ public class PopupRanking : UIPopup {
         }
         else {
             string shortPattern = CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern;
-            DateTime yesterday = DateTime.UtcNow.AddDays(-day);
+            DateTime date = DateTime.UtcNow.AddDays(-day);
 
-            SetClaimId(yesterday);
+            SetClaimId(date);
 
-            dayText.text = yesterday.ToString(shortPattern);
+            dayText.text = date.ToString(shortPattern);
             todayPanel.SetActive(false);
         }
 
@@ -94,11 +94,11 @@ public class PopupRanking : UIPopup {
         if (rank != null && !rankUnitExists && rank.rank <= 99) {
             AddPrefabItem("RankingSeperator");
 
-            var obj = Instantiate(prefab);
-            var ui = obj.GetComponent<UIRankingItem>();
+            var itemObject = Instantiate(prefab);
+            var ui = itemObject.GetComponent<UIRankingItem>();
             ui.Setup(rank, true);
 
-            obj.transform.SetParent(contents.transform, false);
+            itemObject.transform.SetParent(contents.transform, false);
         }
 
         bool claimed = Global.userData.isClaimed(claimId);
@@ -109,8 +109,7 @@ public class PopupRanking : UIPopup {
 
         claimButton.GetComponent<CanvasGroup>().alpha = claimable ? 1 : claimButton.colors.disabledColor.a;
 
-        int reward = GetReward();
-        rewardText.text = reward.ToString();
+        rewardText.text = GetReward().ToString();
     }
 
     private static int GetReward() {
@@ -120,15 +119,14 @@ public class PopupRanking : UIPopup {
         int value = rank.rank;
         // Ranks 1 to 3 give 50, 40 and 30; 4 to 9 give 20; 10 to 50 give 10; 51 to 99 give 5;
         // lower ranks give nothing.
-        int reward = value == 1 ? 50 : value == 2 ? 40 : value == 3 ? 30 :
+        return value == 1 ? 50 : value == 2 ? 40 : value == 3 ? 30 :
             value <= 9 ? 20 : value <= 50 ? 10 : value <= 99 ? 5 : 0;
-        return reward;
     }
 
     private void AddPrefabItem(string itemPath) {
         var prefab = PrefabHolder.instance.GetPrefab(itemPath);
-        var obj = Instantiate(prefab);
-        obj.transform.SetParent(contents.transform, false);
+        var itemObject = Instantiate(prefab);
+        itemObject.transform.SetParent(contents.transform, false);
     }
 
     void UpdateTime() {

@@ -20,7 +20,7 @@ public class SpawnManager : MonoBehaviour
     [System.Serializable]
     public struct POOL_SET
     {
-        public POOL_SET(GameObject obj, int count) { prefab = obj; this.count = count; }
+        public POOL_SET(GameObject prefab, int count) { this.prefab = prefab; this.count = count; }
         public GameObject prefab;
         public int count;
     }

@@ -159,12 +159,12 @@ public class TankSetup : NetworkBehaviour
     {
         originalColors = new List<Color>();
 
-        var mops = tankPrefab.GetComponentsInChildren<Renderer>();
-        for (var i = 0; i < mops.Length; ++i)
+        var renderers = tankPrefab.GetComponentsInChildren<Renderer>();
+        for (var i = 0; i < renderers.Length; ++i)
         {
-            if (mops[i].material.HasProperty("_Color"))
+            if (renderers[i].material.HasProperty("_Color"))
             {
-                originalColors.Add(mops[i].material.color);
+                originalColors.Add(renderers[i].material.color);
             }
             else
             {
@@ -181,18 +181,18 @@ public class TankSetup : NetworkBehaviour
             return;
         }
 
-        var mops = tankPrefab.GetComponentsInChildren<Renderer>();
+        var renderers = tankPrefab.GetComponentsInChildren<Renderer>();
         if (active)
         {
-            if (originalColors == null || originalColors.Count < mops.Length)
+            if (originalColors == null || originalColors.Count < renderers.Length)
             {
                 return;
             }
         }
 
-        for (int i = 0; i < mops.Length; ++i)
+        for (int i = 0; i < renderers.Length; ++i)
         {
-            mops[i].material.color = active ? originalColors[i] : Color.black;
+            renderers[i].material.color = active ? originalColors[i] : Color.black;
         }
     }
 
@@ -200,7 +200,7 @@ public class TankSetup : NetworkBehaviour
     {
         var prefab = PrefabHolder.instance.GetPrefab(prefabName);
 
-        GameObject go = Instantiate(prefab, Vector3.zero, Quaternion.identity) as GameObject;
+        GameObject go = Instantiate(prefab, Vector3.zero, Quaternion.identity);
         go.name = "TankRenderers";
         go.transform.SetParent(parent, false);
         go.SetActive(true);
@@ -266,8 +266,7 @@ public class TankSetup : NetworkBehaviour
         if (desc.tier > 0)
         {
             img.enabled = true;
-            var tieImg = PrefabHolder.instance.GetSprite("t" + desc.tier);
-            img.sprite = tieImg;
+            img.sprite = PrefabHolder.instance.GetSprite("t" + desc.tier);
 
             var textSize = m_UnitNameText.preferredWidth;
             img.rectTransform.anchoredPosition = new Vector2((textSize / -2f) - .4f, 0);

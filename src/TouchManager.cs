@@ -24,23 +24,23 @@ public class TouchManager
     public void Update()
     {
         bool isTouching = false;
-        Vector2 tp = new Vector2(0, 0);
-        int tc = Input.touchCount;
+        Vector2 touchPosition = new Vector2(0, 0);
+        int touchCount = Input.touchCount;
         foreach (Touch t in Input.touches)
         {
             if (t.fingerId == VirtualJoystickRegion.GetFingerId())
             {
-                tc--;
+                touchCount--;
                 continue;
             }
             if (t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled)
                 continue;
             isTouching = true;
-            tp = t.position;
+            touchPosition = t.position;
         }
-        if (isTouching && tc < 2)
+        if (isTouching && touchCount < 2)
         {
-            Ray ray = Camera.main.ScreenPointToRay(tp);
+            Ray ray = Camera.main.ScreenPointToRay(touchPosition);
             touchPosition3D = pickGround(ray);
             // Collider 검사
             if (CameraControl.sInstance != null && GameManager.s_Instance != null)
@@ -101,8 +101,8 @@ public class TouchManager
     {
         if (GameManager.s_Instance == null)
             return;
-        GameObject obj = GameManager.GetMyObject();
-        if (obj == null)
+        GameObject myTank = GameManager.GetMyObject();
+        if (myTank == null)
             return;
         processVirtualStick();
     }
