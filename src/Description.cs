@@ -59,20 +59,20 @@ public class Description
     {
         get
         {
-            float dahmage = 0.5f * (damage_min + damage_max);
+            float averageDamage = 0.5f * (damage_min + damage_max);
             // Example: damage 100..140 averages 120; with count 1, clip 3, reload 6 and
             // clip_reload 2, a cycle is 10 s. That gives 120*3*6 = 2160. reload_speed must stay
             // positive.
-            return dahmage * damage_count * clip_size * (60f / ((reload_speed) + ((clip_size-1) * clip_reload)));
+            return averageDamage * damage_count * clip_size * (60f / ((reload_speed) + ((clip_size-1) * clip_reload)));
         }
     }
 
     public float RealDPM(int reloaderEquipLevel, int enchantLevel)
     {
-        float dahmage = 0.5f * (damage_min + damage_max);
+        float averageDamage = 0.5f * (damage_min + damage_max);
         float dpmBonus = GameConst.ENCHANT_DAMAGE_BONUS * enchantLevel;
         // The reloader level shortens both reload times. The enchant percent applies afterwards.
-        float dpm = dahmage * damage_count * clip_size * (60f / (RealReload(reloaderEquipLevel) + ((clip_size - 1) * RealClipReload(reloaderEquipLevel))));
+        float dpm = averageDamage * damage_count * clip_size * (60f / (RealReload(reloaderEquipLevel) + ((clip_size - 1) * RealClipReload(reloaderEquipLevel))));
         return dpm * (1f + dpmBonus * 0.01f);
     }
 

@@ -51,9 +51,9 @@ public class PopupInventory : UIPopup {
 
         // One card per eid with its count, e.g. three unmounted copies of eid 12 give one card
         // showing 3.
-        var dict = grouped.ToDictionary(g => g.Key, g => g.Count());
+        var countByEid = grouped.ToDictionary(g => g.Key, g => g.Count());
 
-        foreach (var pair in dict) {
+        foreach (var pair in countByEid) {
             AddEquipCard(pair.Key, pair.Value);
         }
 
@@ -61,11 +61,11 @@ public class PopupInventory : UIPopup {
     }
 
     private void AddEquipCard(int eid, int count) {
-        var obj = Instantiate(prefabEquipCard);
+        var cardObject = Instantiate(prefabEquipCard);
 
-        var card = obj.GetComponent<EquipCard>();
+        var card = cardObject.GetComponent<EquipCard>();
         card.Setup(eid, 0, count);
-        obj.transform.SetParent(contents.transform, false);
+        cardObject.transform.SetParent(contents.transform, false);
     }
 
     void OnInventoryChanged() {
@@ -81,10 +81,10 @@ public class PopupInventory : UIPopup {
     /// than a full rebuild.
     /// </summary>
     void OnInventoryAdded(int eid) {
-        var list = contents.GetComponentsInChildren<EquipCard>().Where(e => e.eid == eid);
+        var cards = contents.GetComponentsInChildren<EquipCard>().Where(e => e.eid == eid);
 
-        if (list.Count() > 0) {
-            list.First().Increase();
+        if (cards.Count() > 0) {
+            cards.First().Increase();
         }
         else {
             AddEquipCard(eid, 1);
@@ -120,7 +120,7 @@ public class PopupInventory : UIPopup {
 
         // Room is checked against unmounted items only, with 240 as the cap: 235 held plus a
         // 10-draw gives 245 and is refused.
-        if (GetUnmountedCount() + need > 240) {
+        if (GetUnmountedCount() + need > GameConst.MAX_INVENTORY) {
             // warn
             var message = Global.desc.getStrings("ui.not_enough_space").text;
 

@@ -21,12 +21,12 @@ public class PopupMailbox : UIPopup {
     public void Setup() {
         List<GameObject> list = new List<GameObject>();
         foreach (var mail in Global.userData.mail) {
-            var obj = Instantiate(prefabMail);
-            obj.transform.SetParent(contents.transform, false);
+            var mailObject = Instantiate(prefabMail);
+            mailObject.transform.SetParent(contents.transform, false);
 
-            obj.GetComponent<UIMail>().Setup(mail);
+            mailObject.GetComponent<UIMail>().Setup(mail);
 
-            list.Add(obj);
+            list.Add(mailObject);
         }
     }
 

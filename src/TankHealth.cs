@@ -96,7 +96,7 @@ public class TankHealth : NetworkBehaviour
         
         if(GetComponent<TankBuf>().isBufExists(TankBuf.Buf.armoured))
         {
-            amount *= 0.2f;
+            amount *= GameConst.BUF_BONUS_AROURED;
         }
 
         m_CurrentHealth -= amount;
@@ -153,12 +153,12 @@ public class TankHealth : NetworkBehaviour
         this.state = state;
         if (state == STATE.alive && !m_Setup.desc.isNPC)
         {
-			GameObject obj = GameManager.ShowEffect(this.transform.position, "newborn", false);
-            if (obj)
+			GameObject effect = GameManager.ShowEffect(this.transform.position, "newborn", false);
+            if (effect)
             {
-                ObjectConstraint constConstaint;
-                constConstaint = obj.GetComponent<ObjectConstraint>();
-                constConstaint.target = this.gameObject.transform;
+                ObjectConstraint constraint;
+                constraint = effect.GetComponent<ObjectConstraint>();
+                constraint.target = this.gameObject.transform;
             }
         }
     }
@@ -258,13 +258,13 @@ public class TankHealth : NetworkBehaviour
 		{
 			ItemDescription item = items[UnityEngine.Random.Range(0, items.Length)];
 
-			float f = (float)n / (float)count * 2 * Mathf.PI;
-			Vector3 position = transform.position + 2 * new Vector3(Mathf.Cos(f), 0, Mathf.Sin(f)) + new Vector3(0, 2, 0);
+			float angle = (float)n / count * 2 * Mathf.PI;
+			Vector3 position = transform.position + 2 * new Vector3(Mathf.Cos(angle), 0, Mathf.Sin(angle)) + new Vector3(0, 2, 0);
 
 			Pool pool = SpawnManager.instance.GetPool("Item");
-			GameObject obj = pool.GetFromPool(position);
-			obj.GetComponent<Item>().Setup(item.id);
-			NetworkServer.Spawn(obj, pool.assetId);
+			GameObject itemObject = pool.GetFromPool(position);
+			itemObject.GetComponent<Item>().Setup(item.id);
+			NetworkServer.Spawn(itemObject, pool.assetId);
 		}
 	}
 
@@ -586,7 +586,7 @@ public class TankHealth : NetworkBehaviour
             }
             else
             {
-                float researchRate = 1.0f + 0.02f * researchLevel;
+                float researchRate = 1.0f + GameConst.RESEARCH_PENETRATION_BONUS * 0.01f * researchLevel;
                 bool penetrated = (UnityEngine.Random.Range(researchRate * desc.penetration_min, researchRate * desc.penetration_max) > finalArmor);
 
                 if(backAttack && !targetDesc.isNPC && UnityEngine.Random.Range(0, 100) < 15)
@@ -612,10 +612,10 @@ public class TankHealth : NetworkBehaviour
             // damage buff rate up
             if(GetComponent<TankBuf>().isBufExists(TankBuf.Buf.damage))
             {
-                damage += 100.0f / Mathf.Max(desc.clip_size, desc.damage_count);
+                damage += GameConst.BUF_BONUS_DAMAGE / Mathf.Max(desc.clip_size, desc.damage_count);
             }
 
-            damage *= 1.0f + enchantLevel * 0.049999997f;
+            damage *= 1.0f + GameConst.ENCHANT_DAMAGE_BONUS * 0.01f * enchantLevel;
             
             damage = Mathf.Max(0, damage);
 
@@ -639,11 +639,11 @@ public class TankHealth : NetworkBehaviour
             GameObject effect = GameManager.ShowEffect(this.transform.position + diff, effectName, true);
             if (effect)
             {
-                ObjectConstraint constConstaint;
-                constConstaint = effect.GetComponent<ObjectConstraint>();
-                if (constConstaint)
+                ObjectConstraint constraint;
+                constraint = effect.GetComponent<ObjectConstraint>();
+                if (constraint)
                 {
-                    constConstaint.target = this.gameObject.transform;
+                    constraint.target = this.gameObject.transform;
                 }
             }
             yield return new WaitForSeconds(interval);

@@ -25,7 +25,7 @@ public class UnitCard : MonoBehaviour
     /// <summary>
     /// Scale the card eases toward while highlighted and not locked.
     /// </summary>
-    private const float HIGHTLIGHT_SCALE = 2.4f;
+    private const float HIGHLIGHT_SCALE = 2.4f;
     [HideInInspector]
     public int unitId;
     public float RTCameraOffset;
@@ -46,10 +46,10 @@ public class UnitCard : MonoBehaviour
 
     void OnDestroy()
     {
-        DrestroyView();
+        DestroyView();
     }
 
-    void DrestroyView()
+    void DestroyView()
     {
         if (viewObject) Destroy(viewObject);
     }
@@ -65,7 +65,7 @@ public class UnitCard : MonoBehaviour
         // view through SetScale. Locked cards never grow.
         var targetScale = 1f;
         if (highlighted && !lockObject.activeSelf)
-            targetScale = HIGHTLIGHT_SCALE;
+            targetScale = HIGHLIGHT_SCALE;
         float currentVelocity = 0.1f;
         var smoothTime = 0.05f;
         var scaleX = GetComponent<RectTransform>().localScale.x;
@@ -83,7 +83,7 @@ public class UnitCard : MonoBehaviour
 
     public bool isHightlightComplete()
     {
-        return Mathf.Abs(target.GetComponent<RectTransform>().localScale.x - HIGHTLIGHT_SCALE) < 0.01f;
+        return Mathf.Abs(target.GetComponent<RectTransform>().localScale.x - HIGHLIGHT_SCALE) < 0.01f;
     }
 
     public void Setup(int unitId, bool showCount = true)
@@ -139,14 +139,13 @@ public class UnitCard : MonoBehaviour
     {
         var cardInfo = UnitCardInfo(unitId);
         // Uses the same next-level lookup as SetupUpgradeInfo.
-        bool enchantable = cardInfo.count >= GameConst.ENCHANT_REQUIRED_COUNT[cardInfo.enchant + 1];
-        return enchantable;
+        return cardInfo.count >= GameConst.ENCHANT_REQUIRED_COUNT[cardInfo.enchant + 1];
     }
 
     void SetupView()
     {
         // The previous view is destroyed first, so repeated Setup calls keep only one model.
-        DrestroyView();
+        DestroyView();
         if (prefabView)
         {
             var position2D = GetComponent<RectTransform>().anchoredPosition;
@@ -206,8 +205,8 @@ public class UnitCard : MonoBehaviour
         int promoteLevel = PopupDetail.GetPromoteLevel(unitId);
         // True only while promoteLevel is below 3. Promotion also needs all slots equipped and
         // enough gold.
-        bool maxPromoted = promoteLevel < 3;
-        if (maxPromoted && PopupDetail.isAllEquipped(unitId, promoteLevel) && PopupDetail.GetPromoteGold(promoteLevel) <= Global.userData.resource.gold_balance)
+        bool belowMaxPromoteLevel = promoteLevel < GameConst.MAX_PROMOTE_LEVEL;
+        if (belowMaxPromoteLevel && PopupDetail.isAllEquipped(unitId, promoteLevel) && PopupDetail.GetPromoteGold(promoteLevel) <= Global.userData.resource.gold_balance)
         {
             return true;
         }

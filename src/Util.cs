@@ -95,10 +95,10 @@ public static class Util
 
     public static string ToCountryCode(this SystemLanguage language)
     {
-        LanguageInfo code;
-        if (COUTRY_CODES.TryGetValue(language, out code))
+        LanguageInfo info;
+        if (COUTRY_CODES.TryGetValue(language, out info))
         {
-            return code.code;
+            return info.code;
         }
         return COUTRY_CODES[SystemLanguage.English].code;
     }
