@@ -249,10 +249,10 @@ public class App : MonoBehaviour
     {
         if (Advertisement.IsReady("rewardedVideoZone"))
         {
-            var options = new ShowOptions {resultCallback = cb =>
+            var options = new ShowOptions {resultCallback = result =>
                 {
                     // Only a finished Unity view grants the roulette reward.
-                    if (cb == ShowResult.Finished) {
+                    if (result == ShowResult.Finished) {
                         CallbackRouletteAdPlayed();
                     }
                 }};

@@ -54,10 +54,10 @@ public class EquipCard : MonoBehaviour {
 
         if(!string.IsNullOrEmpty(desc.sprite))
         {
-            Sprite s = PrefabHolder.instance.GetSprite(desc.sprite);
-            if (s != null)
+            Sprite sprite = PrefabHolder.instance.GetSprite(desc.sprite);
+            if (sprite != null)
             {
-                image.sprite = s;
+                image.sprite = sprite;
             }
         }
     }
@@ -74,12 +74,12 @@ public class EquipCard : MonoBehaviour {
             else
             {
                 upgradeProgress.minValue = 0;
-                upgradeProgress.maxValue = 5;       // need 5 to upgrade
+                upgradeProgress.maxValue = GameConst.EQUIPMENT_UPGRADE_COUNT;       // need 5 to upgrade
                 upgradeProgress.value = count;
-                upgradeProgressText.text = string.Format("{0}/{1}", count, 5);
+                upgradeProgressText.text = string.Format("{0}/{1}", count, GameConst.EQUIPMENT_UPGRADE_COUNT);
             }
 
-            upgradableObject.SetActive(count >= 5 && stars < 3);
+            upgradableObject.SetActive(count >= GameConst.EQUIPMENT_UPGRADE_COUNT && stars < 3);
         }
     }
 
@@ -114,17 +114,17 @@ public class EquipCard : MonoBehaviour {
         Equipment equip = Global.desc.getEquipment(equipId);
         if (equip == null)
             return string.Empty;
-        string str = Global.desc.getStrings("equipdesc." + equip.type).text;
+        string format = Global.desc.getStrings("equipdesc." + equip.type).text;
         switch(equip.type)
         {
             case EQUIP_TYPE.ARMOR:
-                return string.Format(str, 5.0f * equip.level);
+                return string.Format(format, 5.0f * equip.level);
             case EQUIP_TYPE.RELOADER:
-                return string.Format(str, 5.0f * equip.level);
+                return string.Format(format, 5.0f * equip.level);
             case EQUIP_TYPE.SUSPENSION:
-                return string.Format(str, 5.0f * equip.level);
+                return string.Format(format, 5.0f * equip.level);
             case EQUIP_TYPE.TURRET:
-                return string.Format(str, 5.0f * equip.level);
+                return string.Format(format, 5.0f * equip.level);
 
         }
         return string.Empty;

@@ -23,8 +23,7 @@ public class PopupResult : UIPopup {
 		var tank = GameManager.GetMyObject();
 		if (tank)
 		{
-			var s = Global.desc.getStrings("ui.score");			
-			Score.text = string.Format(s.text, tank.GetComponent<TankHealth>().m_nScore);
+			Score.text = string.Format(Global.desc.getStrings("ui.score").text, tank.GetComponent<TankHealth>().m_nScore);
 
 			int gold_bonus = tank.GetComponent<TankSetup>().desc.gold_bonus;
 
@@ -37,9 +36,9 @@ public class PopupResult : UIPopup {
 	{
 		foreach(var unit in rewardUnits)
 		{
-			var temp = Instantiate(prefabRewardCard);
-			temp.transform.SetParent(rewardCards.transform, false);
-			var card = temp.GetComponent<UnitCard>();
+			var cardObject = Instantiate(prefabRewardCard);
+			cardObject.transform.SetParent(rewardCards.transform, false);
+			var card = cardObject.GetComponent<UnitCard>();
 			card.Setup(unit, false);
 		}
 		
@@ -86,7 +85,7 @@ public class PopupResult : UIPopup {
 			// Each roulette slot spans 60 degrees, so the index of the server's bonus gives the
 			// angle. A bonus not in this list gives an index of -1 and turns the wheel to +60.
 			int[] bonuses = new int[] { 0, 10, 20, 30, 50, 100 };
-			int index = System.Array.FindIndex(bonuses, i => i == result.BONUS);
+			int index = System.Array.FindIndex(bonuses, bonus => bonus == result.BONUS);
 			roulette.DoSpin(-index * 60f, ()=> { popupFinal.gameObject.SetActive(true); });
 		}
 	}

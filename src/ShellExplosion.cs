@@ -31,10 +31,10 @@ public class ShellExplosion : MonoBehaviour
         Transform trail = transform.Find("trail");
         if (trail != null)
         {
-            TrailRenderer tr = trail.GetComponent<TrailRenderer>();
-            if (tr != null)
+            TrailRenderer trailRenderer = trail.GetComponent<TrailRenderer>();
+            if (trailRenderer != null)
             {
-                tr.Clear();
+                trailRenderer.Clear();
             }
         }
 
@@ -146,9 +146,9 @@ public class ShellExplosion : MonoBehaviour
         }
     }
 
-    public void SetOwner(GameObject gameObject)
+    public void SetOwner(GameObject tank)
     {
-        owner = gameObject;
+        owner = tank;
         desc = owner.GetComponent<TankSetup>().desc;
     }
 
@@ -174,8 +174,7 @@ public class ShellExplosion : MonoBehaviour
     {
         get
         {
-            int mask = LayerMask.GetMask("Players");
-            return mask;
+            return LayerMask.GetMask("Players");
         }
     }
 

@@ -23,8 +23,8 @@ public class Strings
                 return EN;
             }
 
-            var str = (string)fieldInfo.GetValue(this);
-            return string.IsNullOrEmpty(str) ? EN : str;
+            var translation = (string)fieldInfo.GetValue(this);
+            return string.IsNullOrEmpty(translation) ? EN : translation;
         }
     }
 }

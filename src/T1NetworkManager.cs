@@ -527,10 +527,9 @@ public class T1NetworkManager : NetworkManager
             rewardUnits.RemoveAt(0);
 
             popup.GetComponent<PopupResponseCard>().Setup((int)Global.desc.get(unit).rarity);
-            var equipPopupInstance = popup;
 			popup.GetComponent<PopupResponseCard>().closeCallback += () =>
 			{
-			    if (equipPopupInstance != null)
+			    if (popup != null)
 			    {
 				    // Unit cards are added to the local data only when their popup closes.
 				    Global.userData.AddUnitCard(unit);
@@ -592,13 +591,13 @@ public class T1NetworkManager : NetworkManager
             try
             {
                 var input = new MemoryStream(bytes);
-                var out_str = new MemoryStream();
-                BZip2.Decompress(input, out_str, true);
+                var output = new MemoryStream();
+                BZip2.Decompress(input, output, true);
 
-                string str = Encoding.UTF8.GetString(out_str.ToArray());
+                string json = Encoding.UTF8.GetString(output.ToArray());
                 // Strips a UTF-8 byte order mark so the JSON parser takes the text.
-                str = str.TrimStart('\uFEFF');
-                File.WriteAllText(Application.persistentDataPath + "/stat.json", str);
+                json = json.TrimStart('\uFEFF');
+                File.WriteAllText(Application.persistentDataPath + "/stat.json", json);
 
                 var modified = request.GetResponseHeaders()["Last-Modified"];
                 Global.userData.lastDataModified = modified;
