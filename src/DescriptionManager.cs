@@ -71,12 +71,12 @@ public class DescriptionManager : Data
             if (typeof(Description).GetProperty(f.Name) == null && typeof(Description).GetField(f.Name) == null)
                 continue;
 
-            var tt = new Vector2();
+            var range = new Vector2();
             // GetValue casts the boxed value straight to float, so a matching member that is not a
             // float throws InvalidCastException instead of being converted.
-            tt.x = members.Min(x => GetValue(x, f.Name));
-            tt.y = members.Max(x => GetValue(x, f.Name));
-            f.SetValue(minMaxObj, tt);
+            range.x = members.Min(x => GetValue(x, f.Name));
+            range.y = members.Max(x => GetValue(x, f.Name));
+            f.SetValue(minMaxObj, range);
         }
 
         this.minMax = (MinMax)minMaxObj;
@@ -107,7 +107,7 @@ public class DescriptionManager : Data
     {
         foreach (var country in GameConst.COUNTRY_NAMES)
         {
-            var achvName = "achievement_collector__" + GameConst.GetAchievementCountryName(country);
+            var achvName = AchievementManager.COLLECT + GameConst.GetAchievementCountryName(country);
             var nCount = stat.Where(v => v.country == country).Count();
             // Throws if a country has no matching collector achievement, because getAchievement
             // returns null.

@@ -93,13 +93,10 @@ public class PathLine
             var last = linePoints[linePoints.Count - 1];
             var prev = linePoints[linePoints.Count - 2];
             var dv = last - prev;
-            var assume = last + dv.normalized * 3.0f;
-            return assume;
+            return last + dv.normalized * 3.0f;
         }
 
-        var p = line.GetPoint3D(distance);
-
-        return p;
+        return line.GetPoint3D(distance);
     }
 
 

@@ -23,8 +23,8 @@ public class PopupCardShop : UIPopup
             try
             {
                 System.DateTime dt = System.DateTime.Parse(Global.userData.cardshop[0].rtime);
-                System.DateTime dt2 = dt.Add(System.TimeSpan.FromSeconds(Global.userData.constants.CARDSHOP_TIME));
-                System.TimeSpan ts = (dt2 - System.DateTime.UtcNow);
+                System.DateTime endTime = dt.Add(System.TimeSpan.FromSeconds(Global.userData.constants.CARDSHOP_TIME));
+                System.TimeSpan ts = (endTime - System.DateTime.UtcNow);
 
                 timeLeft.text = string.Format("{0:D2}:{1:D2}:{2:D2}", ts.Hours, ts.Minutes, ts.Seconds);
             }
@@ -40,9 +40,9 @@ public class PopupCardShop : UIPopup
     }
     void Clear()
     {
-		foreach(Transform go in contents.transform)
+		foreach(Transform child in contents.transform)
 		{
-			Destroy(go.gameObject);
+			Destroy(child.gameObject);
 		}
     }
     void Refresh()

@@ -49,8 +49,8 @@ public class PopupCards : UIPopup {
 	{
         GameObject go = SpawnManager.instance.GetPool("UnitCard").GetFromPool(Vector3.zero);
         go.transform.SetParent(contents.transform, false);
-        UnitCard script = go.GetComponent<UnitCard>();
-        script.Setup(unitId, true);
+        UnitCard card = go.GetComponent<UnitCard>();
+        card.Setup(unitId, true);
     }
     void OnCardsChanged()
     {

@@ -335,7 +335,7 @@ public class PopupDetail : UIPopup
 
 		promotableObject.SetActive(isAllEquipped);
 
-		bool isEnchantable = enchantLv < 12;
+		bool isEnchantable = enchantLv < GameConst.MAX_ENCHANT_LEVEL;
 		enchantButton.gameObject.SetActive(isEnchantable);
 
 
@@ -353,12 +353,12 @@ public class PopupDetail : UIPopup
 	{
 		bool isAllEquipped = true;
 		// Loops over the first four EQUIP_TYPE values by their integer value.
-		for (int eid = 0; eid < 4; ++eid)
+		for (int type = 0; type < (int)EQUIP_TYPE._EQUIP_MAX; ++type)
 		{
 			if (Global.userData.inventory.Where(e =>
 				{
 					Equipment equip = Global.desc.getEquipment(e.eid);
-					return ((int)equip.type == eid) && equip.stars == promoteLevel && e.mounted_in == unitId;
+					return ((int)equip.type == type) && equip.stars == promoteLevel && e.mounted_in == unitId;
 				}).Count() == 0)
 			{
 				isAllEquipped = false;
@@ -420,10 +420,10 @@ public class PopupDetail : UIPopup
 
 		// The animation length is the time of the curve's last key; targetingTimer is reset to
 		// restart it.
-		float sacleTimer = ac.keys[ac.length - 1].time;
-		if (targetingTimer < sacleTimer)
+		float animationLength = ac.keys[ac.length - 1].time;
+		if (targetingTimer < animationLength)
 		{
-			float curveTime = ac.Evaluate(targetingTimer / sacleTimer);
+			float curveTime = ac.Evaluate(targetingTimer / animationLength);
 			rect.horizontalScrollbar.value = Mathf.Lerp(initialScroll.x, targetScroll.x, curveTime);
 			rect.verticalScrollbar.value = Mathf.Lerp(initialScroll.y, targetScroll.y, curveTime);
 			targetingTimer += Time.deltaTime;
@@ -463,10 +463,10 @@ public class PopupDetail : UIPopup
 	public void OnEnchant()
 	{
 		GameObject mainCanvas = GameObject.Find("UI");
-		Transform obj = mainCanvas.transform.Find("PopupEnchant");
-		if (obj)
+		Transform popupTransform = mainCanvas.transform.Find("PopupEnchant");
+		if (popupTransform)
 		{
-			PopupEnchant popupEnchant = obj.GetComponent<PopupEnchant>();
+			PopupEnchant popupEnchant = popupTransform.GetComponent<PopupEnchant>();
 			popupEnchant.Setup(unit);
 			popupEnchant.Show(true);
 		}
@@ -475,10 +475,10 @@ public class PopupDetail : UIPopup
 	public void OnResearch()
 	{
 		GameObject mainCanvas = GameObject.Find("UI");
-		Transform obj = mainCanvas.transform.Find("PopupResearch");
-		if (obj)
+		Transform popupTransform = mainCanvas.transform.Find("PopupResearch");
+		if (popupTransform)
 		{
-			PopupResearch popup = obj.GetComponent<PopupResearch>();
+			PopupResearch popup = popupTransform.GetComponent<PopupResearch>();
 			popup.Setup(unit);
 			popup.Show(true);
 		}
@@ -487,10 +487,10 @@ public class PopupDetail : UIPopup
 	public void OnPromote()
 	{
 		GameObject mainCanvas = GameObject.Find("UI");
-		Transform obj = mainCanvas.transform.Find("PopupPromote");
-		if (obj)
+		Transform popupTransform = mainCanvas.transform.Find("PopupPromote");
+		if (popupTransform)
 		{
-			PopupPromote popup = obj.GetComponent<PopupPromote>();
+			PopupPromote popup = popupTransform.GetComponent<PopupPromote>();
 			popup.Setup(unit);
 			popup.Show(true);
 		}

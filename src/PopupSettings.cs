@@ -23,7 +23,7 @@ public class PopupSettings : UIPopup
 		RefreshLoginButton();
 
 		var currentLanguage = 0;
-		int n = 0;
+		int index = 0;
 		List<string> names = new List<string>();
 		foreach (var p in Util.COUTRY_CODES)
 		{
@@ -32,18 +32,18 @@ public class PopupSettings : UIPopup
 			// used.
 			if(p.Value.code == Global.userData.settingLanguage)
 			{
-				currentLanguage = n;
+				currentLanguage = index;
 			}
 
-			++n;
+			++index;
 		}
 		dropdownLanguage.AddOptions(names);
 		dropdownLanguage.value = currentLanguage;
 	}
 
-	public void OnLanguageButtonChanged(int language)
+	public void OnLanguageButtonChanged(int optionIndex)
 	{
-		var selected = dropdownLanguage.options[language].text;
+		var selected = dropdownLanguage.options[optionIndex].text;
 		// The language is found by its display name, and nothing is changed unless exactly one
 		// entry matches.
 		var languageInfo = Util.COUTRY_CODES.Where(c => c.Value.name == selected);		

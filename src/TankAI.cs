@@ -98,9 +98,7 @@ public class TankAI : NetworkBehaviour {
 
         if (foundSomething && hit.rigidbody != null)
         {
-            GameObject hitObject;
-            hitObject = hit.rigidbody.gameObject;
-            return hitObject;
+            return hit.rigidbody.gameObject;
         }
 
         return null;
@@ -235,9 +233,9 @@ public class TankAI : NetworkBehaviour {
 			float reload = (m_Setup.desc.clip_size > 1 && bullets > 0? ClipReloadTime : ReloadTime);
 			float interval = Time.time - m_Shooting.LastFireTime;
 			// Values above 1 mean ready; the slider clamps to its own maximum.
-			float v = interval / reload;
+			float progress = interval / reload;
 
-			currentReloadSlider.value = v;
+			currentReloadSlider.value = progress;
 		}
 	}
 
@@ -266,23 +264,23 @@ public class TankAI : NetworkBehaviour {
 			Array.Sort(sortedArray,
 				delegate(Collider a, Collider b) {
 					// Primary : add Visible order
-					bool av = IsVisible(a.gameObject);
-					bool bv = IsVisible(b.gameObject);
+					bool aVisible = IsVisible(a.gameObject);
+					bool bVisible = IsVisible(b.gameObject);
 
-					if (av && !bv) {
+					if (aVisible && !bVisible) {
 						return -1;
 					}
-					if (bv && !av) {
+					if (bVisible && !aVisible) {
 						return 1;
 					}
 
 					// Primary : lock NPC order
-					bool an = a.GetComponent<TankSetup> ().desc.isNPC;
-					bool bn = b.GetComponent<TankSetup> ().desc.isNPC;
+					bool aIsNPC = a.GetComponent<TankSetup> ().desc.isNPC;
+					bool bIsNPC = b.GetComponent<TankSetup> ().desc.isNPC;
 
-					if (!an && bn)
+					if (!aIsNPC && bIsNPC)
 						return -1;
-					if (an && !bn)
+					if (aIsNPC && !bIsNPC)
 						return 1;
 
 					// Lock by distance order
@@ -300,8 +298,7 @@ public class TankAI : NetworkBehaviour {
 
 			if (sortedArray.Length > 0) {
 				// If there stops exists any free tank, lock-on to target
-				GameObject nearestTanks = sortedArray [0].gameObject;
-				setTarget (nearestTanks);
+				setTarget (sortedArray [0].gameObject);
 			}
 		} else {
 			// target exists
@@ -319,13 +316,13 @@ public class TankAI : NetworkBehaviour {
 		// Null forces the marker colour to be set again for the next target.
 		lastAttackable = null;
 	}
-	public void setTarget(GameObject obj) {
+	public void setTarget(GameObject target) {
 		clearTarget ();
 		// Only the local player sees the aim marker and sends the choice to the server; an AI tank
 		// on the server writes the SyncVar directly.
 		if (isLocalPlayer)
-		    obj.GetComponent<TankAI> ().ShowAimed (true);
-		targetObject = obj;
+		    target.GetComponent<TankAI> ().ShowAimed (true);
+		targetObject = target;
 
 		int playerId = targetObject.GetComponent<TankSetup>().m_PlayerNumber;
 

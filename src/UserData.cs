@@ -126,8 +126,7 @@ public class UserData
     /// </summary>
     int GetUnixTime(DateTime time)
     {
-        int epochTimeStamp = (int)time.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
-        return epochTimeStamp;
+        return (int)time.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
     }
 
     public void SetupInitialData()
