@@ -10,7 +10,7 @@ class GameConst
     public const float BUF_BONUS_ROTATION_SPEED = 30f;
     public const float BUF_BONUS_DAMAGE = 100f;
     public const float BUF_BONUS_RELOAD = 0.5f;
-    public const float BUF_BONUS_AROURED = 0.2f;
+    public const float BUF_BONUS_ARMOURED = 0.2f;
 
     /// <summary>
     /// Fraction per reloader level, taken off both reload times. Level 5 gives 1 - 0.05*5 = 0.75 of

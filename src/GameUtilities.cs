@@ -59,15 +59,15 @@ class GameUtilities {
             float b = 2.0f * diffSpeed * targetSpeed * Vector3.Dot(diffDir, targetDir);
             float c = -diffSpeedSq;
 
-            float descriminantSq = b * b - 4.0f * a * c;
-            if (descriminantSq < 0)
+            float discriminantSq = b * b - 4.0f * a * c;
+            if (discriminantSq < 0)
             {
                 positiveTimeSolutionExists = false;
                 timeToImpact = PredictiveAimWildGuessAtImpactTime();
             }
             else
             {
-                float discriminant = Mathf.Sqrt(descriminantSq);
+                float discriminant = Mathf.Sqrt(discriminantSq);
                 float ts0 = 0.5f * (-b + discriminant) / a;
                 float ts1 = 0.5f * (-b - discriminant) / a;
 

@@ -25,7 +25,7 @@ public class PopupSettings : UIPopup
 		var currentLanguage = 0;
 		int index = 0;
 		List<string> names = new List<string>();
-		foreach (var p in Util.COUTRY_CODES)
+		foreach (var p in Util.COUNTRY_CODES)
 		{
 			names.Add(p.Value.name);
 			// Finds the dropdown index of the saved language; if none matches, the first entry is
@@ -46,7 +46,7 @@ public class PopupSettings : UIPopup
 		var selected = dropdownLanguage.options[optionIndex].text;
 		// The language is found by its display name, and nothing is changed unless exactly one
 		// entry matches.
-		var languageInfo = Util.COUTRY_CODES.Where(c => c.Value.name == selected);		
+		var languageInfo = Util.COUNTRY_CODES.Where(c => c.Value.name == selected);		
 		if(languageInfo.Count() == 1)
 		{
 			Global.userData.settingLanguage = languageInfo.First().Value.code;

@@ -96,7 +96,7 @@ public class TankHealth : NetworkBehaviour
         
         if(GetComponent<TankBuf>().isBufExists(TankBuf.Buf.armoured))
         {
-            amount *= GameConst.BUF_BONUS_AROURED;
+            amount *= GameConst.BUF_BONUS_ARMOURED;
         }
 
         m_CurrentHealth -= amount;

@@ -81,7 +81,7 @@ public class UnitCard : MonoBehaviour
             viewObject.BroadcastMessage("SetScale", newScale, SendMessageOptions.DontRequireReceiver);
     }
 
-    public bool isHightlightComplete()
+    public bool isHighlightComplete()
     {
         return Mathf.Abs(target.GetComponent<RectTransform>().localScale.x - HIGHLIGHT_SCALE) < 0.01f;
     }

@@ -17,7 +17,7 @@ public static class Util
     /// Maps languages to a country code and a native name. ToCountryCode falls back to English for
     /// unmapped languages.
     /// </summary>
-    public static readonly Dictionary<SystemLanguage, LanguageInfo> COUTRY_CODES = new Dictionary<SystemLanguage, LanguageInfo> {
+    public static readonly Dictionary<SystemLanguage, LanguageInfo> COUNTRY_CODES = new Dictionary<SystemLanguage, LanguageInfo> {
         { SystemLanguage.English, new LanguageInfo { code = "US", name = "English"} },
         { SystemLanguage.Japanese, new LanguageInfo { code = "JP", name = "日本語"} },
         { SystemLanguage.Korean, new LanguageInfo { code = "KR", name = "한국어"} },
@@ -96,11 +96,11 @@ public static class Util
     public static string ToCountryCode(this SystemLanguage language)
     {
         LanguageInfo info;
-        if (COUTRY_CODES.TryGetValue(language, out info))
+        if (COUNTRY_CODES.TryGetValue(language, out info))
         {
             return info.code;
         }
-        return COUTRY_CODES[SystemLanguage.English].code;
+        return COUNTRY_CODES[SystemLanguage.English].code;
     }
 
 }
