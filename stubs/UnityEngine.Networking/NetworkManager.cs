@@ -13,7 +13,6 @@ namespace UnityEngine.Networking
     public class ConnectionConfig
     {
         public byte MaxConnectionAttempt = 10;
-        public uint ConnectTimeout = 2000;
     }
 
     public class NetworkClient
@@ -143,13 +142,16 @@ namespace UnityEngine.Networking
             return new NetworkClient();
         }
 
+        // Seconds between connection requests: UNET's default ConnectTimeout, 2000 ms.
+        const float ConnectTimeout = 2f;
+
         // No server of this process listens for clients, so every attempt fails as an unreachable server does: once
-        // MaxConnectionAttempt requests, ConnectTimeout ms apart, have gone unanswered.
+        // MaxConnectionAttempt requests, ConnectTimeout apart, have gone unanswered.
         public NetworkClient StartClient()
         {
             Net.client = true;
             var conn = m_Client = new NetworkConnection(networkAddress);
-            Host.Schedule(connectionConfig.MaxConnectionAttempt * connectionConfig.ConnectTimeout / 1000f, () =>
+            Host.Schedule(connectionConfig.MaxConnectionAttempt * ConnectTimeout, () =>
             {
                 if (m_Client != conn) return;
                 OnClientError(conn, 6);
